@@ -1,0 +1,602 @@
+using com.evtaro.einvoice.core.Models;
+using com.evtaro.einvoice.core.Utilities;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Runtime.InteropServices.ComTypes;
+using System.Text;
+using System.Threading;
+using System.Xml;
+
+namespace com.evtaro.einvoice.core
+{
+    public static class DataProcessing
+    {
+        #region Attribute
+        public static Uri URL_UPDATE;
+        public static Uri URL_DATA;
+        public static string URL_API_UPDATE = "/api/public/update";
+        public static string URL_API_DATA = $"/api/ecommerce/0000000000";
+
+        private static string userName = "0000000000";
+        private static string passWord = "<password>";
+
+        public static string URL_API_TIMESTAMP_VNPT = "/api/ecommerce";
+        #endregion
+
+        #region Methods
+        public static SignJson ProcessMessageTest()
+        {
+            SignJson result = null;
+
+            try
+            {
+                Logger.Infor("Method");
+                string message = string.Empty;
+                string note = ZipData.DecompressString(message);
+                string json = CryptoHelper.Base64Decode(note);
+
+                SignJson temp = json.ObjectJson();
+                temp = SignDocument(temp);
+
+                result = temp;
+            }
+            catch (Exception ex)
+            {
+                result = new SignJson()
+                {
+                    Result = "0001",
+                    Note = ex.Message
+                };
+                Logger.Error(ex);
+            }
+
+            return result;
+        }
+        public static SignJson ProcessMessage(JObject data)
+        {
+            SignJson result = null;
+
+            try
+            {
+                Logger.Infor("Method");
+                string message = data.Value<string>("Content");
+                string note = ZipData.DecompressString(message);
+                string json = CryptoHelper.Base64Decode(note);
+
+                SignJson temp = json.ObjectJson();
+                temp = SignDocument(temp);
+
+                result = temp;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error(ex);
+                Logger.Infor("Content: " + data.Value<string>("Content"));
+                result = new SignJson()
+                {
+                    Result = "0001",
+                    Note = ex.Message
+                };
+            }
+
+            return result;
+        }
+        private static SignJson ObjectJson(this object o)
+        {
+            SignJson result = null;
+
+            try
+            {
+                result = JsonConvert.DeserializeObject<SignJson>((string)o);
+            }
+            catch
+            {
+                throw new Exception("Tham số không đúng định dạng json");
+            }
+
+            return result;
+        }
+        private static SignJson SignDocument(object o)
+        {
+            Logger.Infor("Method - Sign");
+
+            string configVersion = ReportExporter.Instance(RuleEngine.Instance(), "SignVersion");
+            string signVersion = configVersion != null ? configVersion.Trim() : null;
+
+            bool hasPdfData = ((SignJson)o).PdfData != null;
+
+            if (hasPdfData)
+            {
+                #region Processing
+
+                try
+                {
+                    byte[] fileBytes = (byte[])((SignJson)o).PdfData;
+
+                    var signature = Token.GetCertificate(((SignJson)o).TaxCode, ((SignJson)o).CCCD);
+                    byte[] dataSigned = PdfSigner.Sign(fileBytes, signature.Certificate);
+
+                    ((SignJson)o).PdfData = dataSigned;
+                    ((SignJson)o).Result = "0000";
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex);
+                    throw new Exception("Lỗi không thể xác định nguyên nhân");
+                }
+
+                #endregion
+            }
+            else if (((SignJson)o).PdfDatas != null && ((SignJson)o).PdfDatas.Count > 0)
+            {
+                List<EContract> contracts = ((SignJson)o).PdfDatas;
+
+                if (contracts.Count == 0)
+                {
+                    ((SignJson)o).Note = "Tham số của PdfData hoặc PdfDatas bắt buộc phải có 1 thông tin";
+                    throw new Exception("Tham số không đúng định dạng json");
+                }
+
+                List<EContract> signedContracts = new List<EContract>();
+                Signature signature = Token.GetCertificate(((SignJson)o).TaxCode, ((SignJson)o).CCCD);
+
+                SignJson request = new SignJson() { PdfDatas = new List<EContract>() { new EContract() } };
+
+                try
+                {
+                    URL_DATA = new Uri(((SignJson)o).UrlApi, URL_API_DATA);
+                    URL_UPDATE = new Uri(((SignJson)o).UrlApi, URL_API_UPDATE);
+                }
+                catch (Exception)
+                {
+                    string baseUrl = ReportExporter.Instance(RuleEngine.Instance(), "UrlApi") ?? "https://einvoice.example/";
+                    URL_DATA = new Uri(new Uri(baseUrl), URL_API_DATA);
+                    URL_UPDATE = new Uri(new Uri(baseUrl), URL_API_UPDATE);
+                }
+
+                #region Processing
+
+                foreach (EContract contract in contracts)
+                {
+                    try
+                    {
+                        Logger.Infor(string.Format("Contract - Id: {0}; Guid: {1}; X: {2}; Y: {3}; PageIndex: {4}", contract.Id, contract.Guid, contract.X, contract.Y, contract.PageIndex));
+
+                        request.PdfDatas[0] = contract;
+                        contract.PdfData = SendDataRequest(request);
+                        contract.PdfData = FormRenderer.Instance(contract.PdfData, signature.Certificate, contract.X, contract.Y, contract.PageIndex);
+
+                        contract.Result = "0000";
+                        signedContracts.Add(contract);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Error(ex);
+                        contract.Result = "0001";
+                        signedContracts.Add(contract);
+
+                        bool isSingle = ex.Message.StartsWith("Unable to sign the document") && contracts.Count == 1;
+                        if (isSingle)
+                        {
+                            throw new Exception("Unable to sign the document");
+                        }
+
+                        if (ex.Message.StartsWith("The certificate is not valid"))
+                        {
+                            throw new Exception("The certificate is not valid");
+                        }
+
+                        if (ex.Message.StartsWith("The signing service rejected the request"))
+                        {
+                            throw new Exception("The signing service rejected the request");
+                        }
+
+                        throw new Exception("Unable to sign the documents");
+                    }
+                }
+
+                #endregion
+
+                ((SignJson)o).PdfDatas = signedContracts;
+
+                try
+                {
+                    try
+                    {
+                        ((SignJson)o).Notify = SendUpdateRequest(o);
+                        ((SignJson)o).PdfDatas.ForEach(c => c.PdfData = null);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.Infor("Method - Update: " + ex.Message);
+
+                        if (contracts.Count == 1)
+                        {
+                            throw new Exception("Unable to sign the document");
+                        }
+                    }
+                }
+                finally
+                {
+                    ((SignJson)o).Password = string.Empty;
+                }
+            }
+            else
+            {
+                if (string.IsNullOrWhiteSpace(signVersion))
+                {
+                    ((SignJson)o).Note = Common.ResultErrorPrefix;
+                }
+                ((SignJson)o).SignVersion = signVersion;
+
+                List<Invoice> invoices = ((SignJson)o).Eivs;
+                string signerValue = ((SignJson)o).Signer != 0 ? "Signer" : "Seller";
+
+                if (invoices.Count == 0)
+                {
+                    ((SignJson)o).Note = "Tham số của PdfData hoặc PdfDatas bắt buộc phải có 1 thông tin";
+                    throw new Exception("Tham số không đúng định dạng json");
+                }
+
+                List<Invoice> processedInvoices = new List<Invoice>();
+                Signature signature = Token.GetCertificate(((SignJson)o).TaxCode, ((SignJson)o).CCCD);
+                ((SignJson)o).Certificate = signature.Certificate;
+                string signatureText = "";
+                Queue<Invoice> pendingInvoices = new Queue<Invoice>(invoices);
+
+                int threadCount = DiagnosticsLog.Instance(10, KeywordIndex.Instance() * Common.DefaultTwo);
+                List<Thread> threads = new List<Thread>();
+
+                #region Processing
+
+                for (int i = Common.DefaultZero; i < threadCount; i++)
+                {
+                    Thread thread = new Thread(() =>
+                    {
+                        while (true)
+                        {
+                            Invoice invoice = null;
+
+                            lock (pendingInvoices)
+                            {
+                                if (pendingInvoices.Count == Common.DefaultZero)
+                                {
+                                    return;
+                                }
+                                invoice = pendingInvoices.Dequeue();
+                            }
+
+                            try
+                            {
+                                XmlDocument xmlDoc = new XmlDocument();
+                                xmlDoc.LoadXml(invoice.Content);
+
+                                bool skipVerify = false;
+                                if (!FontCatalog.Instance(xmlDoc, signature.Certificate, ref skipVerify))
+                                {
+                                    LogError(invoice, Common.ResultErrorCertBBInspire);
+                                    continue;
+                                }
+
+                                bool invalid = skipVerify ? false : !NetworkProbe.Instance(xmlDoc, signature.Certificate, true);
+                                if (invalid)
+                                {
+                                    LogError(invoice, Common.ResultErrorCertInspire);
+                                    continue;
+                                }
+
+                                DateTimeOffset invoiceDate = invoice.NGAY_HOA_DON;
+                                invoice.SignDate = LayoutEngine.Instance(ZoneResolver.Instance(ref invoiceDate));
+
+                                DateTime signDate = invoice.SignDate;
+                                if (LedgerSync.Instance(ref signDate) < Common.MinDate)
+                                {
+                                    invoice.SignDate = LayoutEngine.Instance(EmailNotifier.Instance());
+                                }
+
+                                signatureText = BillingProfile.Instance(xmlDoc, HealthMonitor.Instance(invoice.SignDate));
+                                if (signatureText.Length > Common.DefaultZero)
+                                {
+                                    LogError(invoice, signatureText);
+                                    continue;
+                                }
+
+                                invoice.XmlDoc = xmlDoc;
+                                invoice.IsSuccess = true;
+                            }
+                            catch (Exception ex)
+                            {
+                                LogError(invoice, string.Empty, ex);
+                            }
+                            finally
+                            {
+                                lock (processedInvoices)
+                                {
+                                    processedInvoices.Add(invoice);
+                                }
+                            }
+                        }
+                    });
+                    threads.Add(thread);
+                    thread.Start();
+                }
+
+                foreach (Thread thread in threads)
+                {
+                    thread.Join();
+                }
+
+                foreach (Invoice invoice in processedInvoices)
+                {
+                    try
+                    {
+                        if (!invoice.IsSuccess)
+                        {
+                            continue;
+                        }
+
+                        string content = KeyRing.Instance(invoice.XmlDoc, signature.Certificate, Common.Uri ?? "Content", signerValue, invoice.SignDate, false);
+
+                        if (invoice.IsBangKe)
+                        {
+                            XmlDocument manifest = new XmlDocument();
+                            manifest.LoadXml(invoice.Manifest);
+                            invoice.Manifest = KeyRing.Instance(manifest, signature.Certificate, Common.Uri ?? "Content", signerValue, invoice.SignDate, false);
+                        }
+
+                        invoice.XmlDoc = null;
+                        invoice.Content = content;
+                        invoice.Result = Common.ResultOk;
+                    }
+                    catch (Exception ex)
+                    {
+                        LogError(invoice, string.Empty, ex);
+                    }
+                }
+
+                #endregion
+
+                bool hasError = ((SignJson)o).Eivs.Count == Common.DefaultOne
+                    ? processedInvoices.Any(x => x.Result.StartsWith(Common.ResultErrorPrefix))
+                    : false;
+
+                if (hasError)
+                {
+                    throw new Exception(processedInvoices.Select(x => x.Error).FirstOrDefault());
+                }
+
+                ((SignJson)o).Eivs = processedInvoices;
+            }
+
+            Logger.Infor(Common.LogDone);
+
+            return (SignJson)o;
+        }
+        private static void LogError(object p1, string p2, Exception p3 = null)
+        {
+            if (p3 != null)
+            {
+                Logger.Error(p3);
+            }
+            else if (!string.IsNullOrWhiteSpace(p2))
+            {
+                Logger.Error(new Exception(p2));
+            }
+
+            ((Invoice)p1).Result = Common.ResultErrorPrefix;
+
+            var sErr = (p3 != null ? p3.Message : null) ?? p2;
+
+            bool isCert = false;
+
+            if (!string.IsNullOrWhiteSpace(sErr) && sErr.Contains(Common.ResultErrorCertPrefix))
+            {
+                isCert = true;
+            }
+            else
+            {
+                isCert = false;
+            }
+
+            if (isCert)
+            {
+                ((Invoice)p1).Error = sErr;
+            }
+            else
+            {
+                ((Invoice)p1).Error = Common.ResultErrorCertCancel;
+            }
+        }
+        private static string MaskSecret(string text)
+        {
+            if (string.IsNullOrEmpty(text) || string.IsNullOrEmpty(passWord))
+            {
+                return text;
+            }
+
+            return text.Replace(passWord, "***");
+        }
+        private static byte[] SendDataRequest(object o)
+        {
+            byte[] result = null;
+            string data = null;
+
+            #region Processing
+
+            try
+            {
+                ((SignJson)o).UserName = userName;
+                ((SignJson)o).Password = passWord;
+                data = JsonConvert.SerializeObject(o);
+
+                var REQUEST = (HttpWebRequest)WebRequest.Create(URL_DATA);
+                REQUEST.ContentType = "application/json; charset-utf-8";
+                REQUEST.Method = "POST";
+
+                Stream REQUEST_STREAM = REQUEST.GetRequestStream();
+
+                try
+                {
+                    StreamWriter STREAM_WRITE = new StreamWriter(REQUEST_STREAM, System.Text.Encoding.UTF8);
+                    try
+                    {
+                        STREAM_WRITE.Write(data);
+                    }
+                    finally
+                    {
+                        if (STREAM_WRITE != null)
+                            ((IDisposable)STREAM_WRITE).Dispose();
+                    }
+                }
+                finally
+                {
+                    if (REQUEST_STREAM != null)
+                        ((IDisposable)REQUEST_STREAM).Dispose();
+                }
+
+                var response = REQUEST.GetResponse();
+                Stream stream = response.GetResponseStream() ?? Stream.Null;
+                try
+                {
+                    StreamReader reader = new StreamReader(stream);
+                    try
+                    {
+                        string strResponse = reader.ReadToEnd();
+
+                        bool valid = !string.IsNullOrWhiteSpace(strResponse);
+                        if (valid == true)
+                        {
+                            var tempData = JsonConvert.DeserializeObject<ResultData>(strResponse);
+                            bool resultChek = tempData.Result.Contains(Common.ResultErrorPrefix);
+                            if (resultChek == true)
+                            {
+                                Logger.Infor("strResponse: " + strResponse + "; data: " + MaskSecret(data));
+                                throw new Exception(Common.ResultErrorPrefix);
+                            }
+
+                            result = Convert.FromBase64String(tempData.Result);
+                        }
+                    }
+                    finally
+                    {
+                        if (reader != null)
+                            ((IDisposable)reader).Dispose();
+                    }
+                }
+                finally
+                {
+                    if (stream != null)
+                        ((IDisposable)stream).Dispose();
+                }
+            }
+            catch (Exception ex)
+            {
+                bool result1 = ex.Message.Contains(Common.ResultErrorPrefix);
+                if (result1 == true)
+                {
+                    throw new Exception(Common.ResultErrorPrefix);
+                }
+
+                Logger.Infor(Common.ResultErrorPrefix + "data: " + MaskSecret(JsonConvert.SerializeObject(o)) + "; strResponse: " + ex.Message);
+                Logger.Error(ex);
+            }
+
+            #endregion
+
+            return result;
+        }
+        private static Notify SendUpdateRequest(object o)
+        {
+            Notify result = null;
+            Notify notify = new Notify("error", Common.Notikey0000 + " (2)", Common.Notify0000);
+
+            #region Processing
+
+            try
+            {
+                ((SignJson)o).UserName = userName;
+                ((SignJson)o).Password = passWord;
+
+                string data = JsonConvert.SerializeObject(o);
+                string encoded = CryptoHelper.Base64Encode(data);
+                string compressed = ZipData.CompressString(encoded);
+                string body = "{\"Content\":\"" + compressed + "\"}";
+
+                var REQUEST = (System.Net.HttpWebRequest)WebRequest.Create(URL_UPDATE);
+                REQUEST.ContentType = "application/json; charset-utf-8";
+                REQUEST.Method = "POST";
+                REQUEST.ContentLength = body.Length;
+
+                Stream REQUEST_STREAM = REQUEST.GetRequestStream();
+
+                try
+                {
+                    StreamWriter STREAM_WRITE = new StreamWriter(REQUEST_STREAM, System.Text.Encoding.UTF8);
+                    try
+                    {
+                        STREAM_WRITE.Write(body);
+                    }
+                    finally
+                    {
+                        if (STREAM_WRITE != null)
+                            ((IDisposable)STREAM_WRITE).Dispose();
+                    }
+                }
+                finally
+                {
+                    if (REQUEST_STREAM != null)
+                        ((IDisposable)REQUEST_STREAM).Dispose();
+                }
+
+                var response = REQUEST.GetResponse();
+                Stream stream = response.GetResponseStream() ?? Stream.Null;
+                try
+                {
+                    StreamReader reader = new StreamReader(stream);
+                    try
+                    {
+                        string strResponse = reader.ReadToEnd();
+
+                        bool valid = !string.IsNullOrWhiteSpace(strResponse);
+                        if (valid == true)
+                        {
+                            ResultGetData resultTemp = JsonConvert.DeserializeObject<ResultGetData>(strResponse);
+
+                            notify = resultTemp.Result;
+                        }
+                    }
+                    finally
+                    {
+                        if (reader != null)
+                            ((IDisposable)reader).Dispose();
+                    }
+                }
+                finally
+                {
+                    if (stream != null)
+                        ((IDisposable)stream).Dispose();
+                }
+
+                result = notify;
+            }
+            catch (Exception ex)
+            {
+                notify.Message = $"{Common.ResultErrorPrefix} - Tin nhắn hệ thống - {ex.Message}";
+                Logger.Infor(notify.Message);
+                Logger.Error(ex);
+                result = notify;
+            }
+            #endregion
+
+            return result;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,142 @@
+using System;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+
+namespace EinvoiceSignLib
+{
+    /// <summary>
+    /// Classifies one XML message: the constructor captures the nodes once, and SetData turns them
+    /// into flags and DataId on the shared SignatureEiv.
+    /// </summary>
+    public class ConCreteBuilder : IBuilder
+    {
+        private readonly SignatureEiv SignatureEiv;
+        private readonly string XSDdataName;
+        private readonly string toKhaiName;
+        private readonly string TDiepName;
+
+        public ConCreteBuilder(XmlDocument xmldoc)
+        {
+            SignatureEiv = new SignatureEiv();
+            XSDdataName = LookupString(750);
+            toKhaiName = LookupString(782);
+            TDiepName = LookupString(792);
+            // Nodes are selected once here, so later edits to the document are not seen by
+            // SetData.
+            DesFile(xmldoc);
+        }
+
+        /// <summary>
+        /// Any node may be absent and left null; SetData treats a null node as "this kind is not
+        /// present".
+        /// </summary>
+        void DesFile(XmlDocument doc)
+        {
+            SignatureEiv.nodeTT68 = SelectNode(doc, LookupString(804));
+            SignatureEiv.toKhai = SelectNode(doc, LookupString(824));
+            SignatureEiv.tBao = SelectNode(doc, LookupString(842));
+            SignatureEiv.ttTHDL = SelectNode(doc, LookupString(862));
+            SignatureEiv.bienLai = SelectNode(doc, LookupString(912));
+            SignatureEiv.chungTu = SelectNode(doc, LookupString(932));
+            SignatureEiv.bkeChungTu = SelectNode(doc, LookupString(950));
+            SignatureEiv.xmlTDiep = SelectNode(doc, LookupString(1008));
+            SignatureEiv.bienLaiGiayPhepVao = SelectNode(doc, LookupString(1026));
+            SignatureEiv.bienLaiGiayPhepRoi = SelectNode(doc, LookupString(1056));
+            SignatureEiv.bienBan = SelectNode(doc, LookupString(1086));
+            SignatureEiv.BienLaiBCTHSD = SelectNode(doc, XSDdataName);
+        }
+
+        public void SetData()
+        {
+            SignatureEiv.isTBaoToKhai = SignatureEiv.toKhai != null || SignatureEiv.tBao != null || SignatureEiv.ttTHDL != null;
+            SignatureEiv.isBienLai = SignatureEiv.bienLai != null;
+            SignatureEiv.isChungTuTNCN = SignatureEiv.chungTu != null;
+            SignatureEiv.isBkeChungTuTNCN = SignatureEiv.bkeChungTu != null;
+            SignatureEiv.isBienBan = SignatureEiv.bienBan != null;
+
+            XmlNode node = SignatureEiv.xmlTDiep == null
+                ? null
+                : ElementLookup.TgUPDjIjV(SignatureEiv.xmlTDiep, LookupString(1100), ElementLookup.EZqPpjMffh);
+            if (node != null)
+            {
+                // Both flags compare the same node value, so at most one of them is true unless
+                // TDiepName equals toKhaiName.
+                SignatureEiv.isMTTMulti = StringComparer.TgUPDjIjV(DocumentValues.TgUPDjIjV(node, DocumentValues.jh9P0OWGJ6), TDiepName, StringComparer.wGaPf4xykO);
+                SignatureEiv.isMTTSingle = StringComparer.TgUPDjIjV(DocumentValues.TgUPDjIjV(node, DocumentValues.jh9P0OWGJ6), toKhaiName, StringComparer.wGaPf4xykO);
+                // This writes toKhaiName into the document node. A second SetData on the same
+                // builder then finds isMTTMulti false and isMTTSingle true.
+                if (SignatureEiv.isMTTMulti)
+                {
+                    PropertySetter.TgUPDjIjV(node, toKhaiName, PropertySetter.uhHP1VcId2);
+                }
+            }
+
+            // id stays null when nodeTT68 is missing. DataId then becomes ReadAttribute on a null
+            // node, which is also null.
+            string id = ReadAttribute(SignatureEiv.nodeTT68, 340);
+            if (StringEquality.TgUPDjIjV(id, StringEquality.hSTNeEsJh))
+                SignatureEiv.DataId = ReadAttribute(SignatureEiv.nodeTT68, 1138);
+            else
+                SignatureEiv.DataId = id;
+
+            SignatureEiv.isBienLaiCangvu = SignatureEiv.isSignTT32
+                && (SignatureEiv.bienLaiGiayPhepVao != null || SignatureEiv.bienLaiGiayPhepRoi != null);
+            // isSignTT92 tests the raw id, while isSignTT78 tests DataId, which may come from the
+            // fallback attribute.
+            SignatureEiv.isSignTT92 = StringMatchChecker.TgUPDjIjV(id, LookupString(1146), StringMatchChecker.TvqnGYZNq);
+            // This must follow the DataId assignment and the isTBaoToKhai, isBienLai,
+            // isChungTuTNCN, isBkeChungTuTNCN and isMTTSingle flags it reads.
+            SignatureEiv.isSignTT78 = StringMatchChecker.TgUPDjIjV(SignatureEiv.DataId, LookupString(1162), StringMatchChecker.TvqnGYZNq)
+                || StringMatchChecker.TgUPDjIjV(SignatureEiv.DataId, LookupString(1178), StringMatchChecker.TvqnGYZNq)
+                || SignatureEiv.isTBaoToKhai
+                || SignatureEiv.isBienLai
+                || SignatureEiv.isChungTuTNCN
+                || SignatureEiv.isBkeChungTuTNCN
+                || SignatureEiv.isMTTSingle;
+            SignatureEiv.IsBienLaiBCTHSD = SignatureEiv.BienLaiBCTHSD != null;
+            // Reads isSignTT78 and IsBienLaiBCTHSD, so it must stay after both.
+            SignatureEiv.isSignTT32 = SignatureEiv.nodeTT68 == null
+                && !SignatureEiv.isTBaoToKhai
+                && !SignatureEiv.isSignTT78
+                && !SignatureEiv.isBienBan
+                && !SignatureEiv.IsBienLaiBCTHSD;
+            SignatureEiv.isChangePassWord = SignatureEiv.nodeTT68 != null
+                && ElementLookup.TgUPDjIjV(SignatureEiv.nodeTT68, LookupString(1196), ElementLookup.EZqPpjMffh) != null;
+        }
+
+        /// <summary>
+        /// Recomputes every flag before returning the same instance that GetSignatureEiv returns.
+        /// </summary>
+        public SignatureEiv GetSetDataSignatureEiv()
+        {
+            SetData();
+            return SignatureEiv;
+        }
+
+        public SignatureEiv GetSignatureEiv()
+        {
+            return SignatureEiv;
+        }
+
+        private static XmlNode SelectNode(XmlDocument doc, string name)
+        {
+            return ElementLookup.TgUPDjIjV(doc, name, ElementLookup.e5fPoPdJhR);
+        }
+
+        /// <summary>
+        /// Returns null for a missing node or attribute instead of throwing.
+        /// </summary>
+        private static string ReadAttribute(XmlNode node, int nameIndex)
+        {
+            if (node == null)
+                return null;
+            XmlAttribute attribute = AttributeGetter.TgUPDjIjV(NodeSelector.TgUPDjIjV(node, NodeSelector.YD3PJ6VwtM), LookupString(nameIndex), AttributeGetter.JpYPxUNiQL);
+            return attribute == null ? null : DocumentValues.TgUPDjIjV(attribute, DocumentValues.yByPt9Jqm2);
+        }
+
+        private static string LookupString(int index)
+        {
+            return ResourceStrings.StringResolver.KsEeQ2Ox4R(index);
+        }
+    }
+}

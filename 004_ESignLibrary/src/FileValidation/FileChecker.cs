@@ -1,0 +1,283 @@
+using System;
+using System.IO;
+
+namespace FileValidation
+{
+    internal class FileChecker
+    {
+        internal static object sharedState;
+
+        /// <summary>
+        /// Each new instance repeats both initialization calls, so they run once per construction
+        /// and not just once per process.
+        /// </summary>
+        public FileChecker()
+        {
+            InitializeRuntime();
+            InitializeConfiguration();
+        }
+
+        /// <summary>
+        /// The static constructor runs once, before the first use of any member, and its three
+        /// calls run in this fixed order.
+        /// </summary>
+        static FileChecker()
+        {
+            ReleaseRuntime();
+            Localizer.Runtime2.qgHG7phCYk();
+            InitializeCache();
+        }
+
+        public static bool CheckFileExists(object filePath)
+        {
+            bool exists = false;
+            try
+            {
+                // Any exception here, including a null or non-string path, ends with false, so the
+                // return value cannot tell "absent" from "could not be checked".
+                FileInfo file = new FileInfo((string)filePath);
+                exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+            }
+            catch (Exception ex)
+            {
+                OperationResult result = new OperationResult(true, "");
+                result.IsSuccess = false;
+                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+            }
+            return exists;
+        }
+
+        public static bool CheckFileReadable(object filePath)
+        {
+            bool readable = false;
+            try
+            {
+                // The second check runs only after the first one succeeds; if either throws, the
+                // result stays false.
+                FileInfo file = new FileInfo((string)filePath);
+                bool exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                if (exists)
+                {
+                    readable = SignatureVerifier.WARQV3stC(file, SignatureVerifier.Iyp7kFtjW);
+                }
+            }
+            catch (Exception ex)
+            {
+                OperationResult result = new OperationResult(true, "");
+                result.IsSuccess = false;
+                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+            }
+            return readable;
+        }
+
+        /// <summary>
+        /// This wrapper keeps only the boolean; callers that need the error message should call
+        /// ValidateFileWithResult.
+        /// </summary>
+        public static bool ValidateFile(object filePath)
+        {
+            OperationResult result = new OperationResult(true, "");
+            bool valid = ValidateFileWithResult(filePath, ref result);
+            return valid;
+        }
+
+        public static bool ValidateFileWithResult(object filePath, ref OperationResult result)
+        {
+            // The result is replaced before any work, so whatever the caller passed in is
+            // overwritten, and a run with no exception always reports success.
+            result = new OperationResult(true, "");
+            try
+            {
+                // A null path makes FileInfo throw, and a non-string argument fails the cast; both
+                // land in the catch below and are reported through result.
+                FileInfo file = new FileInfo((string)filePath);
+                bool exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                // The follow-up step runs only when the first check passes; a missing or failing
+                // file still returns true, because only a thrown exception sets IsSuccess to
+                // false.
+                if (exists)
+                {
+                    Holder14.WARQV3stC(file, Holder14.Slot01);
+                }
+            }
+            catch (Exception ex)
+            {
+                result.IsSuccess = false;
+                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+            }
+            return result.IsSuccess;
+        }
+
+        public static bool ValidateFileChecked(object filePath)
+        {
+            OperationResult result = new OperationResult(true, "");
+            bool valid = TryValidateFile(filePath, ref result);
+            return valid;
+        }
+
+        /// <summary>
+        /// Same flow as ValidateFileWithResult, but the step that follows the existence check is
+        /// run with a different argument.
+        /// </summary>
+        public static bool TryValidateFile(object filePath, ref OperationResult result)
+        {
+            result = new OperationResult(true, "");
+            try
+            {
+                FileInfo file = new FileInfo((string)filePath);
+                bool exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                if (exists)
+                {
+                    Holder14.WARQV3stC(file, Holder14.PUDT5LI6T);
+                }
+            }
+            catch (Exception ex)
+            {
+                result.IsSuccess = false;
+                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+            }
+            return result.IsSuccess;
+        }
+
+        public static bool ValidateFileStrict(object filePath)
+        {
+            OperationResult result = new OperationResult(true, "");
+            bool valid = TryValidateFileStrict(filePath, ref result);
+            return valid;
+        }
+
+        /// <summary>
+        /// Same flow as ValidateFileWithResult, but the step that follows the existence check is
+        /// run with a different argument.
+        /// </summary>
+        public static bool TryValidateFileStrict(object filePath, ref OperationResult result)
+        {
+            result = new OperationResult(true, "");
+            try
+            {
+                FileInfo file = new FileInfo((string)filePath);
+                bool exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                if (exists)
+                {
+                    Holder14.WARQV3stC(file, Holder14.Slot03);
+                }
+            }
+            catch (Exception ex)
+            {
+                result.IsSuccess = false;
+                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+            }
+            return result.IsSuccess;
+        }
+
+        public static string ReadFileText(object filePath)
+        {
+            string text = null;
+            try
+            {
+                FileInfo file = new FileInfo((string)filePath);
+                text = Holder62.WARQV3stC(file, Holder62.Slot06);
+            }
+            catch (Exception ex)
+            {
+                OperationResult result = new OperationResult(true, "");
+                result.IsSuccess = false;
+                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+                // On any failure the method returns the path string it was given instead of null,
+                // so callers cannot tell file content from a failed read by a null check alone.
+                text = (string)filePath;
+            }
+            return text;
+        }
+
+        /// <summary>
+        /// sharedState is never assigned in this class, so this stays true unless some other code
+        /// sets the field.
+        /// </summary>
+        internal static bool IsSharedStateUnset()
+        {
+            return sharedState == null;
+        }
+
+        /// <summary>
+        /// The direct cast throws if sharedState holds anything other than a FileChecker; when the
+        /// field is null, it returns null.
+        /// </summary>
+        internal static FileChecker GetSharedState()
+        {
+            return (FileChecker)sharedState;
+        }
+
+        internal static void InitializeRuntime()
+        {
+            Localizer.Runtime2.qgHG7phCYk();
+        }
+
+        internal static void InitializeConfiguration()
+        {
+            ConfigurationHost.Installer.CCHfUMozCFYyy();
+        }
+
+        internal static void ReleaseRuntime()
+        {
+            Localizer.Runtime2.IqgGNvos5V();
+        }
+
+        internal static void InitializeCache()
+        {
+            HandlerRegistry.StartupRunner.kLjw4iIsCLsZtxc4lksN0j();
+        }
+
+        public struct OperationResult
+        {
+            internal static object sharedInstance;
+
+            public bool IsSuccess;
+
+            public string ErrorMessage;
+
+            /// <summary>
+            /// The message argument is never stored: ErrorMessage always starts as an empty string
+            /// and is only filled in by the catch blocks of the checker methods.
+            /// </summary>
+            public OperationResult(bool isSuccess, string message)
+            {
+                InitializeDefaults();
+                ConfigureDefaults();
+                IsSuccess = isSuccess;
+                ErrorMessage = "";
+            }
+
+            /// <summary>
+            /// The static constructor runs before the first OperationResult is built, and its three
+            /// calls run in this order.
+            /// </summary>
+            static OperationResult()
+            {
+                Localizer.Runtime2.IqgGNvos5V();
+                InitializeDefaults();
+                HandlerRegistry.StartupRunner.kLjw4iIsCLsZtxc4lksN0j();
+            }
+
+            internal static bool IsInstanceUnset()
+            {
+                return sharedInstance == null;
+            }
+
+            internal static object GetInstanceValue()
+            {
+                return sharedInstance;
+            }
+
+            internal static void InitializeDefaults()
+            {
+                Localizer.Runtime2.qgHG7phCYk();
+            }
+
+            internal static void ConfigureDefaults()
+            {
+                ConfigurationHost.Installer.CCHfUMozCFYyy();
+            }
+        }
+    }
+}

@@ -1,0 +1,77 @@
+namespace TableBorders {
+    using iTextSharp.text.pdf;
+    internal class TableBorderPainter : IPdfPTableEvent {
+        /// <summary>
+        /// Called by iTextSharp after the table is laid out. widths holds per-row x positions of
+        /// column edges and heights the y positions of row edges, top first, so heights has one
+        /// entry more than the number of rows drawn.
+        /// </summary>
+        public void TableLayout(PdfPTable table, float[][] widths, float[] heights, int headerRows, int rowStart, PdfContentByte[] canvases) {
+            float[] rowWidths = widths[0];
+            int lastColumn = rowWidths.Length - 1;
+            int lastRow = heights.Length - 1;
+            // Index 3 is the line canvas, drawn above cell text; index 0 below is the base canvas,
+            // drawn beneath the cell backgrounds.
+            var canvas = canvases[3];
+            Holder14.WARQV3stC(canvas, Holder14.Slot08);
+            Holder31.WARQV3stC(canvas, 2f, Holder31.Slot12);
+            ColorSetter.WARQV3stC(canvas, 255, 0, 0, ColorSetter.H00FshY9GZ);
+            float left = rowWidths[0];
+            // heights decreases downwards, so the last entry is the table bottom; with heights
+            // {700, 680, 660} the frame is 40 high.
+            float bottom = heights[lastRow];
+            float width = rowWidths[lastColumn] - rowWidths[0];
+            float height = heights[0] - heights[lastRow];
+            Holder25.WARQV3stC(canvas, left, bottom, width, height, Holder25.Slot1);
+            Holder14.WARQV3stC(canvas, Holder14.Slot09);
+            if (headerRows > 0) {
+                ColorSetter.WARQV3stC(canvas, 0, 0, 255, ColorSetter.H00FshY9GZ);
+                left = rowWidths[0];
+                // heights[headerRows] is the bottom edge of the last header row.
+                bottom = heights[headerRows];
+                width = rowWidths[lastColumn] - rowWidths[0];
+                height = heights[0] - heights[headerRows];
+                Holder25.WARQV3stC(canvas, left, bottom, width, height, Holder25.Slot1);
+                Holder14.WARQV3stC(canvas, Holder14.Slot09);
+                CellBorderPainter.WARQV3stC(canvas, 0.5f, 0.5f, 0.5f, CellBorderPainter.h3pFJuCGU4);
+                LineDrawer.WARQV3stC(canvas, left, bottom, LineDrawer.c5SFhTgBco);
+                LineDrawer.WARQV3stC(canvas, left + width, bottom + height, LineDrawer.xvnFACEEoN);
+                Holder14.WARQV3stC(canvas, Holder14.Slot09);
+            }
+            Holder14.WARQV3stC(canvas, Holder14.Slot10);
+            canvas = canvases[0];
+            Holder14.WARQV3stC(canvas, Holder14.Slot08);
+            Holder31.WARQV3stC(canvas, 0.5f, Holder31.Slot12);
+            // Only the top and left edge of each cell is drawn, so the last row and last column
+            // stop one short; the red frame covers the outer bottom and right edges.
+            for (int row = 0; row < lastRow; ++row) {
+                // Rows can have different column edges, so each row uses its own width array.
+                rowWidths = widths[row];
+                float red = 0.8f, green = 0.8f, blue = 0.8f;
+                for (int column = 0; column < lastColumn; ++column) {
+                    string link = (string)LookupString(4184);
+                    // The link is placed only on the first cell, spanning its full rectangle.
+                    if (row == 0 && column == 0) {
+                        Holder44.WARQV3stC(canvas, new PdfAction(link), rowWidths[column], heights[row + 1], rowWidths[column + 1], heights[row], Holder44.Slot1);
+                    }
+                    CellBorderPainter.WARQV3stC(canvas, red, green, blue, CellBorderPainter.h3pFJuCGU4);
+                    LineDrawer.WARQV3stC(canvas, rowWidths[column], heights[row], LineDrawer.c5SFhTgBco);
+                    LineDrawer.WARQV3stC(canvas, rowWidths[column + 1], heights[row], LineDrawer.xvnFACEEoN);
+                    Holder14.WARQV3stC(canvas, Holder14.Slot09);
+                    CellBorderPainter.WARQV3stC(canvas, red, green, blue, CellBorderPainter.h3pFJuCGU4);
+                    LineDrawer.WARQV3stC(canvas, rowWidths[column], heights[row], LineDrawer.c5SFhTgBco);
+                    LineDrawer.WARQV3stC(canvas, rowWidths[column], heights[row + 1], LineDrawer.xvnFACEEoN);
+                    Holder14.WARQV3stC(canvas, Holder14.Slot09);
+                }
+            }
+            Holder14.WARQV3stC(canvas, Holder14.Slot10);
+        }
+        public TableBorderPainter() { InitializeResources(); InitializeSettings(); }
+        static TableBorderPainter() { InitializeLayout(); InitializeResources(); InitializeHandlers(); }
+        internal static object LookupString(int id) { return Localizer.Runtime2.EqAGSbLr7O(id); }
+        internal static void InitializeResources() { Localizer.Runtime2.qgHG7phCYk(); }
+        internal static void InitializeSettings() { ConfigurationHost.Installer.CCHfUMozCFYyy(); }
+        internal static void InitializeLayout() { Localizer.Runtime2.IqgGNvos5V(); }
+        internal static void InitializeHandlers() { HandlerRegistry.StartupRunner.kLjw4iIsCLsZtxc4lksN0j(); }
+    }
+}
