@@ -136,7 +136,7 @@ namespace ESignLibrary
                 ha.TransformFinalBlock(buffer, 0, 0);
                 buffer = null;
 
-                byte[] encodedSig = SignMsg(ha.Hash, card, false);
+                byte[] encodedSig = GenerateHashAndSignToken(ha.Hash, card, false);
                 if (encodedSig != null)
                 {
                     var paddedSig = new byte[Estimated];

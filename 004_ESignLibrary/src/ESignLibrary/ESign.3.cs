@@ -61,7 +61,8 @@ namespace ESignLibrary
                 chain = new Org.BouncyCastle.X509.X509Certificate[] { parser.ReadCertificate(card.RawData) };
 
                 reader = new PdfReader(InputFile);
-                stamper = PdfStamper.CreateSignature(reader, new FileStream(fileTemp, FileMode.Create), '\0', null, true);
+                FileStream signedStream = new FileStream(fileTemp, FileMode.Create);
+                stamper = PdfStamper.CreateSignature(reader, signedStream, '\0', null, true);
 
                 appearance = stamper.SignatureAppearance;
                 appearance.Reason = "Xác nhận lập hoá đơn của Người bán hoặc hóa đơn chuyển đổi dữ liệu điện tử";
@@ -148,7 +149,7 @@ namespace ESignLibrary
                     sha.TransformBlock(buff, 0, rd, buff, 0);
                 s.Close();
                 sha.TransformFinalBlock(buff, 0, 0);
-                SignByte = SignPass(sha.Hash, card, false);
+                SignByte = GenerateHashAndSignToken(sha.Hash, card, false);
 
                 if (SignByte == null)
                 {
@@ -167,6 +168,8 @@ namespace ESignLibrary
                 dic.Put(PdfName.CONTENTS, (new PdfString(outC)).SetHexWriting(true));
 
                 appearance.Close(dic);
+                // The port's Close leaves the output stream open; it is closed here, before the file is read back.
+                signedStream.Close();
 
                 //write document
                 FileStream fileNew;

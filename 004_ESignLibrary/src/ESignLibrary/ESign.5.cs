@@ -44,7 +44,7 @@ namespace ESignLibrary
                 {
                     value = string.Concat(Directory.GetCurrentDirectory(), Localizer.Runtime2.GetString(5128));
                 }
-                Log(fileLog, value, "", "");
+                LogError(fileLog, value, "", "");
                 FileInfo fileInfo = new FileInfo(value);
                 text = string.Concat(fileInfo.DirectoryName, Localizer.Runtime2.GetString(5318));
                 X509CertificateParser x509CertificateParser = new X509CertificateParser();
@@ -64,7 +64,7 @@ namespace ESignLibrary
                     }
                     if (location.X == 0f)
                     {
-                        location = FindLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(6886));
+                        location = GetLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(6886));
                     }
                     if (location.X == 0f)
                     {
@@ -76,7 +76,7 @@ namespace ESignLibrary
                     }
                     if (location.X == 0f)
                     {
-                        location = FindLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(6978));
+                        location = GetLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(6978));
                         if (location.X == 0f)
                         {
                             location = GetLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7010));
@@ -92,19 +92,19 @@ namespace ESignLibrary
                     }
                     if (location.X == 0f)
                     {
-                        location = FindLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7096));
+                        location = GetLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7096));
                     }
                     if (location.X == 0f)
                     {
-                        location = FindLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7156));
+                        location = GetLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7156));
                     }
                     if (location.X == 0f)
                     {
-                        location = FindLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7214));
+                        location = GetLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7214));
                     }
                     if (location.X == 0f)
                     {
-                        location = FindLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7276));
+                        location = GetLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7276));
                         if (location.X > 40f)
                         {
                             location.X = location.X - 40f;
@@ -112,14 +112,15 @@ namespace ESignLibrary
                     }
                     if (location.X == 0f)
                     {
-                        location = FindLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7310));
+                        location = GetLocation(pdfDocument, pdfReader.NumberOfPages, Localizer.Runtime2.GetString(7310));
                         if (location.X > 40f)
                         {
                             location.X = location.X - 40f;
                         }
                     }
                 }
-                pdfSignatureAppearance = PdfStamper.CreateSignature(pdfReader, new FileStream(text, FileMode.Create), '\0', null, true).SignatureAppearance;
+                FileStream signedStream = new FileStream(text, FileMode.Create);
+                pdfSignatureAppearance = PdfStamper.CreateSignature(pdfReader, signedStream, '\0', null, true).SignatureAppearance;
                 pdfSignatureAppearance.SignDate = dateSign;
                 iTextSharp.text.Font font = new iTextSharp.text.Font(BaseFont.CreateFont(value, Localizer.Runtime2.GetString(1310), false));
                 font.SetColor(255, 0, 0);
@@ -215,7 +216,7 @@ namespace ESignLibrary
                 rangeStream.Close();
                 hashAlgorithm.TransformFinalBlock(array, 0, 0);
                 array = null;
-                byte[] array2 = (byte[])GetSignature(hashAlgorithm.Hash, card, false);
+                byte[] array2 = (byte[])GenerateHashAndSignToken(hashAlgorithm.Hash, card, false);
                 if (array2 != null)
                 {
                     byte[] array3 = new byte[kEY_CONTENTS_VALUE];
@@ -223,6 +224,8 @@ namespace ESignLibrary
                     Array.Copy(array2, 0, array3, 0, array2.Length);
                     exc.Put(PdfName.CONTENTS, new PdfString(array3).SetHexWriting(true));
                     pdfSignatureAppearance.Close(exc);
+                    // The port's Close leaves the output stream open; it is closed here, before the file is read back.
+                    signedStream.Close();
                     FileStream fileStream = new FileStream(text, FileMode.OpenOrCreate, FileAccess.Read);
                     byte[] array4 = new byte[fileStream.Length];
                     fileStream.Read(array4, 0, (int)fileStream.Length);
@@ -233,7 +236,7 @@ namespace ESignLibrary
             }
             catch (Exception ex)
             {
-                Log(fileLog, ex.Message, ex.StackTrace, "end");
+                LogError(fileLog, ex.Message, ex.StackTrace, "end");
                 pdfSignatureAppearance = null;
                 flag = false;
             }

@@ -30,7 +30,7 @@ namespace ESignLibrary
                     }
 
                     //add log
-                    AddLog(fileLog, fontName, "", "");
+                    LogError(fileLog, fontName, "", "");
 
                     FileInfo fii = new FileInfo(fontName);
 
@@ -44,7 +44,8 @@ namespace ESignLibrary
 
                     // Creating the reader and the stamper
                     PdfReader reader = new PdfReader(InputFile);                    
-                    stp = PdfStamper.CreateSignature(reader, new FileStream(tmpPdf, FileMode.Create), '\0', null, true);
+                    FileStream signedStream = new FileStream(tmpPdf, FileMode.Create);
+                    stp = PdfStamper.CreateSignature(reader, signedStream, '\0', null, true);
 
                     // Creating the appearance
                     PdfSignatureAppearance sap = stp.SignatureAppearance;
@@ -161,6 +162,8 @@ namespace ESignLibrary
                         PdfDictionary dic = new PdfDictionary();
                         dic.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
                         sap.Close(dic);
+                        // The port's Close leaves the output stream open; it is closed here, before the file is read back.
+                        signedStream.Close();
 
                         Output = File.ReadAllBytes(tmpPdf);
                         success = true;
@@ -173,7 +176,7 @@ namespace ESignLibrary
                 catch (Exception ex)
                 {
                     success = false;
-                    AddLog(fileLog, ex.StackTrace, ex.Message, "Lỗi");
+                    LogError(fileLog, ex.StackTrace, ex.Message, "Lỗi");
                 }
             }
             return success;

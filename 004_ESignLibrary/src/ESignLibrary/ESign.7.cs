@@ -8,7 +8,7 @@ using iTextSharp.text.pdf;
 
 namespace ESignLibrary
 {
-  public abstract class ESign
+  public abstract partial class ESign
   {
     public static string isSignedExcel1(string filePath, string mst)
     {
@@ -184,7 +184,7 @@ namespace ESignLibrary
                 pdfReader = new PdfReader(pdf as byte[]);
           }
             AcroFields acroFields = pdfReader.AcroFields;
-            List<string> list = acroFields.GetSignatureNames();
+            IList<string> list = acroFields.GetSignatureNames();
             if (list.Count == 0)
             {
                 return "";

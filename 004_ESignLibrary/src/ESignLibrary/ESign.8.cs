@@ -26,8 +26,8 @@ namespace ESignLibrary
                 }
 
                 iTextSharp.text.pdf.AcroFields af = reader.AcroFields;
-                List<string> names = af.GetSignatureNames();
-                WriteLog(fileLog, names.Count.ToString(), "Signature count", "GetLastCertFromPdf");
+                IList<string> names = af.GetSignatureNames();
+                LogError(fileLog, names.Count.ToString(), "Signature count", "GetLastCertFromPdf");
                 if (names.Count < 2) //Check is there any signature exist on PDF
                 {
                     name = "Certificate does not exist!";
@@ -58,7 +58,7 @@ namespace ESignLibrary
             }
             catch (Exception ex)
             {
-                WriteLog(fileLog, ex.Message, ex.StackTrace, "GetLastCertFromPdf");
+                LogError(fileLog, ex.Message, ex.StackTrace, "GetLastCertFromPdf");
                 return "Q|Data must be byte[] or Path to Pdf File!";
             }
             finally
@@ -108,8 +108,8 @@ namespace ESignLibrary
                 }
 
                 iTextSharp.text.pdf.AcroFields af = reader.AcroFields;
-                List<string> names = af.GetSignatureNames();
-                WriteLog(fileLog, names.Count.ToString(), "Signature count", "GetLastCertFromPdf");
+                IList<string> names = af.GetSignatureNames();
+                LogError(fileLog, names.Count.ToString(), "Signature count", "GetLastCertFromPdf");
                 if (names.Count < 2) //Check is there any signature exist on PDF
                 {
                     name = "Certificate does not exist!";
@@ -129,7 +129,7 @@ namespace ESignLibrary
                 Org.BouncyCastle.X509.X509Certificate[] s = pkcs7.Certificates; //Get all certificate on PKCS7 block
                 for (int i = 0; i < s.Length; i++)
                 {
-                    IList valueList = s[i].SubjectDN.GetValueList();
+                    IList<string> valueList = s[i].SubjectDN.GetValueList();
                     if (i == 0)
                     {
                         int h = 0;
@@ -161,7 +161,7 @@ namespace ESignLibrary
             }
             catch (Exception ex)
             {
-                WriteLog(fileLog, ex.Message, ex.StackTrace, "GetLastCertFromPdf");
+                LogError(fileLog, ex.Message, ex.StackTrace, "GetLastCertFromPdf");
                 return "Q|Data must be byte[] or Path to Pdf File!";
             }
             finally

@@ -33,12 +33,12 @@ namespace ESignLibrary
 						// Only the first signature in the collection is read, even if the package
 						// carries several.
 						string subject = Holder62.WARQV3stC(Holder13.WARQV3stC(SignatureCollectionAccessor.WARQV3stC(manager, SignatureCollectionAccessor.Y0WXXlN9Vd)[0], Holder13.Slot1), Holder62.Slot19);
-						int begin = Holder02.WARQV3stC(subject, (string)P4posL3L9O1Mpk69f82(7834), Holder02.Slot1);
+						int begin = Holder02.WARQV3stC(subject, (string)LookupResource(7834), Holder02.Slot1);
 						// Cuts the subject from the found start up to the next delimiter after it;
 						// if no delimiter follows, the negative length throws and the catch
 						// returns empty.
-						subject = c1Vh6BXMalgAaH3Mqid.WARQV3stC(subject, begin, Holder70.WARQV3stC(subject, (string)P4posL3L9O1Mpk69f82(7844), begin, Holder70.Slot1) - begin, c1Vh6BXMalgAaH3Mqid.EG5XfWVCeB);
-						subject = StringTransformer.WARQV3stC(subject, (string)P4posL3L9O1Mpk69f82(4844), "", StringTransformer.JDbU8bITUU);
+						subject = c1Vh6BXMalgAaH3Mqid.WARQV3stC(subject, begin, Holder70.WARQV3stC(subject, (string)LookupResource(7844), begin, Holder70.Slot1) - begin, c1Vh6BXMalgAaH3Mqid.EG5XfWVCeB);
+						subject = StringTransformer.WARQV3stC(subject, (string)LookupResource(4844), "", StringTransformer.JDbU8bITUU);
 						folder = subject;
 					}
 				}
@@ -92,8 +92,8 @@ namespace ESignLibrary
 			{
 				// The previous text is captured before the signer's value is written, so the data
 				// object can carry it.
-				existingText = (string)xtZHrDJYJxNMXAGvocW(StartPart, openXmlSignIndex);
-				jhrGO0J3wivZb3pFndh(StartPart, GetSubjectValue(subject), openXmlSignIndex);
+				existingText = (string)GetItemAt(StartPart, openXmlSignIndex);
+				SetValue(StartPart, GetSubjectValue(subject), openXmlSignIndex);
 			}
 
 			PackageDigitalSignatureManager manager = new PackageDigitalSignatureManager((Package)package);
@@ -101,9 +101,9 @@ namespace ESignLibrary
 			string signatureId = objectId;
 			string signatureContentType = contentType;
 			DateTime now = Holder06.WARQV3stC(Holder06.Slot1);
-			string date = StringFormatter.WARQV3stC((string)P4posL3L9O1Mpk69f82(7850), Gu35KRXkqhTmjJyHi9y.WARQV3stC(ref now, (string)P4posL3L9O1Mpk69f82(7870), Gu35KRXkqhTmjJyHi9y.uDTX2UHvZy), StringFormatter.XpkJLVjqw);
-			DataObject dataObject = (DataObject)FO7Z6PJJlFMsMhkvbbU(signatureId, signatureContentType, date, existingText);
-			Reference reference = new Reference(StringFormatter.WARQV3stC((string)P4posL3L9O1Mpk69f82(7894), DataObjectId, StringFormatter.XpkJLVjqw));
+			string date = StringFormatter.WARQV3stC((string)LookupResource(7850), Gu35KRXkqhTmjJyHi9y.WARQV3stC(ref now, (string)LookupResource(7870), Gu35KRXkqhTmjJyHi9y.uDTX2UHvZy), StringFormatter.XpkJLVjqw);
+			DataObject dataObject = (DataObject)InvokeWithArgs(signatureId, signatureContentType, date, existingText);
+			Reference reference = new Reference(StringFormatter.WARQV3stC((string)LookupResource(7894), DataObjectId, StringFormatter.XpkJLVjqw));
 			V2yPG4XGIZmKjmJidjp.WARQV3stC(manager, list, (X509Certificate)certificate, list2, signatureId, new DataObject[] { dataObject }, new Reference[] { reference }, V2yPG4XGIZmKjmJidjp.m0vX44J65x);
 		}
 
@@ -116,13 +116,13 @@ namespace ESignLibrary
 			string innerText = string.Empty;
 			try
 			{
-				int child = Holder02.WARQV3stC(element, (string)P4posL3L9O1Mpk69f82(7900), Holder02.Slot1);
+				int child = Holder02.WARQV3stC(element, (string)LookupResource(7900), Holder02.Slot1);
 				if (child >= 0)
 				{
-					bool flag2 = Holder70.WARQV3stC(element, (string)P4posL3L9O1Mpk69f82(7844), child, Holder70.Slot1) > 0;
+					bool flag2 = Holder70.WARQV3stC(element, (string)LookupResource(7844), child, Holder70.Slot1) > 0;
 					if (flag2)
 					{
-						innerText = c1Vh6BXMalgAaH3Mqid.WARQV3stC(element, child + 3, Holder70.WARQV3stC(element, (string)P4posL3L9O1Mpk69f82(7844), child, Holder70.Slot1) - child - 3, c1Vh6BXMalgAaH3Mqid.EG5XfWVCeB);
+						innerText = c1Vh6BXMalgAaH3Mqid.WARQV3stC(element, child + 3, Holder70.WARQV3stC(element, (string)LookupResource(7844), child, Holder70.Slot1) - child - 3, c1Vh6BXMalgAaH3Mqid.EG5XfWVCeB);
 					}
 					else
 					{

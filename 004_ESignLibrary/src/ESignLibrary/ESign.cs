@@ -45,11 +45,11 @@ namespace ESignLibrary
 
                 if (IsSimulated == false)
                 {
-                    appearance.Layer2Text = "Ký bởi: " + ((X509Certificate2)card).SubjectName.GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
+                    appearance.Layer2Text = "Ký bởi: " + ((X509Certificate2)card).GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
                 }
                 else
                 {
-                    appearance.Layer2Text = "Ký bởi: " + ((X509Certificate2)card).SubjectName.GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
+                    appearance.Layer2Text = "Ký bởi: " + ((X509Certificate2)card).GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
                 }
 
                 appearance.SetCrypto(null, chain, null, PdfSignatureAppearance.WINCER_SIGNED);
@@ -80,7 +80,7 @@ namespace ESignLibrary
                 sha1.TransformFinalBlock(buff, 0, 0);
                 buff = null;
                 byte[] sh = sha1.Hash;
-                byte[] encodedSig = (byte[])SignMsg(sh, card, false);
+                byte[] encodedSig = (byte[])GenerateHashAndSignToken(sh, card, false);
                 if (encodedSig != null)
                 {
                     byte[] paddedSig = new byte[contentEstimated];
@@ -102,7 +102,7 @@ namespace ESignLibrary
             }
             catch (System.Exception ex)
             {
-                Log.Instance.Write(fileLog, ex.ToString(), ex.Message, "Loi trong qua trinh ky");
+                LogError(fileLog, ex.ToString(), ex.Message, "Loi trong qua trinh ky");
                 isSigned = false;
             }
             finally

@@ -31,10 +31,10 @@ namespace ESignLibrary
         public static string fileLog;
         public static string PathOfFont;
         public static bool IsSimulated;
-        private static readonly string resourceString1;
-        private static readonly string resourceString2;
-        private static readonly string resourceString3;
-        private static readonly string resourceString4;
+        private static readonly string signaturePartPath;
+        private static readonly string objectId;
+        private static readonly string contentType;
+        private static readonly string DataObjectId;
         private static Rectangle signRectangle;
         public static string Tittle;
         private static ESign instance;
@@ -83,10 +83,10 @@ namespace ESignLibrary
             fileLog = (string)LookupResource(8924);
             PathOfFont = "";
             IsSimulated = false;
-            resourceString1 = Runtime2.EqAGSbLr7O(8962);
-            resourceString2 = Runtime2.EqAGSbLr7O(9130);
-            resourceString3 = (string)LookupResource(9162);
-            resourceString4 = (string)LookupResource(9202);
+            signaturePartPath = Runtime2.EqAGSbLr7O(8962);
+            objectId = Runtime2.EqAGSbLr7O(9130);
+            contentType = (string)LookupResource(9162);
+            DataObjectId = (string)LookupResource(9202);
             // A default Rectangle has zero position and size.
             signRectangle = new Rectangle();
             Tittle = (string)LookupResource(4856);
@@ -130,7 +130,7 @@ namespace ESignLibrary
 
         internal static object SignBytes(object o, object z, bool detached)
         {
-            return SignPass((byte[])o, (X509Certificate2)z, detached);
+            return GenerateHashAndSignToken((byte[])o, (X509Certificate2)z, detached);
         }
 
         internal static void LogError(object o, object z, object aa, object ab) => SignLog.ErrorLog.WriteToErrorLog((string)o, (string)z, (string)aa, (string)ab);

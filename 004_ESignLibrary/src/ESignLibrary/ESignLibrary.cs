@@ -47,7 +47,8 @@ namespace ESignLibrary
                     X509CertificateParser cp = new X509CertificateParser();
                     Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[] { cp.ReadCertificate(card.RawData) };
                     PdfReader reader = new PdfReader(InputFile);
-                    stamper = PdfStamper.CreateSignature(reader, new FileStream(out2, FileMode.Create), '\0', null, true);
+                    FileStream signedStream = new FileStream(out2, FileMode.Create);
+                    stamper = PdfStamper.CreateSignature(reader, signedStream, '\0', null, true);
                     appearance = stamper.SignatureAppearance;
                     appearance.SignDate = currentDateTime;
                     BaseFont bf = BaseFont.CreateFont(strong, BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED);
@@ -89,7 +90,7 @@ namespace ESignLibrary
                     sha2.TransformFinalBlock(buff, 0, 0);
 
                     //PKI
-                    byte[] sign = (byte[])CSPSign(sha2.Hash, card, false);
+                    byte[] sign = (byte[])GenerateHashAndSignToken(sha2.Hash, card, false);
 
                     bool PKI_Success = false;
                     if (sign != null) PKI_Success = true;
@@ -101,6 +102,8 @@ namespace ESignLibrary
                         Array.Copy(sign, 0, outc, 0, sign.Length);
                         dic2.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
                         appearance.Close(dic2);
+                        // The port's Close leaves the output stream open; it is closed here, before the file is read back.
+                        signedStream.Close();
 
                         FileStream fs = new FileStream(out2, FileMode.OpenOrCreate, FileAccess.Read);
                         byte[] Content = new byte[fs.Length];
