@@ -33,9 +33,9 @@ namespace EinvoiceSignLib
         void DesFile(XmlDocument doc)
         {
             SignatureEiv.nodeTT68 = SelectNode(doc, LookupString(804));
-            SignatureEiv.toKhai = SelectNode(doc, LookupString(824));
-            SignatureEiv.tBao = SelectNode(doc, LookupString(842));
-            SignatureEiv.ttTHDL = SelectNode(doc, LookupString(862));
+            SignatureEiv.Declaration = SelectNode(doc, LookupString(824));
+            SignatureEiv.Notice = SelectNode(doc, LookupString(842));
+            SignatureEiv.Summary = SelectNode(doc, LookupString(862));
             SignatureEiv.bienLai = SelectNode(doc, LookupString(912));
             SignatureEiv.chungTu = SelectNode(doc, LookupString(932));
             SignatureEiv.bkeChungTu = SelectNode(doc, LookupString(950));
@@ -48,10 +48,10 @@ namespace EinvoiceSignLib
 
         public void SetData()
         {
-            SignatureEiv.isTBaoToKhai = SignatureEiv.toKhai != null || SignatureEiv.tBao != null || SignatureEiv.ttTHDL != null;
+            SignatureEiv.IsNoticeForDeclaration = SignatureEiv.Declaration != null || SignatureEiv.Notice != null || SignatureEiv.Summary != null;
             SignatureEiv.isBienLai = SignatureEiv.bienLai != null;
             SignatureEiv.isChungTuTNCN = SignatureEiv.chungTu != null;
-            SignatureEiv.isBkeChungTuTNCN = SignatureEiv.bkeChungTu != null;
+            SignatureEiv.IsPersonalIncomeDocumentList = SignatureEiv.bkeChungTu != null;
             SignatureEiv.isBienBan = SignatureEiv.bienBan != null;
 
             XmlNode node = SignatureEiv.xmlTDiep == null
@@ -88,15 +88,15 @@ namespace EinvoiceSignLib
             // isChungTuTNCN, isBkeChungTuTNCN and isMTTSingle flags it reads.
             SignatureEiv.isSignTT78 = StringMatchChecker.TgUPDjIjV(SignatureEiv.DataId, LookupString(1162), StringMatchChecker.TvqnGYZNq)
                 || StringMatchChecker.TgUPDjIjV(SignatureEiv.DataId, LookupString(1178), StringMatchChecker.TvqnGYZNq)
-                || SignatureEiv.isTBaoToKhai
+                || SignatureEiv.IsNoticeForDeclaration
                 || SignatureEiv.isBienLai
                 || SignatureEiv.isChungTuTNCN
-                || SignatureEiv.isBkeChungTuTNCN
+                || SignatureEiv.IsPersonalIncomeDocumentList
                 || SignatureEiv.isMTTSingle;
             SignatureEiv.IsBienLaiBCTHSD = SignatureEiv.BienLaiBCTHSD != null;
             // Reads isSignTT78 and IsBienLaiBCTHSD, so it must stay after both.
             SignatureEiv.isSignTT32 = SignatureEiv.nodeTT68 == null
-                && !SignatureEiv.isTBaoToKhai
+                && !SignatureEiv.IsNoticeForDeclaration
                 && !SignatureEiv.isSignTT78
                 && !SignatureEiv.isBienBan
                 && !SignatureEiv.IsBienLaiBCTHSD;
