@@ -26,6 +26,10 @@ namespace com.evtaro.einvoice.core
         public static string ResultErrorCertCancel = "Result ERROR CERT CANCEL";
         public static string ResultErrorCertBBInspire = "Result ERROR CERT BB INSPIRE";
         public static string ResultErrorCertInspire = "Result ERROR CERT INSPIRE";
+
+        //Notify when the update fails
+        public static string Notikey0000 = "Cap nhat ket qua ky";
+        public static string Notify0000 = "Khong cap nhat duoc ket qua ky len he thong.";
         
         //Done run app
         public static string LogDone = "Ket thuc ung dung";

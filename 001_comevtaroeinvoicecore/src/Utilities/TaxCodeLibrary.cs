@@ -13,6 +13,7 @@ namespace com.evtaro.einvoice.core.Utilities
         private static readonly String JAPAN = "JAPAN";
         private static readonly String GERMANY = "GERMANY";
         public static readonly String THAI_SON = "NGUYEN VAN A";
+        public static readonly String OBVEDEX = "OBVEDEX";
 
         /// <summary>
         /// Reflection picks only non-public static string fields. The public THAI_SON is left out,
