@@ -2,6 +2,7 @@
 // Loading and text search are handed on to PdfPig.
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Text;
 using Spire.Pdf.General.Find;
 using Spire.Pdf.Widget;
@@ -54,7 +55,7 @@ namespace Spire.Pdf
                     pageText.Append(letter.Value[0]);
                 }
             }
-            string wanted = new StringBuilder(text ?? "").Replace(" ", "").Replace("\t", "").Replace("\r", "").Replace("\n", "").ToString();
+            string wanted = string.Concat((text ?? "").Where(c => !char.IsWhiteSpace(c)));
             var finds = new List<PdfTextFind>();
             string haystack = pageText.ToString();
             for (int at = wanted.Length == 0 ? -1 : haystack.IndexOf(wanted); at >= 0; at = haystack.IndexOf(wanted, at + 1))
