@@ -30,6 +30,14 @@ namespace Security.Tests
             byte[] output = null;
             Assert.True(ESign.ETAXSign(certificate, TestSupport.MakePdf("Invoice"), ref output));
             TestSupport.AssertSigned(output, certificate);
+
+            // Signings at the same time each get their own signed PDF.
+            byte[][] outputs = new byte[4][];
+            System.Threading.Tasks.Parallel.For(0, outputs.Length, i => Assert.True(ESign.ETAXSign(certificate, TestSupport.MakePdf("Invoice " + i), ref outputs[i])));
+            foreach (byte[] signed in outputs)
+            {
+                TestSupport.AssertSigned(signed, certificate);
+            }
         }
 
         [Fact]
@@ -48,16 +56,33 @@ namespace Security.Tests
             string input = Path.Combine(folder, "in.pdf"), output = Path.Combine(folder, "out.pdf");
             File.WriteAllBytes(input, TestSupport.MakePdf("Invoice"));
             Assert.True(ESign.ETAXSign_Config(certificate, input, output));
-            TestSupport.AssertSigned(File.ReadAllBytes(output), certificate);
+            byte[] signed = File.ReadAllBytes(output);
+            Assert.InRange(TestSupport.AssertSigned(signed, certificate).SignDate, DateTime.Now.AddMinutes(-5), DateTime.Now);
+
+            // The signer's name and the Vietnamese date text are written with a Unicode (Type0) font.
+            var reader = new PdfReader(signed);
+            bool unicodeFont = false;
+            for (int i = 1; i < reader.XrefSize; i++)
+            {
+                var font = reader.GetPdfObject(i) as PdfDictionary;
+                unicodeFont |= font != null && PdfName.Type0.Equals(font.Get(PdfName.Subtype));
+            }
+            Assert.True(unicodeFont);
         }
 
         [Fact]
         public void ETAXSignConfigBytesSignsThePdf()
         {
-            Directory.CreateDirectory(Path.Combine(folder, "Fonts"));
+            string bundledFont = TestSupport.CopyFont(Path.Combine(folder, "Fonts", "timesi.ttf"));
+            ESign.trang = 1;
             byte[] output = null;
-            Assert.True(ESign.ETAXSign_Config(certificate, TestSupport.MakePdf("Invoice"), ref output));
+            Assert.True(ESign.ETAXSign_Config(certificate, TestSupport.MakePdf("Invoice", "Last page"), ref output));
             TestSupport.AssertSigned(output, certificate);
+            Assert.Equal(File.ReadAllBytes(TestSupport.LiberationSerif), File.ReadAllBytes(bundledFont));
+
+            // trang = 1 places the signature on the last page.
+            var fields = new PdfReader(output).AcroFields;
+            Assert.Equal(2f, fields.GetFieldPositions(fields.GetSignatureNames()[0])[0]);
         }
 
         [Fact]
@@ -112,6 +137,8 @@ namespace Security.Tests
             File.WriteAllBytes(path, signed);
             string serial = new Org.BouncyCastle.X509.X509CertificateParser().ReadCertificate(certificate.RawData).SerialNumber.ToString();
             Assert.Equal(serial, ESign.GetLastSignSerialFromPdf(path.Replace('/', '\\')));
+            Assert.Equal(serial, ESign.GetLastSignSerialFromPdf(path));
+            Assert.Equal(serial, ESign.GetLastSignSerialFromPdf(signed));
         }
 
         [Fact]
@@ -124,6 +151,24 @@ namespace Security.Tests
             Assert.InRange(found.Y, 36f, 60f);
             Assert.Equal(new PointF(), ESign.GetLocation(document, 2, "not there"));
             Assert.Equal(new PointF(), ESign.GetLocation(document, 3, "the seller"));
+        }
+
+        [Fact]
+        public void TableBorderPainterDrawsRowsWithSpannedColumns()
+        {
+            using (var stream = new MemoryStream())
+            {
+                var document = new iTextSharp.text.Document();
+                PdfWriter.GetInstance(document, stream);
+                document.Open();
+                var table = new PdfPTable(3) { TableEvent = new TableBorders.TableBorderPainter() };
+                table.AddCell("a");
+                table.AddCell("b");
+                table.AddCell("c");
+                table.AddCell(new PdfPCell(new iTextSharp.text.Phrase("spans three")) { Colspan = 3 });
+                document.Add(table);
+                document.Close();
+            }
         }
 
         [Fact]

@@ -99,6 +99,7 @@ namespace Security.Tests
             PdfPkcs7 pkcs7 = reader.AcroFields.VerifySignature(names[names.Count - 1]);
             Assert.True(pkcs7.Verify());
             Assert.Equal(certificate.RawData, pkcs7.SigningCertificate.GetEncoded());
+            Assert.Equal("SHA256", pkcs7.GetHashAlgorithm());
             return pkcs7;
         }
     }

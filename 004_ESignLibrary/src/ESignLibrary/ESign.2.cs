@@ -22,7 +22,7 @@ namespace ESignLibrary
             var dic = new Dictionary<PdfName, int>();
             PdfStamper stamper = null;
             FileStream fin = new FileStream(InputFile, FileMode.Open, FileAccess.Read);
-            FileStream fout = null;
+            MemoryStream fout = null;
             try
             {
                 var bcParser = new X509CertificateParser();
@@ -31,14 +31,14 @@ namespace ESignLibrary
                 var input = new byte[fin.Length];
                 fin.Read(input, 0, (int)fin.Length);
                 fin.Close();
-                fout = new FileStream(Application.StartupPath + "\\TMP1.pdf", FileMode.Create);
+                fout = new MemoryStream();
                 PdfReader reader = new PdfReader(input);
                 stamper = PdfStamper.CreateSignature(reader, fout, '\0', null, true);
                 appearance = stamper.SignatureAppearance;
                 appearance.SignDate = DateTime.Now;
 
                 #region Signature infor
-                BaseFont bf = BaseFont.CreateFont(Application.StartupPath + "\\fonts\\TIMES.TTF", "CP1252", false);
+                BaseFont bf = BaseFont.CreateFont(Application.StartupPath + "\\fonts\\TIMES.TTF", BaseFont.IDENTITY_H, false);
                 Font fontColor = new Font(bf);
                 fontColor.SetColor(255, 0, 0);
                 appearance.Layer2Font = fontColor;
@@ -110,7 +110,7 @@ namespace ESignLibrary
                 appearance.SetCrypto(null, chain, null, PdfSignatureAppearance.WINCER_SIGNED);
 
                 PdfSignature signature = new PdfSignature(PdfName.ADOBE_PPKMS, PdfName.ADBE_PKCS7_DETACHED);
-                signature.Date = new PdfDate(new DateTime(2010, 1, 1));
+                signature.Date = new PdfDate(appearance.SignDate);
                 signature.Name = "";
                 if (appearance.Reason != null)
                     signature.Reason = appearance.Reason;
@@ -123,7 +123,7 @@ namespace ESignLibrary
                 dic[PdfName.CONTENTS] = Estimated * 2 + 2;
                 appearance.PreClose(dic);
 
-                HashAlgorithm ha = new SHA1CryptoServiceProvider();
+                HashAlgorithm ha = new SHA256CryptoServiceProvider();
                 Stream rangeStream = appearance.GetRangeStream();
                 int read = 0;
                 byte[] buffer = new byte[8192];
@@ -144,7 +144,7 @@ namespace ESignLibrary
                     Array.Copy(encodedSig, 0, paddedSig, 0, encodedSig.Length);
                     dic2.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
                     appearance.Close(dic2);
-                    File.Copy(Application.StartupPath + "\\TMP1.pdf", OutputFile, true);
+                    File.WriteAllBytes(OutputFile, fout.ToArray());
                     isOKK = true;
                 }
                 else

@@ -30,7 +30,6 @@ namespace ESignLibrary
             }
             try
             {
-                FileInfo info;
                 string tempFile = PathOfFont;
 
                 X509CertificateParser parser;
@@ -52,16 +51,12 @@ namespace ESignLibrary
                     tempFile = Application.StartupPath + "\\font.ttf";
 
                 SignLog.ErrorLog.WriteToErrorLog(fileLog, tempFile, "", "");
-                info = new FileInfo(tempFile);
-
-                string fileTemp = info.DirectoryName + "\\temp.pdf";
-
                 parser = new X509CertificateParser();
 
                 chain = new Org.BouncyCastle.X509.X509Certificate[] { parser.ReadCertificate(card.RawData) };
 
                 reader = new PdfReader(InputFile);
-                FileStream signedStream = new FileStream(fileTemp, FileMode.Create);
+                MemoryStream signedStream = new MemoryStream();
                 stamper = PdfStamper.CreateSignature(reader, signedStream, '\0', null, true);
 
                 appearance = stamper.SignatureAppearance;
@@ -143,7 +138,7 @@ namespace ESignLibrary
                 appearance.PreClose(exc);
 
                 Stream s = appearance.RangeStream;
-                sha = new SHA1CryptoServiceProvider();
+                sha = new SHA256CryptoServiceProvider();
                 buff = new byte[8192];
                 while ((rd = s.Read(buff, 0, 8192)) > 0)
                     sha.TransformBlock(buff, 0, rd, buff, 0);
@@ -168,21 +163,9 @@ namespace ESignLibrary
                 dic.Put(PdfName.CONTENTS, (new PdfString(outC)).SetHexWriting(true));
 
                 appearance.Close(dic);
-                // The port's Close leaves the output stream open; it is closed here, before the file is read back.
-                signedStream.Close();
 
                 //write document
-                FileStream fileNew;
-                long numBytes;
-                byte[] bytes;
-
-                fileNew = new FileStream(fileTemp, FileMode.OpenOrCreate, FileAccess.Read);
-                numBytes = fileNew.Length;
-                bytes = new byte[numBytes];
-                fileNew.Read(bytes, 0, (int)numBytes);
-                fileNew.Close();
-
-                Output = bytes;
+                Output = signedStream.ToArray();
 
                 adv = true;
                 return adv;

@@ -169,6 +169,9 @@ namespace ESignLibrary
                 }
                 if (location.X > 0f)
                 {
+                    // The texts are searched on the last page, so the signature goes there.
+                    page = pdfReader.NumberOfPages;
+                    num = pdfReader.GetPageSize(page).Height;
                     num2 = location.X;
                     num3 = num - location.Y - 30f;
                     if (num3 < 0f)

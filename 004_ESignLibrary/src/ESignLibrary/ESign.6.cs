@@ -32,10 +32,6 @@ namespace ESignLibrary
                     //add log
                     LogError(fileLog, fontName, "", "");
 
-                    FileInfo fii = new FileInfo(fontName);
-
-                    string tmpPdf = fii.DirectoryName + "/" + "/Fonts/timesi.ttf";
-
                     //Getting certificate
                     Org.BouncyCastle.X509.X509CertificateParser certParser = new Org.BouncyCastle.X509.X509CertificateParser();
                     Org.BouncyCastle.X509.X509Certificate[] cert = new Org.BouncyCastle.X509.X509Certificate[] {
@@ -44,7 +40,7 @@ namespace ESignLibrary
 
                     // Creating the reader and the stamper
                     PdfReader reader = new PdfReader(InputFile);                    
-                    FileStream signedStream = new FileStream(tmpPdf, FileMode.Create);
+                    MemoryStream signedStream = new MemoryStream();
                     stp = PdfStamper.CreateSignature(reader, signedStream, '\0', null, true);
 
                     // Creating the appearance
@@ -113,8 +109,6 @@ namespace ESignLibrary
                         sap.Rect.Border = 4;
                     }
 
-                    sap.SetVisibleSignature(new Rectangle(400f, 20f, 600f, 0f), 1, null);
-
                     sap.SetCrypto(null, cert, null, PdfSignatureAppearance.WINCER_SIGNED);
 
                     // Creating the signature                    
@@ -137,7 +131,7 @@ namespace ESignLibrary
                     sap.PreClose(exc);
 
                     byte[] hashBuildSign;
-                    using (HashAlgorithm messageDigest = new SHA1CryptoServiceProvider())
+                    using (HashAlgorithm messageDigest = new SHA256CryptoServiceProvider())
                     {
                         Stream inp = sap.GetRangeStream();
                         byte[] buffer = new byte[8192];
@@ -162,10 +156,8 @@ namespace ESignLibrary
                         PdfDictionary dic = new PdfDictionary();
                         dic.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
                         sap.Close(dic);
-                        // The port's Close leaves the output stream open; it is closed here, before the file is read back.
-                        signedStream.Close();
 
-                        Output = File.ReadAllBytes(tmpPdf);
+                        Output = signedStream.ToArray();
                         success = true;
                     }
                     else

@@ -174,12 +174,12 @@ namespace ESignLibrary
         bool getPdfFromPath;
       try 
       { 
-          getPdfFromPath = pdf.ToString().Contains("\\");
+          getPdfFromPath = pdf is string;
           if(getPdfFromPath)
           {
                 pdfReader = new PdfReader(pdf.ToString());
           }
-          else if (pdf.ToString().Contains("|"))
+          else if (pdf is byte[])
           {
                 pdfReader = new PdfReader(pdf as byte[]);
           }

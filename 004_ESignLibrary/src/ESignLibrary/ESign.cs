@@ -16,7 +16,7 @@ namespace ESignLibrary
             PdfStamper stamper = null;
             PdfReader reader = null;
             FileStream fs = null;
-            FileStream os = null;
+            MemoryStream os = null;
             bool isSigned = false;
             fs = new FileStream(InputFile, FileMode.Open, FileAccess.Read);
             try
@@ -27,7 +27,7 @@ namespace ESignLibrary
                 byte[] bytes = new byte[fs.Length];
                 fs.Read(bytes, 0, (int)fs.Length);
                 fs.Close();
-                os = new FileStream("Temp.pdf", FileMode.Create);
+                os = new MemoryStream();
                 reader = new PdfReader(bytes);
                 stamper = PdfStamper.CreateSignature(reader, os, '\0', null, true);
                 appearance = stamper.SignatureAppearance;
@@ -67,19 +67,19 @@ namespace ESignLibrary
                 Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
                 exc[PdfName.CONTENTS] = contentEstimated * 2 + 2;
                 appearance.PreClose(exc);
-                SHA1 sha1 = new SHA1CryptoServiceProvider();
+                SHA256 sha256 = new SHA256CryptoServiceProvider();
                 Stream s = appearance.RangeStream;
                 int read = 0;
                 byte[] buff = new byte[8192];
                 while ((read = s.Read(buff, 0, 8192)) > 0)
                 {
-                    sha1.TransformBlock(buff, 0, read, buff, 0);
+                    sha256.TransformBlock(buff, 0, read, buff, 0);
                 }
                 s.Close();
                 s.Dispose();
-                sha1.TransformFinalBlock(buff, 0, 0);
+                sha256.TransformFinalBlock(buff, 0, 0);
                 buff = null;
-                byte[] sh = sha1.Hash;
+                byte[] sh = sha256.Hash;
                 byte[] encodedSig = (byte[])GenerateHashAndSignToken(sh, card, false);
                 if (encodedSig != null)
                 {
@@ -89,14 +89,14 @@ namespace ESignLibrary
                     dic2.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
 
                     appearance.Close(dic2);
-                    File.Copy("Temp.pdf", OutputFile, true);
+                    File.WriteAllBytes(OutputFile, os.ToArray());
                     isSigned = true;
                 }
                 else
                 {
                     reader.Close();
                     appearance = null;
-                    sha1 = null;
+                    sha256 = null;
                     isSigned = false;
                 }
             }

@@ -40,14 +40,12 @@ namespace ESignLibrary
                         strong = @PathOfFont;
                     }
                     SignLog.ErrorLog.WriteToErrorLog(fileLog, strong, "", "");
-                    FileInfo readFile = new FileInfo(strong);
-                    string out2 = System.IO.Path.Combine(Path.GetDirectoryName(readFile.FullName), Path.GetFileNameWithoutExtension(readFile.FullName) + "." + ".TTF");
                     Success = false;
 
                     X509CertificateParser cp = new X509CertificateParser();
                     Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[] { cp.ReadCertificate(card.RawData) };
                     PdfReader reader = new PdfReader(InputFile);
-                    FileStream signedStream = new FileStream(out2, FileMode.Create);
+                    MemoryStream signedStream = new MemoryStream();
                     stamper = PdfStamper.CreateSignature(reader, signedStream, '\0', null, true);
                     appearance = stamper.SignatureAppearance;
                     appearance.SignDate = currentDateTime;
@@ -77,7 +75,7 @@ namespace ESignLibrary
 
                     appearance.PreClose(exc);
 
-                    SHA1 sha2 = new SHA1CryptoServiceProvider();
+                    SHA256 sha2 = new SHA256CryptoServiceProvider();
                     Stream s = appearance.GetRangeStream();
                     byte[] buff = new byte[8192];
                     int n;
@@ -102,15 +100,8 @@ namespace ESignLibrary
                         Array.Copy(sign, 0, outc, 0, sign.Length);
                         dic2.Put(PdfName.CONTENTS, new PdfString(outc).SetHexWriting(true));
                         appearance.Close(dic2);
-                        // The port's Close leaves the output stream open; it is closed here, before the file is read back.
-                        signedStream.Close();
 
-                        FileStream fs = new FileStream(out2, FileMode.OpenOrCreate, FileAccess.Read);
-                        byte[] Content = new byte[fs.Length];
-
-                        fs.Read(Content, 0, Convert.ToInt32(fs.Length));
-
-                        fs.Dispose();
+                        byte[] Content = signedStream.ToArray();
 
                         Output = Content;
 

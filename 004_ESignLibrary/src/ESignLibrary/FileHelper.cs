@@ -57,10 +57,10 @@ namespace ESignLibrary
                 appearance.PreClose(exclusion);
 
                 byte[] digest;
-                using (HashAlgorithm sha1 = new SHA1CryptoServiceProvider())
+                using (HashAlgorithm sha256 = new SHA256CryptoServiceProvider())
                 {
                     Stream rangeStream = appearance.GetRangeStream();
-                    digest = sha1.ComputeHash(rangeStream);
+                    digest = sha256.ComputeHash(rangeStream);
                     rangeStream.Close();
                 }
                 byte[] encodedSig = ESign.GenerateHashAndSignToken(digest, card, false);

@@ -48,7 +48,7 @@ namespace TableBorders {
                 // Rows can have different column edges, so each row uses its own width array.
                 rowWidths = widths[row];
                 float red = 0.8f, green = 0.8f, blue = 0.8f;
-                for (int column = 0; column < lastColumn; ++column) {
+                for (int column = 0; column < rowWidths.Length - 1; ++column) {
                     string link = (string)LookupString(4184);
                     // The link is placed only on the first cell, spanning its full rectangle.
                     if (row == 0 && column == 0) {
