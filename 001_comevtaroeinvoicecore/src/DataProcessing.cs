@@ -24,8 +24,8 @@ namespace com.evtaro.einvoice.core
         public static string URL_API_UPDATE = "/api/public/update";
         public static string URL_API_DATA = $"/api/ecommerce/0000000000";
 
-        private static string userName = "0000000000";
-        private static string passWord = "<password>";
+        private static string userName = ReportExporter.Instance(RuleEngine.Instance(), "UserName");
+        private static string passWord = ReportExporter.Instance(RuleEngine.Instance(), "Password");
 
         public static string URL_API_TIMESTAMP_VNPT = "/api/ecommerce";
         #endregion
@@ -239,7 +239,7 @@ namespace com.evtaro.einvoice.core
                 List<Invoice> invoices = ((SignJson)o).Eivs;
                 string signerValue = ((SignJson)o).Signer != 0 ? "Signer" : "Seller";
 
-                if (invoices.Count == 0)
+                if (invoices == null || invoices.Count == 0)
                 {
                     ((SignJson)o).Note = "Tham số của PdfData hoặc PdfDatas bắt buộc phải có 1 thông tin";
                     throw new Exception("Tham số không đúng định dạng json");
@@ -248,7 +248,6 @@ namespace com.evtaro.einvoice.core
                 List<Invoice> processedInvoices = new List<Invoice>();
                 Signature signature = Token.GetCertificate(((SignJson)o).TaxCode, ((SignJson)o).CCCD);
                 ((SignJson)o).Certificate = signature.Certificate;
-                string signatureText = "";
                 Queue<Invoice> pendingInvoices = new Queue<Invoice>(invoices);
 
                 int threadCount = DiagnosticsLog.Instance(10, KeywordIndex.Instance() * Common.DefaultTwo);
@@ -301,7 +300,7 @@ namespace com.evtaro.einvoice.core
                                     invoice.SignDate = LayoutEngine.Instance(EmailNotifier.Instance());
                                 }
 
-                                signatureText = BillingProfile.Instance(xmlDoc, HealthMonitor.Instance(invoice.SignDate));
+                                string signatureText = BillingProfile.Instance(xmlDoc, HealthMonitor.Instance(invoice.SignDate));
                                 if (signatureText.Length > Common.DefaultZero)
                                 {
                                     LogError(invoice, signatureText);
@@ -437,7 +436,7 @@ namespace com.evtaro.einvoice.core
                 data = JsonConvert.SerializeObject(o);
 
                 var REQUEST = (HttpWebRequest)WebRequest.Create(URL_DATA);
-                REQUEST.ContentType = "application/json; charset-utf-8";
+                REQUEST.ContentType = "application/json; charset=utf-8";
                 REQUEST.Method = "POST";
 
                 Stream REQUEST_STREAM = REQUEST.GetRequestStream();
@@ -530,7 +529,7 @@ namespace com.evtaro.einvoice.core
                 string body = "{\"Content\":\"" + compressed + "\"}";
 
                 var REQUEST = (System.Net.HttpWebRequest)WebRequest.Create(URL_UPDATE);
-                REQUEST.ContentType = "application/json; charset-utf-8";
+                REQUEST.ContentType = "application/json; charset=utf-8";
                 REQUEST.Method = "POST";
                 REQUEST.ContentLength = body.Length;
 
@@ -538,7 +537,7 @@ namespace com.evtaro.einvoice.core
 
                 try
                 {
-                    StreamWriter STREAM_WRITE = new StreamWriter(REQUEST_STREAM, System.Text.Encoding.UTF8);
+                    StreamWriter STREAM_WRITE = new StreamWriter(REQUEST_STREAM, new UTF8Encoding(false));
                     try
                     {
                         STREAM_WRITE.Write(body);

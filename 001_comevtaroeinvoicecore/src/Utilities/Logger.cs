@@ -8,6 +8,7 @@ namespace com.evtaro.einvoice.core.Utilities
 {
     public abstract class Logger
     {
+        [ThreadStatic]
         private static MethodBase sourceSite;
         private static int processId;
         private static readonly object syncObj = new object();

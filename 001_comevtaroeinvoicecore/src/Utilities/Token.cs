@@ -133,13 +133,12 @@ namespace com.evtaro.einvoice.core.Utilities
         private static System.Security.Cryptography.X509Certificates.X509Certificate2 SelectCertificate(this System.Security.Cryptography.X509Certificates.X509Certificate2 certificate, string taxCode, string cccd)
         {
             bool hasCccd = !string.IsNullOrEmpty(cccd);
-            // The personal ID is tried before the tax code. hasCccd and hasTaxCode are always true
-            // when passed, so both calls use the same flag value for the log message.
+            // The personal ID is tried before the tax code.
             if (hasCccd && MatchesCertificate(certificate, cccd, hasCccd))
                 return certificate;
 
             bool hasTaxCode = !string.IsNullOrEmpty(taxCode);
-            if (hasTaxCode && MatchesCertificate(certificate, taxCode, hasTaxCode))
+            if (hasTaxCode && MatchesCertificate(certificate, taxCode, false))
                 return certificate;
 
             return null;
