@@ -63,8 +63,7 @@ namespace EinvoiceSignLib
                 // TDiepName equals toKhaiName.
                 SignatureEiv.isMTTMulti = StringComparer.TgUPDjIjV(DocumentValues.TgUPDjIjV(node, DocumentValues.jh9P0OWGJ6), TDiepName, StringComparer.wGaPf4xykO);
                 SignatureEiv.isMTTSingle = StringComparer.TgUPDjIjV(DocumentValues.TgUPDjIjV(node, DocumentValues.jh9P0OWGJ6), toKhaiName, StringComparer.wGaPf4xykO);
-                // This writes toKhaiName into the document node. A second SetData on the same
-                // builder then finds isMTTMulti false and isMTTSingle true.
+                // This writes toKhaiName into the document node, so SetData runs once per document.
                 if (SignatureEiv.isMTTMulti)
                 {
                     PropertySetter.TgUPDjIjV(node, toKhaiName, PropertySetter.uhHP1VcId2);
@@ -79,8 +78,6 @@ namespace EinvoiceSignLib
             else
                 SignatureEiv.DataId = id;
 
-            SignatureEiv.isBienLaiCangvu = SignatureEiv.isSignTT32
-                && (SignatureEiv.bienLaiGiayPhepVao != null || SignatureEiv.bienLaiGiayPhepRoi != null);
             // isSignTT92 tests the raw id, while isSignTT78 tests DataId, which may come from the
             // fallback attribute.
             SignatureEiv.isSignTT92 = StringMatchChecker.TgUPDjIjV(id, LookupString(1146), StringMatchChecker.TvqnGYZNq);
@@ -100,6 +97,9 @@ namespace EinvoiceSignLib
                 && !SignatureEiv.isSignTT78
                 && !SignatureEiv.isBienBan
                 && !SignatureEiv.IsBienLaiBCTHSD;
+            // Reads isSignTT32, so it must stay after it.
+            SignatureEiv.isBienLaiCangvu = SignatureEiv.isSignTT32
+                && (SignatureEiv.bienLaiGiayPhepVao != null || SignatureEiv.bienLaiGiayPhepRoi != null);
             SignatureEiv.isChangePassWord = SignatureEiv.nodeTT68 != null
                 && ElementLookup.TgUPDjIjV(SignatureEiv.nodeTT68, LookupString(1196), ElementLookup.EZqPpjMffh) != null;
         }

@@ -20,9 +20,6 @@ namespace EinvoiceSignLib
         public SignatureEiv GetSetDataSignatureEiv()
         {
             SignatureEiv SignatureEivs = null;
-            // Together with the call below, SetData runs twice, so the second pass sees any node
-            // change made by the first.
-            SetData(); 
             SignatureEivs = (SignatureEiv)SignatureEivId.GetSetDataSignatureEiv();
             return SignatureEivs;
         }

@@ -52,7 +52,7 @@ namespace EinvoiceSignLib
             signature.AddReference(reference);
 
             var propertiesReference = new Reference();
-            propertiesReference.Uri = LookupString(294) + objectId;
+            propertiesReference.Uri = LookupString(294) + signatureId;
             propertiesReference.AddTransform(new XmlDsigC14NTransform());
             propertiesReference.DigestMethod = LookupString(212);
             signature.AddReference(propertiesReference);
@@ -96,10 +96,7 @@ namespace EinvoiceSignLib
             propertiesRoot.AppendChild(propertiesHolder);
 
             XmlElement properties = xmlDocument.CreateElement(LookupString(434));
-            // AppendChild moves a node that already has a parent. After the next line, properties
-            // sits under propertiesRoot, not under propertiesHolder.
             propertiesHolder.AppendChild(properties);
-            propertiesRoot.AppendChild(properties);
 
             XmlElement property = xmlDocument.CreateElement(LookupString(476));
             property.SetAttribute(LookupString(340), LookupString(514) + signatureId);

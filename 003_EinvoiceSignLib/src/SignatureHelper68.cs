@@ -69,10 +69,6 @@ namespace EinvoiceSignLib
 			ChildNodeAppender.TgUPDjIjV(rootElement, propertiesElement, ChildNodeAppender.E20PPq1Nr6);
 			XmlElement groupElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(434), ChildElementGetter.X29OtMoDj);
 			ChildNodeAppender.TgUPDjIjV(propertiesElement, groupElement, ChildNodeAppender.E20PPq1Nr6);
-			// The group element is appended under the properties element and then under the root;
-			// an XmlNode has one parent, so the second append moves it out of the properties
-			// element.
-			ChildNodeAppender.TgUPDjIjV(rootElement, groupElement, ChildNodeAppender.E20PPq1Nr6);
 			XmlElement signedPropertiesElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(476), ChildElementGetter.X29OtMoDj);
 			AttributeSetter.TgUPDjIjV(signedPropertiesElement, GetResourceString(340), StringConcat.TgUPDjIjV(GetResourceString(514), signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);
 			AttributeSetter.TgUPDjIjV(signedPropertiesElement, GetResourceString(418), StringConcat.TgUPDjIjV(GetResourceString(178), signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);

@@ -109,10 +109,8 @@ namespace EinvoiceSignLib
 
             //Add the reference to qualify the tag xades:SignedProperties;
             Reference referenceSignTime = new Reference();
-            // This reference always uses sellerSignatureId, not signatureId. For a buyer signature
-            // it names an id that differs from the one the signing-time object is given, so the
-            // two ids must be kept in step when either is changed.
-            referenceSignTime.Uri = ResolveString(294) + sellerSignatureId;
+            // The signing-time object is given signatureId, so this reference names the same id.
+            referenceSignTime.Uri = ResolveString(294) + signatureId;
 
             //Add transform to referenceSignTime
             referenceSignTime.AddTransform(new XmlDsigC14NTransform());
@@ -225,9 +223,6 @@ namespace EinvoiceSignLib
 
             XmlElement containerElement = xmlDocument.CreateElement(ResolveString(434));
             propertyElement.AppendChild(containerElement);
-            // containerElement was already appended under propertyElement. Appending it again
-            // moves it, so it ends up as a direct child of propertiesElement.
-            propertiesElement.AppendChild(containerElement);
 
             XmlElement timeElement = xmlDocument.CreateElement(ResolveString(476));
             timeElement.SetAttribute(ResolveString(340), ResolveString(514) + signatureId);
@@ -264,8 +259,7 @@ namespace EinvoiceSignLib
         }
 
         /// <summary>
-        /// This is the same as Add_SigningTime but never takes the time from the issue date, and it
-        /// leaves the container under propertyElement.
+        /// This is the same as Add_SigningTime but never takes the time from the issue date.
         /// </summary>
         private static void Add_SigningTimeDirect(XmlDocument xmlDocument, SignedXml signedXml, X509Certificate2 signingCertificate, string signatureId, DateTime signTimeValue)
         {
@@ -482,9 +476,8 @@ namespace EinvoiceSignLib
         }
 
         /// <summary>
-        /// For notices, the signature is inserted only when the seller node does not exist yet. If
-        /// the node already exists, or the signer is not the seller, the signed XML is returned
-        /// without the signature.
+        /// Notices have only a seller node: the signature goes into it, created when absent, and a
+        /// signer that is not the seller leaves the signed XML without the signature.
         /// </summary>
         private static void AppendNoticeSignature(XmlDocument xmlDocument, XmlElement signature, string signer)
         {
@@ -505,6 +498,10 @@ namespace EinvoiceSignLib
                 {
                     sellerNode.AppendChild(signature);
                 }
+            }
+            else if (isSeller)
+            {
+                xmlDocument.SelectSingleNode(ResolveString(2032)).AppendChild(signature);
             }
         }
 

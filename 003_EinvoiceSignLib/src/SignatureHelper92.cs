@@ -107,11 +107,7 @@ namespace EinvoiceSignLib
 			ChildNodeAppender.TgUPDjIjV(objectElement, propertiesElement, ChildNodeAppender.E20PPq1Nr6);
 
 			XmlElement propertyElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(434), ChildElementGetter.X29OtMoDj);
-			// The same propertyElement is appended to propertiesElement and then to objectElement.
-			// Appending a node that already has a parent moves it, so it ends up only under
-			// objectElement.
 			ChildNodeAppender.TgUPDjIjV(propertiesElement, propertyElement, ChildNodeAppender.E20PPq1Nr6);
-			ChildNodeAppender.TgUPDjIjV(objectElement, propertyElement, ChildNodeAppender.E20PPq1Nr6);
 
 			XmlElement qualifyingElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(476), ChildElementGetter.X29OtMoDj);
 			AttributeSetter.TgUPDjIjV(qualifyingElement, (string)ResolveString(340), StringConcat.TgUPDjIjV((string)ResolveString(514), (string)signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);

@@ -157,7 +157,6 @@ namespace EinvoiceSignLib
 
             XmlElement signedProperties = xmldoc.CreateElement(DecodeString(434));
             qualifyingProperties.AppendChild(signedProperties);
-            objectElement.AppendChild(signedProperties);
 
             XmlElement signedSignatureProperties = xmldoc.CreateElement(DecodeString(476));
             signedSignatureProperties.SetAttribute(DecodeString(340), DecodeString(514) + signer);
