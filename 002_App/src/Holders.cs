@@ -34,7 +34,7 @@ internal static class ResourceStreams
 
 internal static class ResourceDisposer
 {
-    internal static readonly Action<object> DisposeReader = reader => ((StreamReader)reader).Dispose();
+    internal static readonly Action<object> DisposeReader = reader => ((IDisposable)reader).Dispose();
     internal static readonly Action<object> FlushStream = stream => ((Stream)stream).Flush();
     internal static void Invoke(object o, Action<object> call) => call(o);
 }
@@ -43,12 +43,6 @@ internal static class StreamReaderHelper
 {
     internal static readonly Func<Stream, byte[], int, int, int> Read = (stream, buffer, offset, count) => stream.Read(buffer, offset, count);
     internal static int Invoke(Stream stream, byte[] buffer, int offset, int count, Func<Stream, byte[], int, int, int> call) => call(stream, buffer, offset, count);
-}
-
-internal static class TextReaderHelper
-{
-    internal static readonly Func<StreamReader, char[], int, int, int> ReadBlock = (reader, buffer, index, count) => reader.ReadBlock(buffer, index, count);
-    internal static int Invoke(StreamReader reader, char[] buffer, int index, int count, Func<StreamReader, char[], int, int, int> call) => call(reader, buffer, index, count);
 }
 
 internal static class StreamWriterHelper

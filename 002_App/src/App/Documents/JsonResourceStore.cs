@@ -20,11 +20,13 @@ namespace App.Documents
                 StreamReaderHelper.Invoke(stream, array, 0x0, 0x4, StreamReaderHelper.Read);
                 num = ByteConverter.Invoke(array, 0x0, ByteConverter.ToInt32);
                 DiagnosticLog.Invoke(StringFormatter.Invoke(RuntimeHost.Host.GetString(0x18), (object)num, StringFormatter.Format), DiagnosticLog.WriteLine);
-                char[] array2 = new char[num];
-                StreamReader streamReader = new StreamReader(stream);
+                // The length counts the message's UTF-8 bytes; exactly those are read, so the next
+                // message stays in the stream.
+                byte[] array2;
+                BinaryReader streamReader = new BinaryReader(stream);
                 try
                 {
-                    TextReaderHelper.Invoke(streamReader, array2, 0, array2.Length, TextReaderHelper.ReadBlock);
+                    array2 = streamReader.ReadBytes(num);
                 }
                 finally
                 {
@@ -33,7 +35,7 @@ namespace App.Documents
                         ResourceDisposer.Invoke(streamReader, ResourceDisposer.DisposeReader);
                     }
                 }
-                result = JsonConvert.DeserializeObject<JObject>(new string(array2));
+                result = JsonConvert.DeserializeObject<JObject>(EncodingProvider.Invoke(EncodingProvider.GetEncoding).GetString(array2));
             }
             catch (Exception exception)
             {
