@@ -168,6 +168,7 @@ namespace Security.Tests
                 table.AddCell(new PdfPCell(new iTextSharp.text.Phrase("spans three")) { Colspan = 3 });
                 document.Add(table);
                 document.Close();
+                Assert.Equal(1, new PdfReader(stream.ToArray()).NumberOfPages);
             }
         }
 
