@@ -1,122 +1,180 @@
-using iTextSharp.text;
-using iTextSharp.text.pdf;
-using Org.BouncyCastle.X509;
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Security.Cryptography;
+using System.Drawing;
+using System.IO.Packaging;
 using System.Security.Cryptography.X509Certificates;
+using ConfigurationHost;
+using ESignLibrary.Properties;
+using HandlerRegistry;
+using iTextSharp.text.pdf;
+using Localizer;
+using ObjectModel = System.Collections.ObjectModel;
 
 namespace ESignLibrary
 {
     public abstract partial class ESign
     {
-        public static bool ETAXSign(X509Certificate2 card, string InputFile, string OutputFile)
+        /// <summary>
+        /// These public statics are shared by the whole process, so a value set for one document
+        /// stays in effect for every later signing until it is changed.
+        /// </summary>
+        public static int signWidth;
+        public static int signHeight;
+        public static int trang;
+        public static int ViTriKy;
+        public static int LeNgang;
+        public static int LeDoc;
+        public static Image signImage;
+        public static string imgName;
+        public static int signRender;
+        public static int openXmlSignIndex;
+        public static string fileLog;
+        public static string PathOfFont;
+        public static bool IsSimulated;
+        private static readonly string signaturePartPath;
+        private static readonly string objectId;
+        private static readonly string contentType;
+        private static readonly string DataObjectId;
+        private static Rectangle signRectangle;
+        public static string Tittle;
+        private static ESign instance;
+
+        public struct RECT
         {
-            PdfStamper stamper = null;
-            PdfReader reader = null;
-            FileStream fs = null;
-            MemoryStream os = null;
-            bool isSigned = false;
-            fs = new FileStream(InputFile, FileMode.Open, FileAccess.Read);
-            try
-            {
-                Org.BouncyCastle.X509.X509CertificateParser cp = new Org.BouncyCastle.X509.X509CertificateParser();
-                Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[] { cp.ReadCertificate(card.RawData) };
-                PdfSignatureAppearance appearance = null;
-                byte[] bytes = new byte[fs.Length];
-                fs.Read(bytes, 0, (int)fs.Length);
-                fs.Close();
-                os = new MemoryStream();
-                reader = new PdfReader(bytes);
-                stamper = PdfStamper.CreateSignature(reader, os, '\0', null, true);
-                appearance = stamper.SignatureAppearance;
-                appearance.SetVisibleSignature(new Rectangle(0, 20, 400, 0), 1, null);
-                appearance.SignDate = currentDateTime;
-                string arialFont = PathOfFont;
-                if (arialFont.Length == 0)
-                {
-                    arialFont = System.Windows.Forms.Application.StartupPath + "\\arial.ttf";
-                }
-
-                Font font = new Font(BaseFont.CreateFont(arialFont, BaseFont.IDENTITY_H, false));
-                font.SetColor(255, 0, 0);
-                appearance.Layer2Font = font;
-
-                if (IsSimulated == false)
-                {
-                    appearance.Layer2Text = "Ký bởi: " + ((X509Certificate2)card).GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
-                }
-                else
-                {
-                    appearance.Layer2Text = "Ký bởi: " + ((X509Certificate2)card).GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
-                }
-
-                appearance.SetCrypto(null, chain, null, PdfSignatureAppearance.WINCER_SIGNED);
-
-                PdfSignature dic = new PdfSignature(PdfName.ADOBE_PPKMS, PdfName.ADBE_PKCS7_DETACHED);
-                dic.Date = new PdfDate(appearance.SignDate);
-                dic.Name = "";
-                if (appearance.Reason != null)
-                    dic.Reason = appearance.Reason;
-                if (appearance.Location != null)
-                    dic.Location = appearance.Location;
-                appearance.CryptoDictionary = dic;
-                dic = null;
-                int contentEstimated = 4000;
-                Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
-                exc[PdfName.CONTENTS] = contentEstimated * 2 + 2;
-                appearance.PreClose(exc);
-                SHA256 sha256 = new SHA256CryptoServiceProvider();
-                Stream s = appearance.RangeStream;
-                int read = 0;
-                byte[] buff = new byte[8192];
-                while ((read = s.Read(buff, 0, 8192)) > 0)
-                {
-                    sha256.TransformBlock(buff, 0, read, buff, 0);
-                }
-                s.Close();
-                s.Dispose();
-                sha256.TransformFinalBlock(buff, 0, 0);
-                buff = null;
-                byte[] sh = sha256.Hash;
-                byte[] encodedSig = (byte[])GenerateHashAndSignToken(sh, card, false);
-                if (encodedSig != null)
-                {
-                    byte[] paddedSig = new byte[contentEstimated];
-                    Array.Copy(encodedSig, 0, paddedSig, 0, encodedSig.Length);
-                    PdfDictionary dic2 = new PdfDictionary();
-                    dic2.Put(PdfName.CONTENTS, new PdfString(paddedSig).SetHexWriting(true));
-
-                    appearance.Close(dic2);
-                    File.WriteAllBytes(OutputFile, os.ToArray());
-                    isSigned = true;
-                }
-                else
-                {
-                    reader.Close();
-                    appearance = null;
-                    sha256 = null;
-                    isSigned = false;
-                }
-            }
-            catch (System.Exception ex)
-            {
-                LogError(fileLog, ex.ToString(), ex.Message, "Loi trong qua trinh ky");
-                isSigned = false;
-            }
-            finally
-            {
-                fs.Close();
-                fs.Dispose();
-                if (os != null)
-                {
-                    os.Close();
-                    os.Dispose();
-                }
-            }
-            return isSigned;
+            public int Left;
+            public int Top;
+            public int Right;
+            public int Bottom;
         }
 
+        public struct SystemTime
+        {
+            public ushort Year;
+            public ushort Month;
+            public ushort DayOfWeek;
+            public ushort Day;
+            public ushort Hour;
+            public ushort Minute;
+            public ushort Second;
+            public ushort Millisecond;
+        }
+
+        /// <summary>
+        /// Runs once per AppDomain, before first use of any static member, so these defaults apply
+        /// until a caller overwrites them. The four calls above run before any field is assigned,
+        /// so the resource lookups below come after them.
+        /// </summary>
+        static ESign()
+        {
+            Runtime2.IqgGNvos5V();
+            Runtime2.qgHG7phCYk();
+            StartupRunner.kLjw4iIsCLsZtxc4lksN0j();
+            Installer.CCHfUMozCFYyy();
+            signWidth = 300;
+            signHeight = 20;
+            trang = 0;
+            ViTriKy = 0;
+            LeNgang = 0;
+            LeDoc = 1;
+            signImage = null;
+            imgName = (string)LookupResource(8902);
+            signRender = 0;
+            openXmlSignIndex = 1;
+            fileLog = (string)LookupResource(8924);
+            PathOfFont = "";
+            IsSimulated = false;
+            signaturePartPath = Runtime2.EqAGSbLr7O(8962);
+            objectId = Runtime2.EqAGSbLr7O(9130);
+            contentType = (string)LookupResource(9162);
+            DataObjectId = (string)LookupResource(9202);
+            // A default Rectangle has zero position and size.
+            signRectangle = new Rectangle();
+            Tittle = (string)LookupResource(4856);
+        }
+
+        internal static bool HasNoInstance()
+        {
+            return instance == null;
+        }
+
+        internal static ESign GetInstance()
+        {
+            return instance;
+        }
+
+        internal static void Initialize()
+        {
+            rgHG2ngHWN();
+        }
+
+        /// <summary>
+        /// Resources are fetched by integer key, and the result comes back as object, so each
+        /// caller casts it; a non-string result throws at those casts.
+        /// </summary>
+        internal static object LookupResource(int o) { return Runtime2.EqAGSbLr7O(o); }
+
+        /// <summary>
+        /// These wrappers take object and cast, so a wrong argument type throws
+        /// InvalidCastException; a null passes a string cast unchanged.
+        /// </summary>
+        internal static object LoadCertificateWithHandle(IntPtr parentFormHandler, object o, object z)
+        {
+            return GetCertificate(parentFormHandler, (string)o, (string)z);
+        }
+
+        /// <summary>
+        /// Expects a BouncyCastle certificate, not the X509Certificate2 that SignBytes takes, so a
+        /// .NET certificate must be converted first.
+        /// </summary>
+        internal static object GetSubjectFields(object o) { return PdfPKCS7.GetSubjectFields((Org.BouncyCastle.X509.X509Certificate)o); }
+
+        internal static object SignBytes(object o, object z, bool detached)
+        {
+            return GenerateHashAndSignToken((byte[])o, (X509Certificate2)z, detached);
+        }
+
+        internal static void LogError(object o, object z, object aa, object ab) => SignLog.ErrorLog.WriteToErrorLog((string)o, (string)z, (string)aa, (string)ab);
+
+        /// <summary>
+        /// Null throws NullReferenceException here rather than at the cast.
+        /// </summary>
+        internal static void SetSignatureRender(object o, PdfSignatureAppearance.SignatureRender z) => ((PdfSignatureAppearance)o).Render = z;
+
+        internal static int CountItems(object o) { return ((List<string>)o).Count; }
+
+        internal static object GetBackgroundImage()
+        {
+	        return Resources.background_sign;
+        }
+
+        internal static PointF GetSignLocation(object o, int pageNumber, object z)
+        {
+            return GetLocation((Spire.Pdf.PdfDocument)o, pageNumber, (string)z);
+        }
+
+        internal static bool SignOfficeFileWithCert(object o, object z)
+        {
+            return SignOfficeDocument((string)o, (X509Certificate2)z);
+        }
+
+        /// <summary>
+        /// Expects the read-only signature list of an Open Packaging package.
+        /// </summary>
+        internal static int CountSignatures(object o) { return ((ObjectModel.ReadOnlyCollection<PackageDigitalSignature>)o).Count; }
+
+        internal static object GetItemAt(object o, int z) { return ReadOpenXmlSignatureValue(o, z); }
+
+        internal static void SetValue(object o, object z, int aa) => WriteOpenXmlSignatureValue(o, z, aa);
+
+        internal static object InvokeWithArgs(object o, object z, object aa, object ab)
+        {
+            return BuildOfficeObject(o, z, aa, ab);
+        }
+
+        internal static object ExtractDistinguishedName(Thue_To_DN_Pdf o) { return BuildThueHtmlPdf(o); }
+
+        internal static object LoadCertificate(object o, object z) { return GetCertificate((string)o, (string)z); }
+
+        internal static object GetDocumentInfo(object o) { return ConvertHtmlToPdf(o); }
     }
 }
