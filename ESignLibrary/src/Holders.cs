@@ -15,308 +15,300 @@ internal delegate string RefDateTimeFormatter(ref DateTime value, string format)
 
 internal delegate string RefIntFormatter(ref int value);
 
-internal static class Holder02
+internal static class TextIndexFinder
 {
-    internal static readonly Func<object, string, int> Slot1 = (text, value) => ((string)text).IndexOf(value);
-    internal static int WARQV3stC(object text, string value, Func<object, string, int> call) => call(text, value);
+    internal static readonly Func<object, string, int> IndexOf = (text, value) => ((string)text).IndexOf(value);
+    internal static int Invoke(object text, string value, Func<object, string, int> call) => call(text, value);
 }
 
-internal static class Holder06
+internal static class Clock
 {
-    internal static readonly Func<DateTime> Slot1 = () => DateTime.Now;
-    internal static DateTime WARQV3stC(Func<DateTime> call) => call();
+    internal static readonly Func<DateTime> Now = () => DateTime.Now;
+    internal static DateTime Invoke(Func<DateTime> call) => call();
 }
 
-internal static class Holder08
+internal static class TextLength
 {
-    internal static readonly Func<object, int> Slot05 = text => ((string)text).Length;
-    internal static int WARQV3stC(object text, Func<object, int> call) => call(text);
+    internal static readonly Func<object, int> Length = text => ((string)text).Length;
+    internal static int Invoke(object text, Func<object, int> call) => call(text);
 }
 
-internal static class Holder11
+internal static class TextTail
 {
-    internal static readonly Func<object, int, string> Slot1 = (text, start) => ((string)text).Substring(start);
-    internal static string WARQV3stC(object text, int start, Func<object, int, string> call) => call(text, start);
+    internal static readonly Func<object, int, string> Substring = (text, start) => ((string)text).Substring(start);
+    internal static string Invoke(object text, int start, Func<object, int, string> call) => call(text, start);
 }
 
-internal static class Holder13
+internal static class SignatureSigner
 {
-    internal static readonly Func<object, object> Slot1 = signature => ((PackageDigitalSignature)signature).Signer;
-    internal static object WARQV3stC(object o, Func<object, object> call) => call(o);
+    internal static readonly Func<object, object> Signer = signature => ((PackageDigitalSignature)signature).Signer;
+    internal static object Invoke(object o, Func<object, object> call) => call(o);
 }
 
-internal static class Holder14
+internal static class ObjectAction
 {
-    internal static readonly Action<object> Slot01 = file => ((FileInfo)file).Delete();
-    internal static readonly Action<object> PUDT5LI6T = file => ((FileInfo)file).Refresh();
-    internal static readonly Action<object> Slot03 = file => ((FileInfo)file).Refresh();
-    internal static readonly Action<object> Slot06 = canvas => ((PdfContentByte)canvas).BeginText();
-    internal static readonly Action<object> Slot07 = canvas => ((PdfContentByte)canvas).EndText();
-    internal static readonly Action<object> Slot08 = canvas => ((PdfContentByte)canvas).SaveState();
-    internal static readonly Action<object> Slot09 = canvas => ((PdfContentByte)canvas).Stroke();
-    internal static readonly Action<object> Slot10 = canvas => ((PdfContentByte)canvas).RestoreState();
-    internal static readonly Action<object> Slot11 = canvas => ((PdfContentByte)canvas).Fill();
-    internal static readonly Action<object> Slot12 = o => ((IDisposable)o).Dispose();
-    internal static void WARQV3stC(object o, Action<object> call) => call(o);
+    internal static readonly Action<object> Delete = file => ((FileInfo)file).Delete();
+    internal static readonly Action<object> Refresh = file => ((FileInfo)file).Refresh();
+    internal static readonly Action<object> BeginText = canvas => ((PdfContentByte)canvas).BeginText();
+    internal static readonly Action<object> EndText = canvas => ((PdfContentByte)canvas).EndText();
+    internal static readonly Action<object> SaveState = canvas => ((PdfContentByte)canvas).SaveState();
+    internal static readonly Action<object> Stroke = canvas => ((PdfContentByte)canvas).Stroke();
+    internal static readonly Action<object> RestoreState = canvas => ((PdfContentByte)canvas).RestoreState();
+    internal static readonly Action<object> Fill = canvas => ((PdfContentByte)canvas).Fill();
+    internal static readonly Action<object> Dispose = o => ((IDisposable)o).Dispose();
+    internal static void Invoke(object o, Action<object> call) => call(o);
 }
 
-internal static class Holder17
+internal static class ObjectEquality
 {
-    internal static readonly Func<object, object, bool> Slot2 = (a, b) => a.Equals(b);
-    internal static bool WARQV3stC(object a, object b, Func<object, object, bool> call) => call(a, b);
+    internal static readonly Func<object, object, bool> AreEqual = (a, b) => a.Equals(b);
+    internal static bool Invoke(object a, object b, Func<object, object, bool> call) => call(a, b);
 }
 
-internal static class Holder19
+internal static class FontSetter
 {
-    internal static readonly Action<object, BaseFont, float> Slot1 = (canvas, font, size) => ((PdfContentByte)canvas).SetFontAndSize(font, size);
-    internal static void WARQV3stC(object canvas, BaseFont font, float size, Action<object, BaseFont, float> call) => call(canvas, font, size);
+    internal static readonly Action<object, BaseFont, float> SetFontAndSize = (canvas, font, size) => ((PdfContentByte)canvas).SetFontAndSize(font, size);
+    internal static void Invoke(object canvas, BaseFont font, float size, Action<object, BaseFont, float> call) => call(canvas, font, size);
 }
 
-internal static class Holder20
+internal static class RelationshipsByType
 {
-    internal static readonly Func<object, string, PackageRelationshipCollection> Slot1 = (package, type) => ((Package)package).GetRelationshipsByType(type);
-    internal static PackageRelationshipCollection WARQV3stC(object package, string type, Func<object, string, PackageRelationshipCollection> call) => call(package, type);
+    internal static readonly Func<object, string, PackageRelationshipCollection> GetRelationshipsByType = (package, type) => ((Package)package).GetRelationshipsByType(type);
+    internal static PackageRelationshipCollection Invoke(object package, string type, Func<object, string, PackageRelationshipCollection> call) => call(package, type);
 }
 
-internal static class Holder23
+internal static class AlignedTextWriter
 {
-    internal static readonly Action<object, int, string, float, float, float> Slot1 = (canvas, alignment, text, x, y, rotation) => ((PdfContentByte)canvas).ShowTextAligned(alignment, text, x, y, rotation);
-    internal static void WARQV3stC(object canvas, int alignment, string text, float x, float y, float rotation, Action<object, int, string, float, float, float> call) => call(canvas, alignment, text, x, y, rotation);
+    internal static readonly Action<object, int, string, float, float, float> ShowTextAligned = (canvas, alignment, text, x, y, rotation) => ((PdfContentByte)canvas).ShowTextAligned(alignment, text, x, y, rotation);
+    internal static void Invoke(object canvas, int alignment, string text, float x, float y, float rotation, Action<object, int, string, float, float, float> call) => call(canvas, alignment, text, x, y, rotation);
 }
 
-internal static class Holder24
+internal static class CanvasDocument
 {
-    internal static readonly Func<object, object> Slot1 = canvas => ((PdfContentByte)canvas).PdfDocument;
-    internal static object WARQV3stC(object canvas, Func<object, object> call) => call(canvas);
+    internal static readonly Func<object, object> PdfDocument = canvas => ((PdfContentByte)canvas).PdfDocument;
+    internal static object Invoke(object canvas, Func<object, object> call) => call(canvas);
 }
 
-internal static class Holder25
+internal static class RectangleDrawer
 {
-    internal static readonly Action<object, float, float, float, float> Slot1 = (canvas, x, y, width, height) => ((PdfContentByte)canvas).Rectangle(x, y, width, height);
-    internal static void WARQV3stC(object canvas, float x, float y, float width, float height, Action<object, float, float, float, float> call) => call(canvas, x, y, width, height);
+    internal static readonly Action<object, float, float, float, float> Rectangle = (canvas, x, y, width, height) => ((PdfContentByte)canvas).Rectangle(x, y, width, height);
+    internal static void Invoke(object canvas, float x, float y, float width, float height, Action<object, float, float, float, float> call) => call(canvas, x, y, width, height);
 }
 
-internal static class Holder31
+internal static class FloatSetter
 {
-    internal static readonly Action<object, float> Slot01 = (image, degrees) => ((Image)image).RotationDegrees = degrees;
-    internal static readonly Action<object, float> Slot12 = (canvas, width) => ((PdfContentByte)canvas).SetLineWidth(width);
-    internal static void WARQV3stC(object o, float value, Action<object, float> call) => call(o, value);
+    internal static readonly Action<object, float> RotationDegrees = (image, degrees) => ((Image)image).RotationDegrees = degrees;
+    internal static readonly Action<object, float> SetLineWidth = (canvas, width) => ((PdfContentByte)canvas).SetLineWidth(width);
+    internal static void Invoke(object o, float value, Action<object, float> call) => call(o, value);
 }
 
-internal static class Holder35
+internal static class FloatGetter
 {
-    internal static readonly Func<object, float> Slot2 = document => ((Document)document).Right;
-    internal static readonly Func<object, float> Slot3 = document => ((Document)document).RightMargin;
-    internal static readonly Func<object, float> Slot4 = document => ((Document)document).Top;
-    internal static readonly Func<object, float> Slot5 = document => ((Document)document).TopMargin;
-    internal static readonly Func<object, float> Slot6 = image => ((Image)image).Width;
-    internal static readonly Func<object, float> Slot7 = image => ((Image)image).Height;
-    internal static float WARQV3stC(object o, Func<object, float> call) => call(o);
+    internal static readonly Func<object, float> Right = document => ((Document)document).Right;
+    internal static readonly Func<object, float> RightMargin = document => ((Document)document).RightMargin;
+    internal static readonly Func<object, float> Top = document => ((Document)document).Top;
+    internal static readonly Func<object, float> TopMargin = document => ((Document)document).TopMargin;
+    internal static readonly Func<object, float> Width = image => ((Image)image).Width;
+    internal static readonly Func<object, float> Height = image => ((Image)image).Height;
+    internal static float Invoke(object o, Func<object, float> call) => call(o);
 }
 
-internal static class Holder36
+internal static class IntFormatter
 {
-    internal static readonly RefIntFormatter Slot1 = (ref int value) => value.ToString();
-    internal static string WARQV3stC(ref int value, RefIntFormatter call) => call(ref value);
+    internal static readonly RefIntFormatter Format = (ref int value) => value.ToString();
+    internal static string Invoke(ref int value, RefIntFormatter call) => call(ref value);
 }
 
-internal static class Holder37
+internal static class PartGetter
 {
-    internal static readonly Func<Package, Uri, PackagePart> Slot1 = (package, uri) => package.GetPart(uri);
-    internal static PackagePart WARQV3stC(Package package, Uri uri, Func<Package, Uri, PackagePart> call) => call(package, uri);
+    internal static readonly Func<Package, Uri, PackagePart> GetPart = (package, uri) => package.GetPart(uri);
+    internal static PackagePart Invoke(Package package, Uri uri, Func<Package, Uri, PackagePart> call) => call(package, uri);
 }
 
-internal static class Holder40
+internal static class FontCreator
 {
-    internal static readonly Func<string, string, bool, BaseFont> Slot1 = BaseFont.CreateFont;
-    internal static BaseFont WARQV3stC(string name, string encoding, bool embedded, Func<string, string, bool, BaseFont> call) => call(name, encoding, embedded);
+    internal static readonly Func<string, string, bool, BaseFont> CreateFont = BaseFont.CreateFont;
+    internal static BaseFont Invoke(string name, string encoding, bool embedded, Func<string, string, bool, BaseFont> call) => call(name, encoding, embedded);
 }
 
-internal static class Holder44
+internal static class ActionSetter
 {
-    internal static readonly Action<object, PdfAction, float, float, float, float> Slot1 = (canvas, action, llx, lly, urx, ury) => ((PdfContentByte)canvas).SetAction(action, llx, lly, urx, ury);
-    internal static void WARQV3stC(object canvas, PdfAction action, float llx, float lly, float urx, float ury, Action<object, PdfAction, float, float, float, float> call) => call(canvas, action, llx, lly, urx, ury);
+    internal static readonly Action<object, PdfAction, float, float, float, float> SetAction = (canvas, action, llx, lly, urx, ury) => ((PdfContentByte)canvas).SetAction(action, llx, lly, urx, ury);
+    internal static void Invoke(object canvas, PdfAction action, float llx, float lly, float urx, float ury, Action<object, PdfAction, float, float, float, float> call) => call(canvas, action, llx, lly, urx, ury);
 }
 
-internal static class Holder48
+internal static class PartRelationships
 {
-    internal static readonly Func<object, PackageRelationshipCollection> Slot1 = part => ((PackagePart)part).GetRelationships();
-    internal static PackageRelationshipCollection WARQV3stC(object part, Func<object, PackageRelationshipCollection> call) => call(part);
+    internal static readonly Func<object, PackageRelationshipCollection> GetRelationships = part => ((PackagePart)part).GetRelationships();
+    internal static PackageRelationshipCollection Invoke(object part, Func<object, PackageRelationshipCollection> call) => call(part);
 }
 
-internal static class Holder50
+internal static class UriGetter
 {
-    internal static readonly Func<object, Uri> Slot1 = relationship => ((PackageRelationship)relationship).SourceUri;
-    internal static readonly Func<object, Uri> Slot2 = relationship => ((PackageRelationship)relationship).TargetUri;
-    internal static readonly Func<object, Uri> Slot3 = part => ((PackagePart)part).Uri;
-    internal static Uri WARQV3stC(object o, Func<object, Uri> call) => call(o);
+    internal static readonly Func<object, Uri> SourceUri = relationship => ((PackageRelationship)relationship).SourceUri;
+    internal static readonly Func<object, Uri> TargetUri = relationship => ((PackageRelationship)relationship).TargetUri;
+    internal static readonly Func<object, Uri> PartUri = part => ((PackagePart)part).Uri;
+    internal static Uri Invoke(object o, Func<object, Uri> call) => call(o);
 }
 
-internal static class Holder52
+internal static class TargetModeGetter
 {
-    internal static readonly Func<object, TargetMode> Slot1 = relationship => ((PackageRelationship)relationship).TargetMode;
-    internal static TargetMode WARQV3stC(object relationship, Func<object, TargetMode> call) => call(relationship);
+    internal static readonly Func<object, TargetMode> TargetMode = relationship => ((PackageRelationship)relationship).TargetMode;
+    internal static TargetMode Invoke(object relationship, Func<object, TargetMode> call) => call(relationship);
 }
 
-internal static class Holder54
+internal static class RelationshipEnumerator
 {
-    internal static readonly Func<PackageRelationshipCollection, IEnumerator<PackageRelationship>> Slot1 = relationships => relationships.GetEnumerator();
-    internal static IEnumerator<PackageRelationship> WARQV3stC(PackageRelationshipCollection relationships, Func<PackageRelationshipCollection, IEnumerator<PackageRelationship>> call) => call(relationships);
+    internal static readonly Func<PackageRelationshipCollection, IEnumerator<PackageRelationship>> GetEnumerator = relationships => relationships.GetEnumerator();
+    internal static IEnumerator<PackageRelationship> Invoke(PackageRelationshipCollection relationships, Func<PackageRelationshipCollection, IEnumerator<PackageRelationship>> call) => call(relationships);
 }
 
-internal static class Holder56
+internal static class ThreeStringConcat
 {
-    internal static readonly Func<string, string, string, string> Slot1 = string.Concat;
-    internal static string WARQV3stC(string a, string b, string c, Func<string, string, string, string> call) => call(a, b, c);
+    internal static readonly Func<string, string, string, string> Concat = string.Concat;
+    internal static string Invoke(string a, string b, string c, Func<string, string, string, string> call) => call(a, b, c);
 }
 
-internal static class Holder57
+internal static class PackageOpener
 {
-    internal static readonly Func<string, Package> Slot1 = path => Package.Open(path);
-    internal static Package WARQV3stC(string path, Func<string, Package> call) => call(path);
+    internal static readonly Func<string, Package> Open = path => Package.Open(path);
+    internal static Package Invoke(string path, Func<string, Package> call) => call(path);
 }
 
-internal static class Holder62
+internal static class TextGetter
 {
-    internal static readonly Func<object, string> Slot05 = exception => ((Exception)exception).Message;
-    internal static readonly Func<object, string> Slot06 = file => File.ReadAllText(((FileInfo)file).FullName);
-    internal static readonly Func<object, string> Slot08 = exception => ((Exception)exception).Message;
-    internal static readonly Func<object, string> Slot19 = certificate => ((X509Certificate)certificate).Subject;
-    internal static string WARQV3stC(object o, Func<object, string> call) => call(o);
+    internal static readonly Func<object, string> Message = exception => ((Exception)exception).Message;
+    internal static readonly Func<object, string> ReadAllText = file => File.ReadAllText(((FileInfo)file).FullName);
+    internal static readonly Func<object, string> Subject = certificate => ((X509Certificate)certificate).Subject;
+    internal static string Invoke(object o, Func<object, string> call) => call(o);
 }
 
-internal static class Holder70
+internal static class TextIndexFinderFrom
 {
-    internal static readonly Func<object, string, int, int> Slot1 = (text, value, start) => ((string)text).IndexOf(value, start);
-    internal static int WARQV3stC(object text, string value, int start, Func<object, string, int, int> call) => call(text, value, start);
+    internal static readonly Func<object, string, int, int> IndexOf = (text, value, start) => ((string)text).IndexOf(value, start);
+    internal static int Invoke(object text, string value, int start, Func<object, string, int, int> call) => call(text, value, start);
 }
 
-internal static class Holder82
+internal static class TwoArgFormatter
 {
-    internal static readonly Func<string, object, object, string> Slot1 = string.Format;
-    internal static string WARQV3stC(string format, object a, object b, Func<string, object, object, string> call) => call(format, a, b);
+    internal static readonly Func<string, object, object, string> Format = string.Format;
+    internal static string Invoke(string format, object a, object b, Func<string, object, object, string> call) => call(format, a, b);
 }
 
-internal static class SignatureVerifier
+internal static class BoolGetter
 {
-    internal static readonly Func<object, bool> MmZXOFWgJ0 = manager => ((PackageDigitalSignatureManager)manager).IsSigned;
-    internal static readonly Func<object, bool> xDyFumbXZS = enumerator => ((IEnumerator)enumerator).MoveNext();
-    internal static readonly Func<object, bool> UsBZSFK6t = file => ((FileInfo)file).Exists;
-    internal static readonly Func<object, bool> Iyp7kFtjW = file => ((FileInfo)file).IsReadOnly;
-    internal static bool WARQV3stC(object o, Func<object, bool> call) => call(o);
+    internal static readonly Func<object, bool> IsSigned = manager => ((PackageDigitalSignatureManager)manager).IsSigned;
+    internal static readonly Func<object, bool> MoveNext = enumerator => ((IEnumerator)enumerator).MoveNext();
+    internal static readonly Func<object, bool> Exists = file => ((FileInfo)file).Exists;
+    internal static readonly Func<object, bool> IsReadOnly = file => ((FileInfo)file).IsReadOnly;
+    internal static bool Invoke(object o, Func<object, bool> call) => call(o);
 }
 
 internal static class SignatureCollectionAccessor
 {
-    internal static readonly Func<object, ReadOnlyCollection<PackageDigitalSignature>> Y0WXXlN9Vd = manager => ((PackageDigitalSignatureManager)manager).Signatures;
-    internal static ReadOnlyCollection<PackageDigitalSignature> WARQV3stC(object manager, Func<object, ReadOnlyCollection<PackageDigitalSignature>> call) => call(manager);
+    internal static readonly Func<object, ReadOnlyCollection<PackageDigitalSignature>> Signatures = manager => ((PackageDigitalSignatureManager)manager).Signatures;
+    internal static ReadOnlyCollection<PackageDigitalSignature> Invoke(object manager, Func<object, ReadOnlyCollection<PackageDigitalSignature>> call) => call(manager);
 }
 
-internal static class StringTransformer
+internal static class TextReplacer
 {
-    internal static readonly Func<string, string, string, string> JDbU8bITUU = (text, oldValue, newValue) => text.Replace(oldValue, newValue);
-    internal static string WARQV3stC(string text, string oldValue, string newValue, Func<string, string, string, string> call) => call(text, oldValue, newValue);
+    internal static readonly Func<string, string, string, string> Replace = (text, oldValue, newValue) => text.Replace(oldValue, newValue);
+    internal static string Invoke(string text, string oldValue, string newValue, Func<string, string, string, string> call) => call(text, oldValue, newValue);
 }
 
 internal static class StringFormatter
 {
-    internal static readonly Func<string, object, string> XpkJLVjqw = string.Format;
-    internal static string WARQV3stC(string format, object arg, Func<string, object, string> call) => call(format, arg);
-}
-
-internal static class StringFormatter2
-{
-    internal static readonly Func<string, object, string> ABvFTw19Ld = string.Format;
-    internal static string WARQV3stC(string format, object arg, Func<string, object, string> call) => call(format, arg);
+    internal static readonly Func<string, object, string> Format = string.Format;
+    internal static string Invoke(string format, object arg, Func<string, object, string> call) => call(format, arg);
 }
 
 internal static class ColorSetter
 {
-    internal static readonly Action<object, int, int, int> H00FshY9GZ = (canvas, red, green, blue) => ((PdfContentByte)canvas).SetRgbColorStroke(red, green, blue);
-    internal static void WARQV3stC(object canvas, int red, int green, int blue, Action<object, int, int, int> call) => call(canvas, red, green, blue);
+    internal static readonly Action<object, int, int, int> SetRgbColorStroke = (canvas, red, green, blue) => ((PdfContentByte)canvas).SetRgbColorStroke(red, green, blue);
+    internal static void Invoke(object canvas, int red, int green, int blue, Action<object, int, int, int> call) => call(canvas, red, green, blue);
 }
 
-internal static class CellBorderPainter
+internal static class FloatColorSetter
 {
-    internal static readonly Action<object, float, float, float> h3pFJuCGU4 = (canvas, red, green, blue) => ((PdfContentByte)canvas).SetRgbColorStrokeF(red, green, blue);
-    internal static readonly Action<object, float, float, float> SkBQIN7206 = (canvas, red, green, blue) => ((PdfContentByte)canvas).SetRgbColorFillF(red, green, blue);
-    internal static void WARQV3stC(object canvas, float red, float green, float blue, Action<object, float, float, float> call) => call(canvas, red, green, blue);
+    internal static readonly Action<object, float, float, float> SetRgbColorStrokeF = (canvas, red, green, blue) => ((PdfContentByte)canvas).SetRgbColorStrokeF(red, green, blue);
+    internal static readonly Action<object, float, float, float> SetRgbColorFillF = (canvas, red, green, blue) => ((PdfContentByte)canvas).SetRgbColorFillF(red, green, blue);
+    internal static void Invoke(object canvas, float red, float green, float blue, Action<object, float, float, float> call) => call(canvas, red, green, blue);
 }
 
-internal static class LineDrawer
+internal static class PointSetter
 {
-    internal static readonly Action<object, float, float> c5SFhTgBco = (canvas, x, y) => ((PdfContentByte)canvas).MoveTo(x, y);
-    internal static readonly Action<object, float, float> xvnFACEEoN = (canvas, x, y) => ((PdfContentByte)canvas).LineTo(x, y);
-    internal static readonly Action<object, float, float> hiq0mt2qo = (image, x, y) => ((Image)image).SetAbsolutePosition(x, y);
-    internal static void WARQV3stC(object o, float x, float y, Action<object, float, float> call) => call(o, x, y);
+    internal static readonly Action<object, float, float> MoveTo = (canvas, x, y) => ((PdfContentByte)canvas).MoveTo(x, y);
+    internal static readonly Action<object, float, float> LineTo = (canvas, x, y) => ((PdfContentByte)canvas).LineTo(x, y);
+    internal static readonly Action<object, float, float> SetAbsolutePosition = (image, x, y) => ((Image)image).SetAbsolutePosition(x, y);
+    internal static void Invoke(object o, float x, float y, Action<object, float, float> call) => call(o, x, y);
 }
 
-internal static class ResourceLookup
+internal static class NewLineProvider
 {
-    internal static readonly Func<string> U0fcoMNAS = () => Environment.NewLine;
-    internal static string WARQV3stC(Func<string> call) => call();
+    internal static readonly Func<string> NewLine = () => Environment.NewLine;
+    internal static string Invoke(Func<string> call) => call();
 }
 
 internal static class ImageLoader
 {
-    internal static readonly Func<string, Image> mf35VqdYa = Image.GetInstance;
-    internal static Image WARQV3stC(string path, Func<string, Image> call) => call(path);
+    internal static readonly Func<string, Image> GetInstance = Image.GetInstance;
+    internal static Image Invoke(string path, Func<string, Image> call) => call(path);
 }
 
-internal static class ImageDrawer
+internal static class ElementAdder
 {
-    internal static readonly Func<object, object, bool> SociahLU7 = (document, image) => ((Document)document).Add((IElement)image);
-    internal static bool WARQV3stC(object document, object image, Func<object, object, bool> call) => call(document, image);
+    internal static readonly Func<object, object, bool> Add = (document, image) => ((Document)document).Add((IElement)image);
+    internal static bool Invoke(object document, object image, Func<object, object, bool> call) => call(document, image);
 }
 
-internal static class c1Vh6BXMalgAaH3Mqid
+internal static class TextSlicer
 {
-    internal static readonly Func<object, int, int, string> EG5XfWVCeB = (text, start, length) => ((string)text).Substring(start, length);
-    internal static string WARQV3stC(object text, int start, int length, Func<object, int, int, string> call) => call(text, start, length);
+    internal static readonly Func<object, int, int, string> Substring = (text, start, length) => ((string)text).Substring(start, length);
+    internal static string Invoke(object text, int start, int length, Func<object, int, int, string> call) => call(text, start, length);
 }
 
-internal static class QPvZV1XaRwJ611LxGdB
+internal static class NameGetter
 {
-    internal static readonly Func<object, string> DPiX6hRlkf = name => ((X500DistinguishedName)name).Name;
-    internal static readonly Func<object, string> QeiXdMxMn0 = relationship => ((PackageRelationship)relationship).Id;
-    internal static string WARQV3stC(object o, Func<object, string> call) => call(o);
+    internal static readonly Func<object, string> Name = name => ((X500DistinguishedName)name).Name;
+    internal static readonly Func<object, string> Id = relationship => ((PackageRelationship)relationship).Id;
+    internal static string Invoke(object o, Func<object, string> call) => call(o);
 }
 
-internal static class FPnqvHXmXsVDg8XrwMc
+internal static class SubjectNameGetter
 {
-    internal static readonly Func<object, object> SxAX7qdERH = certificate => ((X509Certificate2)certificate).SubjectName;
-    internal static object WARQV3stC(object certificate, Func<object, object> call) => call(certificate);
+    internal static readonly Func<object, object> SubjectName = certificate => ((X509Certificate2)certificate).SubjectName;
+    internal static object Invoke(object certificate, Func<object, object> call) => call(certificate);
 }
 
-internal static class bODYy3XTqGtsShGfMUv
+internal static class CertificateOptionSetter
 {
-    internal static readonly Action<object, CertificateEmbeddingOption> pDfXrP61ue = (manager, option) => ((PackageDigitalSignatureManager)manager).CertificateOption = option;
-    internal static void WARQV3stC(object manager, CertificateEmbeddingOption option, Action<object, CertificateEmbeddingOption> call) => call(manager, option);
+    internal static readonly Action<object, CertificateEmbeddingOption> CertificateOption = (manager, option) => ((PackageDigitalSignatureManager)manager).CertificateOption = option;
+    internal static void Invoke(object manager, CertificateEmbeddingOption option, Action<object, CertificateEmbeddingOption> call) => call(manager, option);
 }
 
-internal static class Gu35KRXkqhTmjJyHi9y
+internal static class DateFormatter
 {
-    internal static readonly RefDateTimeFormatter uDTX2UHvZy = (ref DateTime value, string format) => value.ToString(format);
-    internal static string WARQV3stC(ref DateTime value, string format, RefDateTimeFormatter call) => call(ref value, format);
+    internal static readonly RefDateTimeFormatter Format = (ref DateTime value, string format) => value.ToString(format);
+    internal static string Invoke(ref DateTime value, string format, RefDateTimeFormatter call) => call(ref value, format);
 }
 
-internal static class V2yPG4XGIZmKjmJidjp
+internal static class PackageSigner
 {
-    internal static readonly Func<object, IEnumerable<Uri>, X509Certificate, IEnumerable<PackageRelationshipSelector>, string, IEnumerable<DataObject>, IEnumerable<Reference>, PackageDigitalSignature> m0vX44J65x =
+    internal static readonly Func<object, IEnumerable<Uri>, X509Certificate, IEnumerable<PackageRelationshipSelector>, string, IEnumerable<DataObject>, IEnumerable<Reference>, PackageDigitalSignature> Sign =
         (manager, parts, certificate, relationships, signatureId, objects, references) => ((PackageDigitalSignatureManager)manager).Sign(parts, certificate, relationships, signatureId, objects, references);
-    internal static PackageDigitalSignature WARQV3stC(object manager, IEnumerable<Uri> parts, X509Certificate certificate, IEnumerable<PackageRelationshipSelector> relationships, string signatureId, IEnumerable<DataObject> objects, IEnumerable<Reference> references,
+    internal static PackageDigitalSignature Invoke(object manager, IEnumerable<Uri> parts, X509Certificate certificate, IEnumerable<PackageRelationshipSelector> relationships, string signatureId, IEnumerable<DataObject> objects, IEnumerable<Reference> references,
         Func<object, IEnumerable<Uri>, X509Certificate, IEnumerable<PackageRelationshipSelector>, string, IEnumerable<DataObject>, IEnumerable<Reference>, PackageDigitalSignature> call) =>
         call(manager, parts, certificate, relationships, signatureId, objects, references);
 }
 
-internal static class RJQAeCXSLYAGIrPRSfA
+internal static class RelationshipPackage
 {
-    internal static readonly Func<object, Package> LTgX91Taul = relationship => ((PackageRelationship)relationship).Package;
-    internal static Package WARQV3stC(object relationship, Func<object, Package> call) => call(relationship);
+    internal static readonly Func<object, Package> Package = relationship => ((PackageRelationship)relationship).Package;
+    internal static Package Invoke(object relationship, Func<object, Package> call) => call(relationship);
 }
 
-internal static class chgPrOXigCM3wfRA1lx
+internal static class PartUriResolver
 {
-    internal static readonly Func<Uri, Uri, Uri> hsZXRNLubH = PackUriHelper.ResolvePartUri;
-    internal static Uri WARQV3stC(Uri source, Uri target, Func<Uri, Uri, Uri> call) => call(source, target);
+    internal static readonly Func<Uri, Uri, Uri> ResolvePartUri = PackUriHelper.ResolvePartUri;
+    internal static Uri Invoke(Uri source, Uri target, Func<Uri, Uri, Uri> call) => call(source, target);
 }

@@ -17,13 +17,13 @@ namespace ESignLibrary
 			string folder = string.Empty;
 			try
 			{
-				Package package = Holder57.WARQV3stC(filePath, Holder57.Slot1);
+				Package package = PackageOpener.Invoke(filePath, PackageOpener.Open);
 				try
 				{
 					PackageDigitalSignatureManager manager = new PackageDigitalSignatureManager(package);
 					// Only a package whose signatures pass this check is read; otherwise the
 					// result stays empty.
-					bool flag = SignatureVerifier.WARQV3stC(manager, SignatureVerifier.MmZXOFWgJ0);
+					bool flag = BoolGetter.Invoke(manager, BoolGetter.IsSigned);
 					if (!flag)
 					{
 						folder = "";
@@ -32,13 +32,13 @@ namespace ESignLibrary
 					{
 						// Only the first signature in the collection is read, even if the package
 						// carries several.
-						string subject = Holder62.WARQV3stC(Holder13.WARQV3stC(SignatureCollectionAccessor.WARQV3stC(manager, SignatureCollectionAccessor.Y0WXXlN9Vd)[0], Holder13.Slot1), Holder62.Slot19);
-						int begin = Holder02.WARQV3stC(subject, (string)LookupResource(7834), Holder02.Slot1);
+						string subject = TextGetter.Invoke(SignatureSigner.Invoke(SignatureCollectionAccessor.Invoke(manager, SignatureCollectionAccessor.Signatures)[0], SignatureSigner.Signer), TextGetter.Subject);
+						int begin = TextIndexFinder.Invoke(subject, (string)LookupResource(7834), TextIndexFinder.IndexOf);
 						// Cuts the subject from the found start up to the next delimiter after it;
 						// if no delimiter follows, the negative length throws and the catch
 						// returns empty.
-						subject = c1Vh6BXMalgAaH3Mqid.WARQV3stC(subject, begin, Holder70.WARQV3stC(subject, (string)LookupResource(7844), begin, Holder70.Slot1) - begin, c1Vh6BXMalgAaH3Mqid.EG5XfWVCeB);
-						subject = StringTransformer.WARQV3stC(subject, (string)LookupResource(4844), "", StringTransformer.JDbU8bITUU);
+						subject = TextSlicer.Invoke(subject, begin, TextIndexFinderFrom.Invoke(subject, (string)LookupResource(7844), begin, TextIndexFinderFrom.IndexOf) - begin, TextSlicer.Substring);
+						subject = TextReplacer.Invoke(subject, (string)LookupResource(4844), "", TextReplacer.Replace);
 						folder = subject;
 					}
 				}
@@ -48,7 +48,7 @@ namespace ESignLibrary
 					// not left locked.
 					if (package != null)
 					{
-						Holder14.WARQV3stC(package, Holder14.Slot12);
+						ObjectAction.Invoke(package, ObjectAction.Dispose);
 					}
 				}
 			}
@@ -70,10 +70,10 @@ namespace ESignLibrary
 			List<PackageRelationshipSelector> list2 = new List<PackageRelationshipSelector>();
 			string existingText = "";
 			PackagePart StartPart = null;
-			IEnumerator<PackageRelationship> enumerator = Holder54.WARQV3stC(Holder20.WARQV3stC(package, signaturePartPath, Holder20.Slot1), Holder54.Slot1);
+			IEnumerator<PackageRelationship> enumerator = RelationshipEnumerator.Invoke(RelationshipsByType.Invoke(package, signaturePartPath, RelationshipsByType.GetRelationshipsByType), RelationshipEnumerator.GetEnumerator);
 			try
 			{
-				while (SignatureVerifier.WARQV3stC(enumerator, SignatureVerifier.xDyFumbXZS))
+				while (BoolGetter.Invoke(enumerator, BoolGetter.MoveNext))
 				{
 					PackageRelationship sender = enumerator.Current;
 					AddRelationshipSelectors(sender, list, list2, ref StartPart);
@@ -83,11 +83,11 @@ namespace ESignLibrary
 			{
 				if (enumerator != null)
 				{
-					Holder14.WARQV3stC(enumerator, Holder14.Slot12);
+					ObjectAction.Invoke(enumerator, ObjectAction.Dispose);
 				}
 			}
 
-			string subject = QPvZV1XaRwJ611LxGdB.WARQV3stC(FPnqvHXmXsVDg8XrwMc.WARQV3stC(certificate, FPnqvHXmXsVDg8XrwMc.SxAX7qdERH), QPvZV1XaRwJ611LxGdB.DPiX6hRlkf);
+			string subject = NameGetter.Invoke(SubjectNameGetter.Invoke(certificate, SubjectNameGetter.SubjectName), NameGetter.Name);
 			if (StartPart != null)
 			{
 				// The previous text is captured before the signer's value is written, so the data
@@ -97,14 +97,14 @@ namespace ESignLibrary
 			}
 
 			PackageDigitalSignatureManager manager = new PackageDigitalSignatureManager((Package)package);
-			bODYy3XTqGtsShGfMUv.WARQV3stC(manager, CertificateEmbeddingOption.InSignaturePart, bODYy3XTqGtsShGfMUv.pDfXrP61ue);
+			CertificateOptionSetter.Invoke(manager, CertificateEmbeddingOption.InSignaturePart, CertificateOptionSetter.CertificateOption);
 			string signatureId = objectId;
 			string signatureContentType = contentType;
-			DateTime now = Holder06.WARQV3stC(Holder06.Slot1);
-			string date = StringFormatter.WARQV3stC((string)LookupResource(7850), Gu35KRXkqhTmjJyHi9y.WARQV3stC(ref now, (string)LookupResource(7870), Gu35KRXkqhTmjJyHi9y.uDTX2UHvZy), StringFormatter.XpkJLVjqw);
+			DateTime now = Clock.Invoke(Clock.Now);
+			string date = StringFormatter.Invoke((string)LookupResource(7850), DateFormatter.Invoke(ref now, (string)LookupResource(7870), DateFormatter.Format), StringFormatter.Format);
 			DataObject dataObject = (DataObject)InvokeWithArgs(signatureId, signatureContentType, date, existingText);
-			Reference reference = new Reference(StringFormatter.WARQV3stC((string)LookupResource(7894), DataObjectId, StringFormatter.XpkJLVjqw));
-			V2yPG4XGIZmKjmJidjp.WARQV3stC(manager, list, (X509Certificate)certificate, list2, signatureId, new DataObject[] { dataObject }, new Reference[] { reference }, V2yPG4XGIZmKjmJidjp.m0vX44J65x);
+			Reference reference = new Reference(StringFormatter.Invoke((string)LookupResource(7894), DataObjectId, StringFormatter.Format));
+			PackageSigner.Invoke(manager, list, (X509Certificate)certificate, list2, signatureId, new DataObject[] { dataObject }, new Reference[] { reference }, PackageSigner.Sign);
 		}
 
 		/// <summary>
@@ -116,17 +116,17 @@ namespace ESignLibrary
 			string innerText = string.Empty;
 			try
 			{
-				int child = Holder02.WARQV3stC(element, (string)LookupResource(7900), Holder02.Slot1);
+				int child = TextIndexFinder.Invoke(element, (string)LookupResource(7900), TextIndexFinder.IndexOf);
 				if (child >= 0)
 				{
-					bool flag2 = Holder70.WARQV3stC(element, (string)LookupResource(7844), child, Holder70.Slot1) > 0;
+					bool flag2 = TextIndexFinderFrom.Invoke(element, (string)LookupResource(7844), child, TextIndexFinderFrom.IndexOf) > 0;
 					if (flag2)
 					{
-						innerText = c1Vh6BXMalgAaH3Mqid.WARQV3stC(element, child + 3, Holder70.WARQV3stC(element, (string)LookupResource(7844), child, Holder70.Slot1) - child - 3, c1Vh6BXMalgAaH3Mqid.EG5XfWVCeB);
+						innerText = TextSlicer.Invoke(element, child + 3, TextIndexFinderFrom.Invoke(element, (string)LookupResource(7844), child, TextIndexFinderFrom.IndexOf) - child - 3, TextSlicer.Substring);
 					}
 					else
 					{
-						innerText = Holder11.WARQV3stC(element, child + 3, Holder11.Slot1);
+						innerText = TextTail.Invoke(element, child + 3, TextTail.Substring);
 					}
 				}
 				else
@@ -147,26 +147,26 @@ namespace ESignLibrary
 		/// </summary>
 		private static void AddRelationshipSelectors(object param, List<Uri> list, List<PackageRelationshipSelector> list2, ref PackagePart StartPart)
 		{
-			PackageRelationshipSelector selector = new PackageRelationshipSelector(Holder50.WARQV3stC(param, Holder50.Slot1), System.IO.Packaging.PackageRelationshipSelectorType.Id, QPvZV1XaRwJ611LxGdB.WARQV3stC(param, QPvZV1XaRwJ611LxGdB.QeiXdMxMn0));
+			PackageRelationshipSelector selector = new PackageRelationshipSelector(UriGetter.Invoke(param, UriGetter.SourceUri), System.IO.Packaging.PackageRelationshipSelectorType.Id, NameGetter.Invoke(param, NameGetter.Id));
 			list2.Add(selector);
 			// External targets get a selector but are not resolved into parts or walked.
-			if (Holder52.WARQV3stC(param, Holder52.Slot1) == System.IO.Packaging.TargetMode.Internal)
+			if (TargetModeGetter.Invoke(param, TargetModeGetter.TargetMode) == System.IO.Packaging.TargetMode.Internal)
 			{
-				PackagePart packagePart = Holder37.WARQV3stC(RJQAeCXSLYAGIrPRSfA.WARQV3stC(param, RJQAeCXSLYAGIrPRSfA.LTgX91Taul), chgPrOXigCM3wfRA1lx.WARQV3stC(Holder50.WARQV3stC(param, Holder50.Slot1), Holder50.WARQV3stC(param, Holder50.Slot2), chgPrOXigCM3wfRA1lx.hsZXRNLubH), Holder37.Slot1);
+				PackagePart packagePart = PartGetter.Invoke(RelationshipPackage.Invoke(param, RelationshipPackage.Package), PartUriResolver.Invoke(UriGetter.Invoke(param, UriGetter.SourceUri), UriGetter.Invoke(param, UriGetter.TargetUri), PartUriResolver.ResolvePartUri), PartGetter.GetPart);
 
 				// When several parts match, the last one visited becomes the start part.
-				if (Holder17.WARQV3stC(Holder50.WARQV3stC(packagePart, Holder50.Slot3), Localizer.Runtime2.EqAGSbLr7O(7910), Holder17.Slot2))
+				if (ObjectEquality.Invoke(UriGetter.Invoke(packagePart, UriGetter.PartUri), Localizer.Runtime2.EqAGSbLr7O(7910), ObjectEquality.AreEqual))
 				{
 					StartPart = packagePart;
 				}
 				// The visited-URI check stops cycles between parts from recursing forever.
-				if (!list.Contains(Holder50.WARQV3stC(packagePart, Holder50.Slot3)))
+				if (!list.Contains(UriGetter.Invoke(packagePart, UriGetter.PartUri)))
 				{
-					list.Add(Holder50.WARQV3stC(packagePart, Holder50.Slot3));
-					IEnumerator<PackageRelationship> enumerator = Holder54.WARQV3stC(Holder48.WARQV3stC(packagePart, Holder48.Slot1), Holder54.Slot1);
+					list.Add(UriGetter.Invoke(packagePart, UriGetter.PartUri));
+					IEnumerator<PackageRelationship> enumerator = RelationshipEnumerator.Invoke(PartRelationships.Invoke(packagePart, PartRelationships.GetRelationships), RelationshipEnumerator.GetEnumerator);
 					try
 					{
-						while (SignatureVerifier.WARQV3stC(enumerator, SignatureVerifier.xDyFumbXZS))
+						while (BoolGetter.Invoke(enumerator, BoolGetter.MoveNext))
 						{
 							PackageRelationship current = enumerator.Current;
 							AddRelationshipSelectors(current, list, list2, ref StartPart);
@@ -176,7 +176,7 @@ namespace ESignLibrary
 					{
 						if (enumerator != null)
 						{
-							Holder14.WARQV3stC(enumerator, Holder14.Slot12);
+							ObjectAction.Invoke(enumerator, ObjectAction.Dispose);
 						}
 					}
 				}

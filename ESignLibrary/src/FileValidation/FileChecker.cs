@@ -36,13 +36,13 @@ namespace FileValidation
                 // Any exception here, including a null or non-string path, ends with false, so the
                 // return value cannot tell "absent" from "could not be checked".
                 FileInfo file = new FileInfo((string)filePath);
-                exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                exists = BoolGetter.Invoke(file, BoolGetter.Exists);
             }
             catch (Exception ex)
             {
                 OperationResult result = new OperationResult(true, "");
                 result.IsSuccess = false;
-                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+                result.ErrorMessage = TextGetter.Invoke(ex, TextGetter.Message);
             }
             return exists;
         }
@@ -55,17 +55,17 @@ namespace FileValidation
                 // The second check runs only after the first one succeeds; if either throws, the
                 // result stays false.
                 FileInfo file = new FileInfo((string)filePath);
-                bool exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                bool exists = BoolGetter.Invoke(file, BoolGetter.Exists);
                 if (exists)
                 {
-                    readable = SignatureVerifier.WARQV3stC(file, SignatureVerifier.Iyp7kFtjW);
+                    readable = BoolGetter.Invoke(file, BoolGetter.IsReadOnly);
                 }
             }
             catch (Exception ex)
             {
                 OperationResult result = new OperationResult(true, "");
                 result.IsSuccess = false;
-                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+                result.ErrorMessage = TextGetter.Invoke(ex, TextGetter.Message);
             }
             return readable;
         }
@@ -91,19 +91,19 @@ namespace FileValidation
                 // A null path makes FileInfo throw, and a non-string argument fails the cast; both
                 // land in the catch below and are reported through result.
                 FileInfo file = new FileInfo((string)filePath);
-                bool exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                bool exists = BoolGetter.Invoke(file, BoolGetter.Exists);
                 // The follow-up step runs only when the first check passes; a missing or failing
                 // file still returns true, because only a thrown exception sets IsSuccess to
                 // false.
                 if (exists)
                 {
-                    Holder14.WARQV3stC(file, Holder14.Slot01);
+                    ObjectAction.Invoke(file, ObjectAction.Delete);
                 }
             }
             catch (Exception ex)
             {
                 result.IsSuccess = false;
-                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+                result.ErrorMessage = TextGetter.Invoke(ex, TextGetter.Message);
             }
             return result.IsSuccess;
         }
@@ -125,16 +125,16 @@ namespace FileValidation
             try
             {
                 FileInfo file = new FileInfo((string)filePath);
-                bool exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                bool exists = BoolGetter.Invoke(file, BoolGetter.Exists);
                 if (exists)
                 {
-                    Holder14.WARQV3stC(file, Holder14.PUDT5LI6T);
+                    ObjectAction.Invoke(file, ObjectAction.Refresh);
                 }
             }
             catch (Exception ex)
             {
                 result.IsSuccess = false;
-                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+                result.ErrorMessage = TextGetter.Invoke(ex, TextGetter.Message);
             }
             return result.IsSuccess;
         }
@@ -156,16 +156,16 @@ namespace FileValidation
             try
             {
                 FileInfo file = new FileInfo((string)filePath);
-                bool exists = SignatureVerifier.WARQV3stC(file, SignatureVerifier.UsBZSFK6t);
+                bool exists = BoolGetter.Invoke(file, BoolGetter.Exists);
                 if (exists)
                 {
-                    Holder14.WARQV3stC(file, Holder14.Slot03);
+                    ObjectAction.Invoke(file, ObjectAction.Refresh);
                 }
             }
             catch (Exception ex)
             {
                 result.IsSuccess = false;
-                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+                result.ErrorMessage = TextGetter.Invoke(ex, TextGetter.Message);
             }
             return result.IsSuccess;
         }
@@ -176,13 +176,13 @@ namespace FileValidation
             try
             {
                 FileInfo file = new FileInfo((string)filePath);
-                text = Holder62.WARQV3stC(file, Holder62.Slot06);
+                text = TextGetter.Invoke(file, TextGetter.ReadAllText);
             }
             catch (Exception ex)
             {
                 OperationResult result = new OperationResult(true, "");
                 result.IsSuccess = false;
-                result.ErrorMessage = Holder62.WARQV3stC(ex, Holder62.Slot05);
+                result.ErrorMessage = TextGetter.Invoke(ex, TextGetter.Message);
                 // On any failure the method returns the path string it was given instead of null,
                 // so callers cannot tell file content from a failed read by a null check alone.
                 text = (string)filePath;

@@ -99,7 +99,7 @@ namespace PdfTableRendering
 			InitializeRuntime();
 			InitializeSettings();
 			logText = "";
-			logSeparator = ResourceLookup.WARQV3stC(ResourceLookup.U0fcoMNAS);
+			logSeparator = NewLineProvider.Invoke(NewLineProvider.NewLine);
 			captionText = "";
 			fontName = LookupResource(4254);
 			pageIndex = 0;
@@ -133,33 +133,33 @@ namespace PdfTableRendering
 			int lastRow = rowCount - 1;
 
 			PdfContentByte cb = canvases[PdfPTable.BACKGROUNDCANVAS];
-			pageWidth = Holder35.WARQV3stC(Holder24.WARQV3stC(cb, Holder24.Slot1), Holder35.Slot2) + Holder35.WARQV3stC(Holder24.WARQV3stC(cb, Holder24.Slot1), Holder35.Slot3);
-			pageHeight = Holder35.WARQV3stC(Holder24.WARQV3stC(cb, Holder24.Slot1), Holder35.Slot4) + Holder35.WARQV3stC(Holder24.WARQV3stC(cb, Holder24.Slot1), Holder35.Slot5);
+			pageWidth = FloatGetter.Invoke(CanvasDocument.Invoke(cb, CanvasDocument.PdfDocument), FloatGetter.Right) + FloatGetter.Invoke(CanvasDocument.Invoke(cb, CanvasDocument.PdfDocument), FloatGetter.RightMargin);
+			pageHeight = FloatGetter.Invoke(CanvasDocument.Invoke(cb, CanvasDocument.PdfDocument), FloatGetter.Top) + FloatGetter.Invoke(CanvasDocument.Invoke(cb, CanvasDocument.PdfDocument), FloatGetter.TopMargin);
 			// Counts layout calls, so the number shown in the header goes up by one per page. The
 			// int constructor sets the starting value, and the first page then shows startRowIndex
 			// + 1.
 			rowIndex++;
-			baseFont = Holder40.WARQV3stC((string)LookupResource(782), Localizer.Runtime2.EqAGSbLr7O(3818), false, Holder40.Slot1);
+			baseFont = FontCreator.Invoke((string)LookupResource(782), Localizer.Runtime2.EqAGSbLr7O(3818), false, FontCreator.CreateFont);
 
 			// Caption and header text go on the text canvas, shading, watermark and logo on the
 			// background canvas, and borders on the base canvas. Each canvas's drawing is
 			// bracketed by the same pair of calls.
 			cb = canvases[PdfPTable.TEXTCANVAS];
-			Holder14.WARQV3stC(cb, Holder14.Slot08);
+			ObjectAction.Invoke(cb, ObjectAction.SaveState);
 			DrawCaption(cb);
 			DrawHeader(cb);
-			Holder14.WARQV3stC(cb, Holder14.Slot10);
+			ObjectAction.Invoke(cb, ObjectAction.RestoreState);
 
 			cb = canvases[PdfPTable.BACKGROUNDCANVAS];
-			Holder14.WARQV3stC(cb, Holder14.Slot08);
+			ObjectAction.Invoke(cb, ObjectAction.SaveState);
 			DrawHeaderBackground(cb, rowWidths, heights, headerRows, rowStart);
 			DrawWatermark(cb);
 			DrawLogo(cb);
-			Holder14.WARQV3stC(cb, Holder14.Slot10);
+			ObjectAction.Invoke(cb, ObjectAction.RestoreState);
 
 			cb = canvases[PdfPTable.BASECANVAS];
-			Holder14.WARQV3stC(cb, Holder14.Slot08);
-			Holder31.WARQV3stC(cb, 0.5f, Holder31.Slot12);
+			ObjectAction.Invoke(cb, ObjectAction.SaveState);
+			FloatSetter.Invoke(cb, 0.5f, FloatSetter.SetLineWidth);
 
 			// Only the top and left edge of each cell is stroked. The bottom and right edges of
 			// the table are left undrawn.
@@ -177,47 +177,47 @@ namespace PdfTableRendering
 					// the cell's left to right edge and from the row's lower to upper height.
 					if (row == firstRow && column == firstColumn)
 					{
-						Holder44.WARQV3stC(cb, new PdfAction(link), rowWidths[column], heights[row + 1], rowWidths[column + 1], heights[row], Holder44.Slot1);
+						ActionSetter.Invoke(cb, new PdfAction(link), rowWidths[column], heights[row + 1], rowWidths[column + 1], heights[row], ActionSetter.SetAction);
 					}
 
 					// top border of the cell
-					CellBorderPainter.WARQV3stC(cb, red, green, blue, CellBorderPainter.h3pFJuCGU4);
-					LineDrawer.WARQV3stC(cb, rowWidths[column], heights[row], LineDrawer.c5SFhTgBco);
-					LineDrawer.WARQV3stC(cb, rowWidths[column + 1], heights[row], LineDrawer.xvnFACEEoN);
-					Holder14.WARQV3stC(cb, Holder14.Slot09);
+					FloatColorSetter.Invoke(cb, red, green, blue, FloatColorSetter.SetRgbColorStrokeF);
+					PointSetter.Invoke(cb, rowWidths[column], heights[row], PointSetter.MoveTo);
+					PointSetter.Invoke(cb, rowWidths[column + 1], heights[row], PointSetter.LineTo);
+					ObjectAction.Invoke(cb, ObjectAction.Stroke);
 
 					// left border of the cell
-					CellBorderPainter.WARQV3stC(cb, red, green, blue, CellBorderPainter.h3pFJuCGU4);
-					LineDrawer.WARQV3stC(cb, rowWidths[column], heights[row], LineDrawer.c5SFhTgBco);
-					LineDrawer.WARQV3stC(cb, rowWidths[column], heights[row + 1], LineDrawer.xvnFACEEoN);
-					Holder14.WARQV3stC(cb, Holder14.Slot09);
+					FloatColorSetter.Invoke(cb, red, green, blue, FloatColorSetter.SetRgbColorStrokeF);
+					PointSetter.Invoke(cb, rowWidths[column], heights[row], PointSetter.MoveTo);
+					PointSetter.Invoke(cb, rowWidths[column], heights[row + 1], PointSetter.LineTo);
+					ObjectAction.Invoke(cb, ObjectAction.Stroke);
 				}
 			}
 
-			Holder14.WARQV3stC(cb, Holder14.Slot10);
+			ObjectAction.Invoke(cb, ObjectAction.RestoreState);
 		}
 
 		private bool DrawCaption(PdfContentByte _cb)
 		{
 			// Draws nothing when the caption is empty. It always returns false.
-			if (Holder08.WARQV3stC(captionText, Holder08.Slot05) > 0)
+			if (TextLength.Invoke(captionText, TextLength.Length) > 0)
 			{
 				try
 				{
-					Holder14.WARQV3stC(_cb, Holder14.Slot06);
-					string caption = StringFormatter2.WARQV3stC((string)fontName, captionText, StringFormatter2.ABvFTw19Ld);
+					ObjectAction.Invoke(_cb, ObjectAction.BeginText);
+					string caption = StringFormatter.Invoke((string)fontName, captionText, StringFormatter.Format);
 					float fontSize = 10f;
-					Holder19.WARQV3stC(_cb, (BaseFont)baseFont, fontSize, Holder19.Slot1);
+					FontSetter.Invoke(_cb, (BaseFont)baseFont, fontSize, FontSetter.SetFontAndSize);
 					float x = pageWidth / 2f;
-					float y = pageHeight - (Holder35.WARQV3stC(Holder24.WARQV3stC(_cb, Holder24.Slot1), Holder35.Slot5) - 8f);
-					Holder23.WARQV3stC(_cb, 1, caption, x, y, 0f, Holder23.Slot1);
-					Holder14.WARQV3stC(_cb, Holder14.Slot07);
+					float y = pageHeight - (FloatGetter.Invoke(CanvasDocument.Invoke(_cb, CanvasDocument.PdfDocument), FloatGetter.TopMargin) - 8f);
+					AlignedTextWriter.Invoke(_cb, 1, caption, x, y, 0f, AlignedTextWriter.ShowTextAligned);
+					ObjectAction.Invoke(_cb, ObjectAction.EndText);
 				}
 				catch (DocumentException ex)
 				{
 					// A failure is appended to LogText after a separator, so earlier messages are
 					// kept.
-					LogText = Holder56.WARQV3stC(LogText, Holder62.WARQV3stC(ex, Holder62.Slot08), (string)logSeparator, Holder56.Slot1);
+					LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), (string)logSeparator, ThreeStringConcat.Concat);
 				}
 			}
 
@@ -230,37 +230,37 @@ namespace PdfTableRendering
 			{
 				// An empty header draws nothing. If the header contains the looked-up marker, it
 				// is formatted with both rowIndex and totalRows, otherwise with rowIndex alone.
-				if (Holder08.WARQV3stC(headerText, Holder08.Slot05) > 0)
+				if (TextLength.Invoke(headerText, TextLength.Length) > 0)
 				{
-					Holder14.WARQV3stC(_cb, Holder14.Slot06);
+					ObjectAction.Invoke(_cb, ObjectAction.BeginText);
 					string text;
-					if (Holder02.WARQV3stC(headerText, (string)LookupResource(4264), Holder02.Slot1) > 0)
+					if (TextIndexFinder.Invoke(headerText, (string)LookupResource(4264), TextIndexFinder.IndexOf) > 0)
 					{
-						text = Holder82.WARQV3stC((string)headerText, (object)rowIndex, (object)totalRows, Holder82.Slot1);
+						text = TwoArgFormatter.Invoke((string)headerText, (object)rowIndex, (object)totalRows, TwoArgFormatter.Format);
 					}
 					else
 					{
-						text = StringFormatter2.WARQV3stC((string)headerText, (object)rowIndex, StringFormatter2.ABvFTw19Ld);
+						text = StringFormatter.Invoke((string)headerText, (object)rowIndex, StringFormatter.Format);
 					}
 
 					// A pageIndex of 0 means no page suffix is added.
 					if (pageIndex != 0)
 					{
-						text = Holder56.WARQV3stC(text, (string)LookupResource(4274), Holder36.WARQV3stC(ref pageIndex, Holder36.Slot1), Holder56.Slot1);
+						text = ThreeStringConcat.Invoke(text, (string)LookupResource(4274), IntFormatter.Invoke(ref pageIndex, IntFormatter.Format), ThreeStringConcat.Concat);
 					}
 
-					Holder19.WARQV3stC(_cb, (BaseFont)baseFont, 8f, Holder19.Slot1);
+					FontSetter.Invoke(_cb, (BaseFont)baseFont, 8f, FontSetter.SetFontAndSize);
 					float rotation = 0f;
 					float x = pageWidth / 2f;
 					// The header sits 20 points above the page bottom, horizontally centred.
 					float y = 20f;
-					Holder23.WARQV3stC(_cb, 1, text, x, y, rotation, Holder23.Slot1);
-					Holder14.WARQV3stC(_cb, Holder14.Slot07);
+					AlignedTextWriter.Invoke(_cb, 1, text, x, y, rotation, AlignedTextWriter.ShowTextAligned);
+					ObjectAction.Invoke(_cb, ObjectAction.EndText);
 				}
 			}
 			catch (DocumentException ex)
 			{
-				LogText = Holder56.WARQV3stC(LogText, Holder62.WARQV3stC(ex, Holder62.Slot08), (string)logSeparator, Holder56.Slot1);
+				LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), (string)logSeparator, ThreeStringConcat.Concat);
 			}
 
 			return false;
@@ -270,19 +270,19 @@ namespace PdfTableRendering
 		{
 			try
 			{
-				Holder14.WARQV3stC(_cb, Holder14.Slot06);
+				ObjectAction.Invoke(_cb, ObjectAction.BeginText);
 				// The watermark is 72 point text rotated 45 degrees around the page centre. It is
 				// drawn even when watermarkText is empty.
-				Holder19.WARQV3stC(_cb, (BaseFont)baseFont, 72f, Holder19.Slot1);
+				FontSetter.Invoke(_cb, (BaseFont)baseFont, 72f, FontSetter.SetFontAndSize);
 				float rotation = 45f;
 				float x = pageWidth / 2f;
 				float y = pageHeight / 2f;
-				Holder23.WARQV3stC(_cb, 1, (string)watermarkText, x, y, rotation, Holder23.Slot1);
-				Holder14.WARQV3stC(_cb, Holder14.Slot07);
+				AlignedTextWriter.Invoke(_cb, 1, (string)watermarkText, x, y, rotation, AlignedTextWriter.ShowTextAligned);
+				ObjectAction.Invoke(_cb, ObjectAction.EndText);
 			}
 			catch (DocumentException ex)
 			{
-				LogText = Holder56.WARQV3stC(LogText, Holder62.WARQV3stC(ex, Holder62.Slot08), (string)logSeparator, Holder56.Slot1);
+				LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), (string)logSeparator, ThreeStringConcat.Concat);
 			}
 
 			return false;
@@ -295,10 +295,10 @@ namespace PdfTableRendering
 
 		void DrawLine(PdfContentByte cb, float x1, float y1, float x2, float y2, float red, float green, float blue)
 		{
-			CellBorderPainter.WARQV3stC(cb, red, green, blue, CellBorderPainter.h3pFJuCGU4);
-			LineDrawer.WARQV3stC(cb, x1, y1, LineDrawer.c5SFhTgBco);
-			LineDrawer.WARQV3stC(cb, x2, y2, LineDrawer.xvnFACEEoN);
-			Holder14.WARQV3stC(cb, Holder14.Slot09);
+			FloatColorSetter.Invoke(cb, red, green, blue, FloatColorSetter.SetRgbColorStrokeF);
+			PointSetter.Invoke(cb, x1, y1, PointSetter.MoveTo);
+			PointSetter.Invoke(cb, x2, y2, PointSetter.LineTo);
+			ObjectAction.Invoke(cb, ObjectAction.Stroke);
 		}
 
 		/// <summary>
@@ -315,9 +315,9 @@ namespace PdfTableRendering
 			float lHeight = heights[0] - heights[headerRows];
 			// The rectangle is built first and then filled with the grey set on the next line,
 			// which is the same 0.8 grey used for the borders.
-			Holder25.WARQV3stC(cb, lX, lY, lWidth, lHeight, Holder25.Slot1);
-			CellBorderPainter.WARQV3stC(cb, 0.8f, 0.8f, 0.8f, CellBorderPainter.SkBQIN7206);
-			Holder14.WARQV3stC(cb, Holder14.Slot11);
+			RectangleDrawer.Invoke(cb, lX, lY, lWidth, lHeight, RectangleDrawer.Rectangle);
+			FloatColorSetter.Invoke(cb, 0.8f, 0.8f, 0.8f, FloatColorSetter.SetRgbColorFillF);
+			ObjectAction.Invoke(cb, ObjectAction.Fill);
 		}
 
 		/// <summary>
@@ -330,7 +330,7 @@ namespace PdfTableRendering
 
 			try
 			{
-				if (Holder08.WARQV3stC(logoPath, Holder08.Slot05) > 0)
+				if (TextLength.Invoke(logoPath, TextLength.Length) > 0)
 				{
 					if (!IsEmptyValue(logoPath))
 					{
@@ -340,16 +340,16 @@ namespace PdfTableRendering
 					Image imgLogo = null;
 					if (IsEmptyValue(logoPath))
 					{
-						imgLogo = ImageLoader.WARQV3stC((string)logoPath, ImageLoader.mf35VqdYa);
+						imgLogo = ImageLoader.Invoke((string)logoPath, ImageLoader.GetInstance);
 						if (imgLogo != null)
 						{
 							// Centres the image. For example, a 600 by 800 page and a 100 by 50
 							// image give x = 250 and y = 375.
-							float x = (pageWidth - Holder35.WARQV3stC(imgLogo, Holder35.Slot6)) / 2f;
-							float y = (pageHeight - Holder35.WARQV3stC(imgLogo, Holder35.Slot7)) / 2f;
-							LineDrawer.WARQV3stC(imgLogo, x, y, LineDrawer.hiq0mt2qo);
-							Holder31.WARQV3stC(imgLogo, 0f, Holder31.Slot01);
-							ImageDrawer.WARQV3stC(Holder24.WARQV3stC(_cb, Holder24.Slot1), imgLogo, ImageDrawer.SociahLU7);
+							float x = (pageWidth - FloatGetter.Invoke(imgLogo, FloatGetter.Width)) / 2f;
+							float y = (pageHeight - FloatGetter.Invoke(imgLogo, FloatGetter.Height)) / 2f;
+							PointSetter.Invoke(imgLogo, x, y, PointSetter.SetAbsolutePosition);
+							FloatSetter.Invoke(imgLogo, 0f, FloatSetter.RotationDegrees);
+							ElementAdder.Invoke(CanvasDocument.Invoke(_cb, CanvasDocument.PdfDocument), imgLogo, ElementAdder.Add);
 						}
 					}
 
@@ -360,11 +360,11 @@ namespace PdfTableRendering
 			{
 				// Unlike the other draw methods, this replaces LogText rather than appending to
 				// it, so earlier messages are lost.
-				LogText = Holder62.WARQV3stC(ex, Holder62.Slot08);
+				LogText = TextGetter.Invoke(ex, TextGetter.Message);
 			}
 			catch (System.IO.IOException ex)
 			{
-				LogText = Holder62.WARQV3stC(ex, Holder62.Slot08);
+				LogText = TextGetter.Invoke(ex, TextGetter.Message);
 			}
 
 			return drawn;

@@ -13,35 +13,35 @@ namespace TableBorders {
             // Index 3 is the line canvas, drawn above cell text; index 0 below is the base canvas,
             // drawn beneath the cell backgrounds.
             var canvas = canvases[3];
-            Holder14.WARQV3stC(canvas, Holder14.Slot08);
-            Holder31.WARQV3stC(canvas, 2f, Holder31.Slot12);
-            ColorSetter.WARQV3stC(canvas, 255, 0, 0, ColorSetter.H00FshY9GZ);
+            ObjectAction.Invoke(canvas, ObjectAction.SaveState);
+            FloatSetter.Invoke(canvas, 2f, FloatSetter.SetLineWidth);
+            ColorSetter.Invoke(canvas, 255, 0, 0, ColorSetter.SetRgbColorStroke);
             float left = rowWidths[0];
             // heights decreases downwards, so the last entry is the table bottom; with heights
             // {700, 680, 660} the frame is 40 high.
             float bottom = heights[lastRow];
             float width = rowWidths[lastColumn] - rowWidths[0];
             float height = heights[0] - heights[lastRow];
-            Holder25.WARQV3stC(canvas, left, bottom, width, height, Holder25.Slot1);
-            Holder14.WARQV3stC(canvas, Holder14.Slot09);
+            RectangleDrawer.Invoke(canvas, left, bottom, width, height, RectangleDrawer.Rectangle);
+            ObjectAction.Invoke(canvas, ObjectAction.Stroke);
             if (headerRows > 0) {
-                ColorSetter.WARQV3stC(canvas, 0, 0, 255, ColorSetter.H00FshY9GZ);
+                ColorSetter.Invoke(canvas, 0, 0, 255, ColorSetter.SetRgbColorStroke);
                 left = rowWidths[0];
                 // heights[headerRows] is the bottom edge of the last header row.
                 bottom = heights[headerRows];
                 width = rowWidths[lastColumn] - rowWidths[0];
                 height = heights[0] - heights[headerRows];
-                Holder25.WARQV3stC(canvas, left, bottom, width, height, Holder25.Slot1);
-                Holder14.WARQV3stC(canvas, Holder14.Slot09);
-                CellBorderPainter.WARQV3stC(canvas, 0.5f, 0.5f, 0.5f, CellBorderPainter.h3pFJuCGU4);
-                LineDrawer.WARQV3stC(canvas, left, bottom, LineDrawer.c5SFhTgBco);
-                LineDrawer.WARQV3stC(canvas, left + width, bottom + height, LineDrawer.xvnFACEEoN);
-                Holder14.WARQV3stC(canvas, Holder14.Slot09);
+                RectangleDrawer.Invoke(canvas, left, bottom, width, height, RectangleDrawer.Rectangle);
+                ObjectAction.Invoke(canvas, ObjectAction.Stroke);
+                FloatColorSetter.Invoke(canvas, 0.5f, 0.5f, 0.5f, FloatColorSetter.SetRgbColorStrokeF);
+                PointSetter.Invoke(canvas, left, bottom, PointSetter.MoveTo);
+                PointSetter.Invoke(canvas, left + width, bottom + height, PointSetter.LineTo);
+                ObjectAction.Invoke(canvas, ObjectAction.Stroke);
             }
-            Holder14.WARQV3stC(canvas, Holder14.Slot10);
+            ObjectAction.Invoke(canvas, ObjectAction.RestoreState);
             canvas = canvases[0];
-            Holder14.WARQV3stC(canvas, Holder14.Slot08);
-            Holder31.WARQV3stC(canvas, 0.5f, Holder31.Slot12);
+            ObjectAction.Invoke(canvas, ObjectAction.SaveState);
+            FloatSetter.Invoke(canvas, 0.5f, FloatSetter.SetLineWidth);
             // Only the top and left edge of each cell is drawn, so the last row and last column
             // stop one short; the red frame covers the outer bottom and right edges.
             for (int row = 0; row < lastRow; ++row) {
@@ -52,19 +52,19 @@ namespace TableBorders {
                     string link = (string)LookupString(4184);
                     // The link is placed only on the first cell, spanning its full rectangle.
                     if (row == 0 && column == 0) {
-                        Holder44.WARQV3stC(canvas, new PdfAction(link), rowWidths[column], heights[row + 1], rowWidths[column + 1], heights[row], Holder44.Slot1);
+                        ActionSetter.Invoke(canvas, new PdfAction(link), rowWidths[column], heights[row + 1], rowWidths[column + 1], heights[row], ActionSetter.SetAction);
                     }
-                    CellBorderPainter.WARQV3stC(canvas, red, green, blue, CellBorderPainter.h3pFJuCGU4);
-                    LineDrawer.WARQV3stC(canvas, rowWidths[column], heights[row], LineDrawer.c5SFhTgBco);
-                    LineDrawer.WARQV3stC(canvas, rowWidths[column + 1], heights[row], LineDrawer.xvnFACEEoN);
-                    Holder14.WARQV3stC(canvas, Holder14.Slot09);
-                    CellBorderPainter.WARQV3stC(canvas, red, green, blue, CellBorderPainter.h3pFJuCGU4);
-                    LineDrawer.WARQV3stC(canvas, rowWidths[column], heights[row], LineDrawer.c5SFhTgBco);
-                    LineDrawer.WARQV3stC(canvas, rowWidths[column], heights[row + 1], LineDrawer.xvnFACEEoN);
-                    Holder14.WARQV3stC(canvas, Holder14.Slot09);
+                    FloatColorSetter.Invoke(canvas, red, green, blue, FloatColorSetter.SetRgbColorStrokeF);
+                    PointSetter.Invoke(canvas, rowWidths[column], heights[row], PointSetter.MoveTo);
+                    PointSetter.Invoke(canvas, rowWidths[column + 1], heights[row], PointSetter.LineTo);
+                    ObjectAction.Invoke(canvas, ObjectAction.Stroke);
+                    FloatColorSetter.Invoke(canvas, red, green, blue, FloatColorSetter.SetRgbColorStrokeF);
+                    PointSetter.Invoke(canvas, rowWidths[column], heights[row], PointSetter.MoveTo);
+                    PointSetter.Invoke(canvas, rowWidths[column], heights[row + 1], PointSetter.LineTo);
+                    ObjectAction.Invoke(canvas, ObjectAction.Stroke);
                 }
             }
-            Holder14.WARQV3stC(canvas, Holder14.Slot10);
+            ObjectAction.Invoke(canvas, ObjectAction.RestoreState);
         }
         public TableBorderPainter() { InitializeResources(); InitializeSettings(); }
         static TableBorderPainter() { InitializeLayout(); InitializeResources(); InitializeHandlers(); }
