@@ -56,35 +56,35 @@ namespace EinvoiceSignLib
 
             XmlNode node = SignatureEiv.xmlTDiep == null
                 ? null
-                : ElementLookup.TgUPDjIjV(SignatureEiv.xmlTDiep, LookupString(1100), ElementLookup.EZqPpjMffh);
+                : ElementLookup.Invoke(SignatureEiv.xmlTDiep, LookupString(1100), ElementLookup.ChildElement);
             if (node != null)
             {
                 // Both flags compare the same node value, so at most one of them is true unless
                 // TDiepName equals toKhaiName.
-                SignatureEiv.isMTTMulti = StringComparer.TgUPDjIjV(DocumentValues.TgUPDjIjV(node, DocumentValues.jh9P0OWGJ6), TDiepName, StringComparer.wGaPf4xykO);
-                SignatureEiv.isMTTSingle = StringComparer.TgUPDjIjV(DocumentValues.TgUPDjIjV(node, DocumentValues.jh9P0OWGJ6), toKhaiName, StringComparer.wGaPf4xykO);
+                SignatureEiv.isMTTMulti = StringMatchChecker.Invoke(TextGetter.Invoke(node, TextGetter.InnerText), TDiepName, StringMatchChecker.AreEqual);
+                SignatureEiv.isMTTSingle = StringMatchChecker.Invoke(TextGetter.Invoke(node, TextGetter.InnerText), toKhaiName, StringMatchChecker.AreEqual);
                 // This writes toKhaiName into the document node, so SetData runs once per document.
                 if (SignatureEiv.isMTTMulti)
                 {
-                    PropertySetter.TgUPDjIjV(node, toKhaiName, PropertySetter.uhHP1VcId2);
+                    PropertySetter.Invoke(node, toKhaiName, PropertySetter.InnerText);
                 }
             }
 
             // id stays null when nodeTT68 is missing. DataId then becomes ReadAttribute on a null
             // node, which is also null.
             string id = ReadAttribute(SignatureEiv.nodeTT68, 340);
-            if (StringEquality.TgUPDjIjV(id, StringEquality.hSTNeEsJh))
+            if (EmptyCheck.Invoke(id, EmptyCheck.IsNullOrEmpty))
                 SignatureEiv.DataId = ReadAttribute(SignatureEiv.nodeTT68, 1138);
             else
                 SignatureEiv.DataId = id;
 
             // isSignTT92 tests the raw id, while isSignTT78 tests DataId, which may come from the
             // fallback attribute.
-            SignatureEiv.isSignTT92 = StringMatchChecker.TgUPDjIjV(id, LookupString(1146), StringMatchChecker.TvqnGYZNq);
+            SignatureEiv.isSignTT92 = StringMatchChecker.Invoke(id, LookupString(1146), StringMatchChecker.AreEqual);
             // This must follow the DataId assignment and the isTBaoToKhai, isBienLai,
             // isChungTuTNCN, isBkeChungTuTNCN and isMTTSingle flags it reads.
-            SignatureEiv.isSignTT78 = StringMatchChecker.TgUPDjIjV(SignatureEiv.DataId, LookupString(1162), StringMatchChecker.TvqnGYZNq)
-                || StringMatchChecker.TgUPDjIjV(SignatureEiv.DataId, LookupString(1178), StringMatchChecker.TvqnGYZNq)
+            SignatureEiv.isSignTT78 = StringMatchChecker.Invoke(SignatureEiv.DataId, LookupString(1162), StringMatchChecker.AreEqual)
+                || StringMatchChecker.Invoke(SignatureEiv.DataId, LookupString(1178), StringMatchChecker.AreEqual)
                 || SignatureEiv.IsNoticeForDeclaration
                 || SignatureEiv.isBienLai
                 || SignatureEiv.isChungTuTNCN
@@ -101,7 +101,7 @@ namespace EinvoiceSignLib
             SignatureEiv.isBienLaiCangvu = SignatureEiv.isSignTT32
                 && (SignatureEiv.bienLaiGiayPhepVao != null || SignatureEiv.bienLaiGiayPhepRoi != null);
             SignatureEiv.isChangePassWord = SignatureEiv.nodeTT68 != null
-                && ElementLookup.TgUPDjIjV(SignatureEiv.nodeTT68, LookupString(1196), ElementLookup.EZqPpjMffh) != null;
+                && ElementLookup.Invoke(SignatureEiv.nodeTT68, LookupString(1196), ElementLookup.ChildElement) != null;
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace EinvoiceSignLib
 
         private static XmlNode SelectNode(XmlDocument doc, string name)
         {
-            return ElementLookup.TgUPDjIjV(doc, name, ElementLookup.e5fPoPdJhR);
+            return ElementLookup.Invoke(doc, name, ElementLookup.SelectSingleNode);
         }
 
         /// <summary>
@@ -130,8 +130,8 @@ namespace EinvoiceSignLib
         {
             if (node == null)
                 return null;
-            XmlAttribute attribute = AttributeGetter.TgUPDjIjV(NodeSelector.TgUPDjIjV(node, NodeSelector.YD3PJ6VwtM), LookupString(nameIndex), AttributeGetter.JpYPxUNiQL);
-            return attribute == null ? null : DocumentValues.TgUPDjIjV(attribute, DocumentValues.yByPt9Jqm2);
+            XmlAttribute attribute = AttributeGetter.Invoke(AttributesGetter.Invoke(node, AttributesGetter.Attributes), LookupString(nameIndex), AttributeGetter.Attribute);
+            return attribute == null ? null : TextGetter.Invoke(attribute, TextGetter.AttributeValue);
         }
 
         private static string LookupString(int index)

@@ -19,39 +19,39 @@ namespace EinvoiceSignLib
 		{
 			// The reference URI is built by appending a resource string to the caller's value, so
 			// callers pass only the base part.
-			uri = StringConcat.TgUPDjIjV(uri, GetResourceString(1226), StringConcat.AMZoWPUhM);
+			uri = StringConcat.Invoke(uri, GetResourceString(1226), StringConcat.Concat);
 			SignedXml signedXml = new SignedXml(xmlDocument);
-			Signature signature = SignatureAccessor.TgUPDjIjV(signedXml, SignatureAccessor.v5PmibVgT);
+			Signature signature = SignatureAccessor.Invoke(signedXml, SignatureAccessor.Signature);
 			// The role test is computed the same way in AddSignerDetails; the signature Id chosen
 			// here must agree with the container the signature is later filed under.
-			string signatureId = (StringEquality.TgUPDjIjV(signer, StringEquality.hSTNeEsJh) || StringMatchChecker.TgUPDjIjV(signer, GetResourceString(196), StringMatchChecker.TvqnGYZNq)) ? GetResourceString(160) : GetResourceString(184);
-			PropertySetter.TgUPDjIjV(signature, signatureId, PropertySetter.FkxQlUuPA);
-			SigningKeySetter.TgUPDjIjV(signedXml, CertificateKeyProvider.TgUPDjIjV(signingCertificate, CertificateKeyProvider.FfJMUdd0S), SigningKeySetter.ijFw9WPJ4);
+			string signatureId = (EmptyCheck.Invoke(signer, EmptyCheck.IsNullOrEmpty) || StringMatchChecker.Invoke(signer, GetResourceString(196), StringMatchChecker.AreEqual)) ? GetResourceString(160) : GetResourceString(184);
+			PropertySetter.Invoke(signature, signatureId, PropertySetter.SignatureId);
+			SigningKeySetter.Invoke(signedXml, CertificateKeyProvider.Invoke(signingCertificate, CertificateKeyProvider.PrivateKey), SigningKeySetter.SigningKey);
 			Reference reference = new Reference();
-			PropertySetter.TgUPDjIjV(reference, uri, PropertySetter.z8Rr00iHZ);
+			PropertySetter.Invoke(reference, uri, PropertySetter.ReferenceUri);
 			// The enveloped transform must come before canonicalization so the signature element
 			// is removed from the referenced content before it is normalized and digested.
-			TransformAdder.TgUPDjIjV(reference, new XmlDsigEnvelopedSignatureTransform(), TransformAdder.EECaUd1rQ);
-			TransformAdder.TgUPDjIjV(reference, new XmlDsigC14NTransform(), TransformAdder.EECaUd1rQ);
-			PropertySetter.TgUPDjIjV(reference, GetResourceString(212), PropertySetter.H6c4GABUK);
-			ReferenceAdder.TgUPDjIjV(signedXml, reference, ReferenceAdder.FAGGPg55X);
+			TransformAdder.Invoke(reference, new XmlDsigEnvelopedSignatureTransform(), TransformAdder.AddTransform);
+			TransformAdder.Invoke(reference, new XmlDsigC14NTransform(), TransformAdder.AddTransform);
+			PropertySetter.Invoke(reference, GetResourceString(212), PropertySetter.DigestMethod);
+			ReferenceAdder.Invoke(signedXml, reference, ReferenceAdder.AddReference);
 			KeyInfo keyInfo = new KeyInfo();
-			KeyInfoAdder.TgUPDjIjV(keyInfo, new KeyInfoX509Data(signingCertificate), KeyInfoAdder.K1R8VTWA4);
-			KeyInfoAttacher.TgUPDjIjV(signedXml, keyInfo, KeyInfoAttacher.YHQAGSu0L);
+			KeyInfoAdder.Invoke(keyInfo, new KeyInfoX509Data(signingCertificate), KeyInfoAdder.AddClause);
+			KeyInfoAttacher.Invoke(signedXml, keyInfo, KeyInfoAttacher.KeyInfo);
 			// Signed properties must be built and added as a data object before the signature is
 			// computed, otherwise the signing time and certificate details would not be covered by
 			// the signature.
-			AddSignedProperties(xmlDocument, signedXml, signingCertificate, DocumentValues.TgUPDjIjV(SignatureAccessor.TgUPDjIjV(signedXml, SignatureAccessor.v5PmibVgT), DocumentValues.FBH2wNgqh), signTimeValue);
+			AddSignedProperties(xmlDocument, signedXml, signingCertificate, TextGetter.Invoke(SignatureAccessor.Invoke(signedXml, SignatureAccessor.Signature), TextGetter.SignatureId), signTimeValue);
 			// Computing the signature fixes the digest of the document as it stands; any change to
 			// the document after this step, other than where the enveloped transform removes the
 			// signature itself, breaks verification.
-			SignatureComputer.TgUPDjIjV(signedXml, SignatureComputer.VUFBu7vQH);
+			SignatureComputer.Invoke(signedXml, SignatureComputer.ComputeSignature);
 			XmlSigner.IsValidSignatureValue(signedXml);
-			XmlElement signatureElement = ElementFinder.TgUPDjIjV(signedXml, ElementFinder.fHyFj4FJZ);
+			XmlElement signatureElement = ElementGetter.Invoke(signedXml, ElementGetter.GetXml);
 			// The signature element is placed into the document only after computing, so the
 			// enveloped transform still excludes it when a verifier recomputes the digest.
 			AddSignerDetails(xmlDocument, signatureElement, signer);
-			string result = DocumentValues.TgUPDjIjV(xmlDocument, DocumentValues.sZhhyqDOH);
+			string result = TextGetter.Invoke(xmlDocument, TextGetter.OuterXml);
 			return result;
 		}
 
@@ -60,56 +60,56 @@ namespace EinvoiceSignLib
 			// The signing time format is read from the first matching node in the document, so the
 			// document must already contain that node or the lookup fails before anything is
 			// added.
-			string signTimeFormat = DocumentValues.TgUPDjIjV(NodeListItemGetter.TgUPDjIjV(ElementValueGetter.TgUPDjIjV(document, GetResourceString(1234), ElementValueGetter.wCgPdgXWH8), 0, NodeListItemGetter.qvyPgLtqEQ), DocumentValues.jh9P0OWGJ6);
-			XmlElement rootElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(324), ChildElementGetter.X29OtMoDj);
-			XmlElement propertiesElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(374), ChildElementGetter.X29OtMoDj);
+			string signTimeFormat = TextGetter.Invoke(NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, GetResourceString(1234), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item), TextGetter.InnerText);
+			XmlElement rootElement = ElementCreator.Invoke(document, GetResourceString(324), ElementCreator.CreateElement);
+			XmlElement propertiesElement = ElementCreator.Invoke(document, GetResourceString(374), ElementCreator.CreateElement);
 			// Both the properties element and the signed properties element point back to the
 			// signature through its Id, so the Id must be final before this method runs.
-			AttributeSetter.TgUPDjIjV(propertiesElement, GetResourceString(418), StringConcat.TgUPDjIjV(GetResourceString(178), signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);
-			ChildNodeAppender.TgUPDjIjV(rootElement, propertiesElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement groupElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(434), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(propertiesElement, groupElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement signedPropertiesElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(476), ChildElementGetter.X29OtMoDj);
-			AttributeSetter.TgUPDjIjV(signedPropertiesElement, GetResourceString(340), StringConcat.TgUPDjIjV(GetResourceString(514), signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);
-			AttributeSetter.TgUPDjIjV(signedPropertiesElement, GetResourceString(418), StringConcat.TgUPDjIjV(GetResourceString(178), signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);
-			ChildNodeAppender.TgUPDjIjV(groupElement, signedPropertiesElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement signingTimeElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(554), ChildElementGetter.X29OtMoDj);
+			AttributeSetter.Invoke(propertiesElement, GetResourceString(418), StringConcat.Invoke(GetResourceString(178), signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			ChildNodeAppender.Invoke(rootElement, propertiesElement, ChildNodeAppender.AppendChild);
+			XmlElement groupElement = ElementCreator.Invoke(document, GetResourceString(434), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(propertiesElement, groupElement, ChildNodeAppender.AppendChild);
+			XmlElement signedPropertiesElement = ElementCreator.Invoke(document, GetResourceString(476), ElementCreator.CreateElement);
+			AttributeSetter.Invoke(signedPropertiesElement, GetResourceString(340), StringConcat.Invoke(GetResourceString(514), signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			AttributeSetter.Invoke(signedPropertiesElement, GetResourceString(418), StringConcat.Invoke(GetResourceString(178), signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			ChildNodeAppender.Invoke(groupElement, signedPropertiesElement, ChildNodeAppender.AppendChild);
+			XmlElement signingTimeElement = ElementCreator.Invoke(document, GetResourceString(554), ElementCreator.CreateElement);
 			// The signing time is written in the format taken from the document, not a fixed
 			// format.
-			PropertySetter.TgUPDjIjV(signingTimeElement, CommonSign.ToSignTimeXML(signTime, signTimeFormat), PropertySetter.uhHP1VcId2);
-			ChildNodeAppender.TgUPDjIjV(signedPropertiesElement, signingTimeElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement certificatesElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(1248), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(signedPropertiesElement, certificatesElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement certElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(1288), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(certificatesElement, certElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement certDigestElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(1300), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(certElement, certDigestElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement digestMethodElement = ElementCreator.TgUPDjIjV(document, GetResourceString(1324), GetResourceString(1352), ElementCreator.xWgPL0YR98);
-			XmlAttribute algorithmAttribute = AttributeGetter.TgUPDjIjV(document, GetResourceString(1424), AttributeGetter.wUwP6L1dCo);
-			PropertySetter.TgUPDjIjV(algorithmAttribute, GetResourceString(1446), PropertySetter.uhHP1VcId2);
+			PropertySetter.Invoke(signingTimeElement, CommonSign.ToSignTimeXML(signTime, signTimeFormat), PropertySetter.InnerText);
+			ChildNodeAppender.Invoke(signedPropertiesElement, signingTimeElement, ChildNodeAppender.AppendChild);
+			XmlElement certificatesElement = ElementCreator.Invoke(document, GetResourceString(1248), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(signedPropertiesElement, certificatesElement, ChildNodeAppender.AppendChild);
+			XmlElement certElement = ElementCreator.Invoke(document, GetResourceString(1288), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(certificatesElement, certElement, ChildNodeAppender.AppendChild);
+			XmlElement certDigestElement = ElementCreator.Invoke(document, GetResourceString(1300), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(certElement, certDigestElement, ChildNodeAppender.AppendChild);
+			XmlElement digestMethodElement = NamespacedElementCreator.Invoke(document, GetResourceString(1324), GetResourceString(1352), NamespacedElementCreator.CreateElement);
+			XmlAttribute algorithmAttribute = AttributeGetter.Invoke(document, GetResourceString(1424), AttributeGetter.CreateAttribute);
+			PropertySetter.Invoke(algorithmAttribute, GetResourceString(1446), PropertySetter.InnerText);
 			// The algorithm attribute is attached to a node selected from the digest method
 			// element rather than to that element directly.
-			AttributeWriter.TgUPDjIjV(NodeSelector.TgUPDjIjV(digestMethodElement, NodeSelector.YD3PJ6VwtM), algorithmAttribute, AttributeWriter.xImPijSsVD);
-			ChildNodeAppender.TgUPDjIjV(certDigestElement, digestMethodElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement digestValueElement = ElementCreator.TgUPDjIjV(document, GetResourceString(1526), GetResourceString(1352), ElementCreator.xWgPL0YR98);
+			AttributeAppender.Invoke(AttributesGetter.Invoke(digestMethodElement, AttributesGetter.Attributes), algorithmAttribute, AttributeAppender.Append);
+			ChildNodeAppender.Invoke(certDigestElement, digestMethodElement, ChildNodeAppender.AppendChild);
+			XmlElement digestValueElement = NamespacedElementCreator.Invoke(document, GetResourceString(1526), GetResourceString(1352), NamespacedElementCreator.CreateElement);
 			// The digest value is computed from the certificate, so it identifies exactly the
 			// certificate whose key signs the document.
-			PropertySetter.TgUPDjIjV(digestValueElement, ValueSetter.TgUPDjIjV(ElementFinder2.TgUPDjIjV(certificate, ElementFinder2.lxWPcIZB0H), ValueSetter.Ko7PRqCjAS), PropertySetter.uhHP1VcId2);
-			ChildNodeAppender.TgUPDjIjV(certDigestElement, digestValueElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement issuerSerialElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(1552), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(certElement, issuerSerialElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement issuerNameElement = ElementCreator.TgUPDjIjV(document, GetResourceString(1580), GetResourceString(1352), ElementCreator.xWgPL0YR98);
-			PropertySetter.TgUPDjIjV(issuerNameElement, DocumentValues.TgUPDjIjV(certificate, DocumentValues.IgOPQDUUdU), PropertySetter.uhHP1VcId2);
-			ChildNodeAppender.TgUPDjIjV(issuerSerialElement, issuerNameElement, ChildNodeAppender.E20PPq1Nr6);
-			XmlElement serialNumberElement = ElementCreator.TgUPDjIjV(document, GetResourceString(1612), GetResourceString(1352), ElementCreator.xWgPL0YR98);
-			PropertySetter.TgUPDjIjV(serialNumberElement, DocumentValues.TgUPDjIjV(certificate, DocumentValues.Y1XP3FnEbb), PropertySetter.uhHP1VcId2);
-			ChildNodeAppender.TgUPDjIjV(issuerSerialElement, serialNumberElement, ChildNodeAppender.E20PPq1Nr6);
+			PropertySetter.Invoke(digestValueElement, Base64Encoder.Invoke(CertificateHashGetter.Invoke(certificate, CertificateHashGetter.GetCertHash), Base64Encoder.ToBase64String), PropertySetter.InnerText);
+			ChildNodeAppender.Invoke(certDigestElement, digestValueElement, ChildNodeAppender.AppendChild);
+			XmlElement issuerSerialElement = ElementCreator.Invoke(document, GetResourceString(1552), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(certElement, issuerSerialElement, ChildNodeAppender.AppendChild);
+			XmlElement issuerNameElement = NamespacedElementCreator.Invoke(document, GetResourceString(1580), GetResourceString(1352), NamespacedElementCreator.CreateElement);
+			PropertySetter.Invoke(issuerNameElement, TextGetter.Invoke(certificate, TextGetter.Issuer), PropertySetter.InnerText);
+			ChildNodeAppender.Invoke(issuerSerialElement, issuerNameElement, ChildNodeAppender.AppendChild);
+			XmlElement serialNumberElement = NamespacedElementCreator.Invoke(document, GetResourceString(1612), GetResourceString(1352), NamespacedElementCreator.CreateElement);
+			PropertySetter.Invoke(serialNumberElement, TextGetter.Invoke(certificate, TextGetter.SerialNumber), PropertySetter.InnerText);
+			ChildNodeAppender.Invoke(issuerSerialElement, serialNumberElement, ChildNodeAppender.AppendChild);
 			DataObject dataObject = new DataObject();
 			// Only the part of the group element selected here becomes the data object content,
 			// and it is signed along with the document.
-			DataObjectWriter.TgUPDjIjV(dataObject, ElementValueGetter.TgUPDjIjV(groupElement, GetResourceString(580), ElementValueGetter.IqhPYlFfsD), DataObjectWriter.kebPub90lN);
-			PropertySetter.TgUPDjIjV(dataObject, GetResourceString(1648), PropertySetter.b8sPIux3pj);
-			ObjectAppender.TgUPDjIjV(signedXml, dataObject, ObjectAppender.By8Pei9Ze5);
+			DataObjectWriter.Invoke(dataObject, NodeListGetter.Invoke(groupElement, GetResourceString(580), NodeListGetter.SelectNodes), DataObjectWriter.Data);
+			PropertySetter.Invoke(dataObject, GetResourceString(1648), PropertySetter.DataObjectId);
+			ObjectAppender.Invoke(signedXml, dataObject, ObjectAppender.AddObject);
 		}
 
 		/// <summary>
@@ -119,50 +119,50 @@ namespace EinvoiceSignLib
 		/// </summary>
 		private static void AddSignerDetails(XmlDocument document, XmlElement signatureElement, string signer)
 		{
-			bool isPrimarySigner = StringEquality.TgUPDjIjV(signer, StringEquality.hSTNeEsJh) || StringMatchChecker.TgUPDjIjV(signer, GetResourceString(196), StringMatchChecker.TvqnGYZNq);
-			XmlNode container = ElementLookup.TgUPDjIjV(document, GetResourceString(660), ElementLookup.e5fPoPdJhR);
+			bool isPrimarySigner = EmptyCheck.Invoke(signer, EmptyCheck.IsNullOrEmpty) || StringMatchChecker.Invoke(signer, GetResourceString(196), StringMatchChecker.AreEqual);
+			XmlNode container = ElementLookup.Invoke(document, GetResourceString(660), ElementLookup.SelectSingleNode);
 			// When the container is missing it is created and appended to the element found in the
 			// document, so the first signer creates the structure.
 			if (container == null)
 			{
-				container = ChildElementGetter.TgUPDjIjV(document, GetResourceString(716), ChildElementGetter.X29OtMoDj);
-				ChildNodeAppender.TgUPDjIjV(ElementFinder.TgUPDjIjV(document, ElementFinder.RgMPMCH0O0), container, ChildNodeAppender.E20PPq1Nr6);
+				container = ElementCreator.Invoke(document, GetResourceString(716), ElementCreator.CreateElement);
+				ChildNodeAppender.Invoke(ElementGetter.Invoke(document, ElementGetter.DocumentElement), container, ChildNodeAppender.AppendChild);
 			}
 			// The primary element is created even for a secondary signer, so both role slots exist
 			// after any signing.
-			if (ElementLookup.TgUPDjIjV(document, GetResourceString(604), ElementLookup.e5fPoPdJhR) == null)
+			if (ElementLookup.Invoke(document, GetResourceString(604), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement primaryElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(160), ChildElementGetter.X29OtMoDj);
-				ChildNodeAppender.TgUPDjIjV(container, primaryElement, ChildNodeAppender.E20PPq1Nr6);
+				XmlElement primaryElement = ElementCreator.Invoke(document, GetResourceString(160), ElementCreator.CreateElement);
+				ChildNodeAppender.Invoke(container, primaryElement, ChildNodeAppender.AppendChild);
 				if (isPrimarySigner)
 				{
-					ChildNodeAppender.TgUPDjIjV(primaryElement, signatureElement, ChildNodeAppender.E20PPq1Nr6);
+					ChildNodeAppender.Invoke(primaryElement, signatureElement, ChildNodeAppender.AppendChild);
 				}
 			}
 			else if (isPrimarySigner)
 			{
-				ChildNodeAppender.TgUPDjIjV(ElementLookup.TgUPDjIjV(document, GetResourceString(604), ElementLookup.e5fPoPdJhR), signatureElement, ChildNodeAppender.E20PPq1Nr6);
+				ChildNodeAppender.Invoke(ElementLookup.Invoke(document, GetResourceString(604), ElementLookup.SelectSingleNode), signatureElement, ChildNodeAppender.AppendChild);
 			}
 			// Mirrors the primary branch: a missing secondary element is created, and the
 			// signature goes into it only for a non-primary signer.
-			if (ElementLookup.TgUPDjIjV(document, GetResourceString(632), ElementLookup.e5fPoPdJhR) == null)
+			if (ElementLookup.Invoke(document, GetResourceString(632), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement secondaryElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(184), ChildElementGetter.X29OtMoDj);
-				ChildNodeAppender.TgUPDjIjV(container, secondaryElement, ChildNodeAppender.E20PPq1Nr6);
+				XmlElement secondaryElement = ElementCreator.Invoke(document, GetResourceString(184), ElementCreator.CreateElement);
+				ChildNodeAppender.Invoke(container, secondaryElement, ChildNodeAppender.AppendChild);
 				if (!isPrimarySigner)
 				{
-					ChildNodeAppender.TgUPDjIjV(secondaryElement, signatureElement, ChildNodeAppender.E20PPq1Nr6);
+					ChildNodeAppender.Invoke(secondaryElement, signatureElement, ChildNodeAppender.AppendChild);
 				}
 			}
 			else if (!isPrimarySigner)
 			{
-				ChildNodeAppender.TgUPDjIjV(ElementLookup.TgUPDjIjV(document, GetResourceString(632), ElementLookup.e5fPoPdJhR), signatureElement, ChildNodeAppender.E20PPq1Nr6);
+				ChildNodeAppender.Invoke(ElementLookup.Invoke(document, GetResourceString(632), ElementLookup.SelectSingleNode), signatureElement, ChildNodeAppender.AppendChild);
 			}
 			// An extra element is added once if absent; it receives no signature.
-			if (ElementLookup.TgUPDjIjV(document, GetResourceString(1668), ElementLookup.e5fPoPdJhR) == null)
+			if (ElementLookup.Invoke(document, GetResourceString(1668), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement extraElement = ChildElementGetter.TgUPDjIjV(document, GetResourceString(730), ChildElementGetter.X29OtMoDj);
-				ChildNodeAppender.TgUPDjIjV(container, extraElement, ChildNodeAppender.E20PPq1Nr6);
+				XmlElement extraElement = ElementCreator.Invoke(document, GetResourceString(730), ElementCreator.CreateElement);
+				ChildNodeAppender.Invoke(container, extraElement, ChildNodeAppender.AppendChild);
 			}
 		}
 

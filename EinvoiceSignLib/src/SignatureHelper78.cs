@@ -68,16 +68,16 @@ namespace EinvoiceSignLib
 
             // The seller id is rewritten using the document reference uri, so the same document
             // type can yield different seller ids for different uri values.
-            sellerSignatureId = StringAssigner.TgUPDjIjV(sellerSignatureId, ResolveString(172),
-                StringConcatenator.TgUPDjIjV(uri, ResolveString(178), "", StringConcatenator.tBAg2OEKm),
-                StringAssigner.w9WLJlq34);
+            sellerSignatureId = TextReplacer.Invoke(sellerSignatureId, ResolveString(172),
+                TextReplacer.Invoke(uri, ResolveString(178), "", TextReplacer.Replace),
+                TextReplacer.Replace);
 
             string buyerSignatureId = objSign.isBienLai ? ResolveString(1774) : ResolveString(184);
 
             string signatureId;
             // An empty or null signer is treated as the seller. Only a signer matching the seller
             // value switches to the seller id, and anything else signs as buyer.
-            if (string.IsNullOrEmpty(signer) || StringMatchChecker.TgUPDjIjV(signer, ResolveString(196), StringMatchChecker.TvqnGYZNq))
+            if (string.IsNullOrEmpty(signer) || StringMatchChecker.Invoke(signer, ResolveString(196), StringMatchChecker.AreEqual))
             {
                 signatureId = sellerSignatureId;
             }
@@ -252,7 +252,7 @@ namespace EinvoiceSignLib
             DataObject dataObject = new DataObject();
             // Only the selected child of the container is put into the DataObject, not the whole
             // properties tree.
-            DataObjectWriter.TgUPDjIjV(dataObject, ElementValueGetter.TgUPDjIjV(containerElement, ResolveString(580), ElementValueGetter.IqhPYlFfsD), DataObjectWriter.kebPub90lN);
+            DataObjectWriter.Invoke(dataObject, NodeListGetter.Invoke(containerElement, ResolveString(580), NodeListGetter.SelectNodes), DataObjectWriter.Data);
             dataObject.Id = ResolveString(586) + signatureId;
             signedXml.AddObject(dataObject);
         }
@@ -282,7 +282,7 @@ namespace EinvoiceSignLib
             timeElement.AppendChild(valueElement);
 
             DataObject dataObject = new DataObject();
-            DataObjectWriter.TgUPDjIjV(dataObject, ElementValueGetter.TgUPDjIjV(containerElement, ResolveString(580), ElementValueGetter.IqhPYlFfsD), DataObjectWriter.kebPub90lN);
+            DataObjectWriter.Invoke(dataObject, NodeListGetter.Invoke(containerElement, ResolveString(580), NodeListGetter.SelectNodes), DataObjectWriter.Data);
             dataObject.Id = ResolveString(586) + signatureId;
             signedXml.AddObject(dataObject);
         }
@@ -298,7 +298,7 @@ namespace EinvoiceSignLib
             string buyerPath = rootPath + ResolveString(632);
             string containerPath = rootPath + ResolveString(660);
             string otherPath = rootPath + ResolveString(678);
-            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.TgUPDjIjV(signer, ResolveString(196), StringMatchChecker.TvqnGYZNq);
+            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.Invoke(signer, ResolveString(196), StringMatchChecker.AreEqual);
 
             XmlNode rootNode = xmlDocument.SelectSingleNode(rootPath);
             XmlNode container = xmlDocument.SelectSingleNode(containerPath);
@@ -354,7 +354,7 @@ namespace EinvoiceSignLib
         /// </summary>
         private static void AppendReceiptSignature(XmlDocument xmlDocument, XmlElement signature, string signer)
         {
-            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.TgUPDjIjV(signer, ResolveString(196), StringMatchChecker.TvqnGYZNq);
+            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.Invoke(signer, ResolveString(196), StringMatchChecker.AreEqual);
 
             XmlNode container = xmlDocument.SelectSingleNode(ResolveString(660));
             if (container == null)
@@ -404,7 +404,7 @@ namespace EinvoiceSignLib
         /// </summary>
         private static void AppendIncomeDocumentSignature(XmlDocument xmlDocument, XmlElement signature, string signer)
         {
-            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.TgUPDjIjV(signer, ResolveString(196), StringMatchChecker.TvqnGYZNq);
+            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.Invoke(signer, ResolveString(196), StringMatchChecker.AreEqual);
 
             XmlNode container = xmlDocument.SelectSingleNode(ResolveString(660));
             if (container == null)
@@ -436,7 +436,7 @@ namespace EinvoiceSignLib
 
         private static void AppendIncomeDocumentListSignature(XmlDocument xmlDocument, XmlElement signature, string signer)
         {
-            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.TgUPDjIjV(signer, ResolveString(196), StringMatchChecker.TvqnGYZNq);
+            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.Invoke(signer, ResolveString(196), StringMatchChecker.AreEqual);
 
             XmlNode container = xmlDocument.SelectSingleNode(ResolveString(660));
             if (container == null)
@@ -480,7 +480,7 @@ namespace EinvoiceSignLib
         /// </summary>
         private static void AppendNoticeSignature(XmlDocument xmlDocument, XmlElement signature, string signer)
         {
-            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.TgUPDjIjV(signer, ResolveString(196), StringMatchChecker.TvqnGYZNq);
+            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.Invoke(signer, ResolveString(196), StringMatchChecker.AreEqual);
 
             XmlNode container = xmlDocument.SelectSingleNode(ResolveString(660));
             if (container == null)
@@ -510,7 +510,7 @@ namespace EinvoiceSignLib
         /// </summary>
         private static void AppendSingleMessageSignature(XmlDocument xmlDocument, XmlElement signature, string signer)
         {
-            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.TgUPDjIjV(signer, ResolveString(196), StringMatchChecker.TvqnGYZNq);
+            bool isSeller = string.IsNullOrEmpty(signer) || StringMatchChecker.Invoke(signer, ResolveString(196), StringMatchChecker.AreEqual);
 
             XmlNode container = xmlDocument.SelectSingleNode(ResolveString(2058));
             if (container == null)

@@ -25,57 +25,57 @@ namespace EinvoiceSignLib
 		/// </summary>
 		public static string Sign92(X509Certificate2 signingCertificate, XmlDocument xmlDocument, string uri, string signer, DateTime signTimeValue) 
 		{
-			uri = StringConcat.TgUPDjIjV(uri, (string)ResolveString(2122), StringConcat.AMZoWPUhM);
+			uri = StringConcat.Invoke(uri, (string)ResolveString(2122), StringConcat.Concat);
 
 			// Create a SignedXml object.
 			SignedXml signedXml = new SignedXml(xmlDocument);
-			Signature signature = SignatureAccessor.TgUPDjIjV(signedXml, SignatureAccessor.v5PmibVgT);
+			Signature signature = SignatureAccessor.Invoke(signedXml, SignatureAccessor.Signature);
 			// Only one branch choice is made here. The same test in PlaceSignature picks the
 			// container, so the two conditions must stay identical or the Id and the placement
 			// will disagree.
-			string signatureId = StringEquality.TgUPDjIjV(signer, StringEquality.hSTNeEsJh)
-				|| StringMatchChecker.TgUPDjIjV(signer, (string)ResolveString(196), StringMatchChecker.TvqnGYZNq)
+			string signatureId = EmptyCheck.Invoke(signer, EmptyCheck.IsNullOrEmpty)
+				|| StringMatchChecker.Invoke(signer, (string)ResolveString(196), StringMatchChecker.AreEqual)
 				? (string)ResolveString(160)
 				: (string)ResolveString(184);
-			PropertySetter.TgUPDjIjV(signature, signatureId, PropertySetter.FkxQlUuPA);
-			SigningKeySetter.TgUPDjIjV(signedXml, CertificateKeyProvider.TgUPDjIjV(signingCertificate, CertificateKeyProvider.FfJMUdd0S), SigningKeySetter.ijFw9WPJ4);
+			PropertySetter.Invoke(signature, signatureId, PropertySetter.SignatureId);
+			SigningKeySetter.Invoke(signedXml, CertificateKeyProvider.Invoke(signingCertificate, CertificateKeyProvider.PrivateKey), SigningKeySetter.SigningKey);
 
 			// Create a reference to be signed.
 			Reference reference = new Reference();
-			PropertySetter.TgUPDjIjV(reference, uri, PropertySetter.z8Rr00iHZ);
+			PropertySetter.Invoke(reference, uri, PropertySetter.ReferenceUri);
 			// Add an enveloped transformation to the reference.
-			TransformAdder.TgUPDjIjV(reference, new XmlDsigEnvelopedSignatureTransform(), TransformAdder.EECaUd1rQ);
+			TransformAdder.Invoke(reference, new XmlDsigEnvelopedSignatureTransform(), TransformAdder.AddTransform);
 			// Canonicalization runs after the enveloped transform. The signature is removed first
 			// and the rest is then normalized before digesting.
-			TransformAdder.TgUPDjIjV(reference, new XmlDsigC14NTransform(), TransformAdder.EECaUd1rQ);
-			PropertySetter.TgUPDjIjV(reference, (string)ResolveString(212), PropertySetter.H6c4GABUK);
+			TransformAdder.Invoke(reference, new XmlDsigC14NTransform(), TransformAdder.AddTransform);
+			PropertySetter.Invoke(reference, (string)ResolveString(212), PropertySetter.DigestMethod);
 			// Add the reference to the SignedXml object.
-			ReferenceAdder.TgUPDjIjV(signedXml, reference, ReferenceAdder.FAGGPg55X);
+			ReferenceAdder.Invoke(signedXml, reference, ReferenceAdder.AddReference);
 
 			// Create a new KeyInfo object.
 			KeyInfo keyInfo = new KeyInfo();
-			KeyInfoAdder.TgUPDjIjV(keyInfo, new KeyInfoX509Data(signingCertificate), KeyInfoAdder.K1R8VTWA4);
+			KeyInfoAdder.Invoke(keyInfo, new KeyInfoX509Data(signingCertificate), KeyInfoAdder.AddClause);
 			// Attach the KeyInfo to the SignedXml object.
-			KeyInfoAttacher.TgUPDjIjV(signedXml, keyInfo, KeyInfoAttacher.YHQAGSu0L);
+			KeyInfoAttacher.Invoke(signedXml, keyInfo, KeyInfoAttacher.KeyInfo);
 
 			// The signed properties must be added before ComputeSignature. They go in as a
 			// DataObject, so they are only covered by the signature if they exist when it is
 			// computed.
-			AppendSignatureProperties(xmlDocument, signedXml, signingCertificate, DocumentValues.TgUPDjIjV(SignatureAccessor.TgUPDjIjV(signedXml, SignatureAccessor.v5PmibVgT), DocumentValues.FBH2wNgqh), signTimeValue);
+			AppendSignatureProperties(xmlDocument, signedXml, signingCertificate, TextGetter.Invoke(SignatureAccessor.Invoke(signedXml, SignatureAccessor.Signature), TextGetter.SignatureId), signTimeValue);
 
 			// Compute the signature.
-			SignatureComputer.TgUPDjIjV(signedXml, SignatureComputer.VUFBu7vQH);
+			SignatureComputer.Invoke(signedXml, SignatureComputer.ComputeSignature);
 			// This check runs right after the signature is computed and before the element is
 			// moved into the invoice. Validation therefore happens while the signature still
 			// matches the untouched document.
 			ValidateSignatureValue(signedXml);
 
-			XmlElement signatureElement = ElementFinder.TgUPDjIjV(signedXml, ElementFinder.fHyFj4FJZ);
+			XmlElement signatureElement = ElementGetter.Invoke(signedXml, ElementGetter.GetXml);
 			// The signature element is inserted after signing. The enveloped transform on the
 			// reference drops it again during verification, so the digest stays valid.
 			AppendSignerInfo(xmlDocument, signatureElement, signer);
 
-			string result = DocumentValues.TgUPDjIjV(xmlDocument, DocumentValues.sZhhyqDOH);
+			string result = TextGetter.Invoke(xmlDocument, TextGetter.OuterXml);
 			return result;
 		}
 
@@ -89,75 +89,75 @@ namespace EinvoiceSignLib
 			// Three element names are tried in turn to find the node whose value is passed on to
 			// FormatSignTime. If none of the three is present, timeSourceNode stays null and is
 			// still passed along.
-			XmlNode timeSourceNode = NodeListItemGetter.TgUPDjIjV(ElementValueGetter.TgUPDjIjV(document, (string)ResolveString(2130), ElementValueGetter.wCgPdgXWH8), 0, NodeListItemGetter.qvyPgLtqEQ);
+			XmlNode timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, (string)ResolveString(2130), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
 			if (timeSourceNode == null)
 			{
-				timeSourceNode = NodeListItemGetter.TgUPDjIjV(ElementValueGetter.TgUPDjIjV(document, (string)ResolveString(1234), ElementValueGetter.wCgPdgXWH8), 0, NodeListItemGetter.qvyPgLtqEQ);
+				timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, (string)ResolveString(1234), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
 			}
 			if (timeSourceNode == null)
 			{
-				timeSourceNode = NodeListItemGetter.TgUPDjIjV(ElementValueGetter.TgUPDjIjV(document, (string)ResolveString(2142), ElementValueGetter.wCgPdgXWH8), 0, NodeListItemGetter.qvyPgLtqEQ);
+				timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, (string)ResolveString(2142), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
 			}
 
-			XmlElement objectElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(324), ChildElementGetter.X29OtMoDj);
-			XmlElement propertiesElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(374), ChildElementGetter.X29OtMoDj);
+			XmlElement objectElement = ElementCreator.Invoke(document, (string)ResolveString(324), ElementCreator.CreateElement);
+			XmlElement propertiesElement = ElementCreator.Invoke(document, (string)ResolveString(374), ElementCreator.CreateElement);
 			// Both attributes are derived from signatureId with the same prefix. This keeps them
 			// tied to the Id set on the Signature, so renaming the Id changes them too.
-			AttributeSetter.TgUPDjIjV(propertiesElement, (string)ResolveString(418), StringConcat.TgUPDjIjV((string)ResolveString(178), (string)signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);
-			ChildNodeAppender.TgUPDjIjV(objectElement, propertiesElement, ChildNodeAppender.E20PPq1Nr6);
+			AttributeSetter.Invoke(propertiesElement, (string)ResolveString(418), StringConcat.Invoke((string)ResolveString(178), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			ChildNodeAppender.Invoke(objectElement, propertiesElement, ChildNodeAppender.AppendChild);
 
-			XmlElement propertyElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(434), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(propertiesElement, propertyElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement propertyElement = ElementCreator.Invoke(document, (string)ResolveString(434), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(propertiesElement, propertyElement, ChildNodeAppender.AppendChild);
 
-			XmlElement qualifyingElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(476), ChildElementGetter.X29OtMoDj);
-			AttributeSetter.TgUPDjIjV(qualifyingElement, (string)ResolveString(340), StringConcat.TgUPDjIjV((string)ResolveString(514), (string)signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);
-			AttributeSetter.TgUPDjIjV(qualifyingElement, (string)ResolveString(418), StringConcat.TgUPDjIjV((string)ResolveString(178), (string)signatureId, StringConcat.AMZoWPUhM), AttributeSetter.SEVzRomIU);
-			ChildNodeAppender.TgUPDjIjV(propertyElement, qualifyingElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement qualifyingElement = ElementCreator.Invoke(document, (string)ResolveString(476), ElementCreator.CreateElement);
+			AttributeSetter.Invoke(qualifyingElement, (string)ResolveString(340), StringConcat.Invoke((string)ResolveString(514), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			AttributeSetter.Invoke(qualifyingElement, (string)ResolveString(418), StringConcat.Invoke((string)ResolveString(178), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			ChildNodeAppender.Invoke(propertyElement, qualifyingElement, ChildNodeAppender.AppendChild);
 
-			XmlElement signingTimeElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(554), ChildElementGetter.X29OtMoDj);
-			PropertySetter.TgUPDjIjV(signingTimeElement, (string)FormatSignTime(signTime, DocumentValues.TgUPDjIjV(timeSourceNode, DocumentValues.jh9P0OWGJ6)), PropertySetter.uhHP1VcId2);
-			ChildNodeAppender.TgUPDjIjV(qualifyingElement, signingTimeElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement signingTimeElement = ElementCreator.Invoke(document, (string)ResolveString(554), ElementCreator.CreateElement);
+			PropertySetter.Invoke(signingTimeElement, (string)FormatSignTime(signTime, TextGetter.Invoke(timeSourceNode, TextGetter.InnerText)), PropertySetter.InnerText);
+			ChildNodeAppender.Invoke(qualifyingElement, signingTimeElement, ChildNodeAppender.AppendChild);
 
-			XmlElement signingCertificateElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(1248), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(qualifyingElement, signingCertificateElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement signingCertificateElement = ElementCreator.Invoke(document, (string)ResolveString(1248), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(qualifyingElement, signingCertificateElement, ChildNodeAppender.AppendChild);
 
-			XmlElement certElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(1288), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(signingCertificateElement, certElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement certElement = ElementCreator.Invoke(document, (string)ResolveString(1288), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(signingCertificateElement, certElement, ChildNodeAppender.AppendChild);
 
-			XmlElement certDigestElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(1300), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(certElement, certDigestElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement certDigestElement = ElementCreator.Invoke(document, (string)ResolveString(1300), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(certElement, certDigestElement, ChildNodeAppender.AppendChild);
 
-			XmlElement digestMethodElement = ElementCreator.TgUPDjIjV(document, (string)ResolveString(1324), (string)ResolveString(1352), ElementCreator.xWgPL0YR98);
-			XmlAttribute algorithmAttribute = AttributeGetter.TgUPDjIjV(document, (string)ResolveString(1424), AttributeGetter.wUwP6L1dCo);
-			PropertySetter.TgUPDjIjV(algorithmAttribute, (string)ResolveString(1446), PropertySetter.uhHP1VcId2);
+			XmlElement digestMethodElement = NamespacedElementCreator.Invoke(document, (string)ResolveString(1324), (string)ResolveString(1352), NamespacedElementCreator.CreateElement);
+			XmlAttribute algorithmAttribute = AttributeGetter.Invoke(document, (string)ResolveString(1424), AttributeGetter.CreateAttribute);
+			PropertySetter.Invoke(algorithmAttribute, (string)ResolveString(1446), PropertySetter.InnerText);
 			// The algorithm attribute is created on its own and then written through the element's
 			// attribute collection. Only the resulting attribute value is what reaches the output.
-			AttributeWriter.TgUPDjIjV(NodeSelector.TgUPDjIjV(digestMethodElement, NodeSelector.YD3PJ6VwtM), algorithmAttribute, AttributeWriter.xImPijSsVD);
-			ChildNodeAppender.TgUPDjIjV(certDigestElement, digestMethodElement, ChildNodeAppender.E20PPq1Nr6);
+			AttributeAppender.Invoke(AttributesGetter.Invoke(digestMethodElement, AttributesGetter.Attributes), algorithmAttribute, AttributeAppender.Append);
+			ChildNodeAppender.Invoke(certDigestElement, digestMethodElement, ChildNodeAppender.AppendChild);
 
-			XmlElement digestValueElement = ElementCreator.TgUPDjIjV(document, (string)ResolveString(1526), (string)ResolveString(1352), ElementCreator.xWgPL0YR98);
+			XmlElement digestValueElement = NamespacedElementCreator.Invoke(document, (string)ResolveString(1526), (string)ResolveString(1352), NamespacedElementCreator.CreateElement);
 			// The digest value comes from the certificate, not from the document. It has to be the
 			// digest of the same certificate that supplies the signing key and the KeyInfo.
-			PropertySetter.TgUPDjIjV(digestValueElement, ValueSetter.TgUPDjIjV(ElementFinder2.TgUPDjIjV(certificate, ElementFinder2.lxWPcIZB0H), ValueSetter.Ko7PRqCjAS), PropertySetter.uhHP1VcId2);
-			ChildNodeAppender.TgUPDjIjV(certDigestElement, digestValueElement, ChildNodeAppender.E20PPq1Nr6);
+			PropertySetter.Invoke(digestValueElement, Base64Encoder.Invoke(CertificateHashGetter.Invoke(certificate, CertificateHashGetter.GetCertHash), Base64Encoder.ToBase64String), PropertySetter.InnerText);
+			ChildNodeAppender.Invoke(certDigestElement, digestValueElement, ChildNodeAppender.AppendChild);
 
-			XmlElement issuerSerialElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(1552), ChildElementGetter.X29OtMoDj);
-			ChildNodeAppender.TgUPDjIjV(certElement, issuerSerialElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement issuerSerialElement = ElementCreator.Invoke(document, (string)ResolveString(1552), ElementCreator.CreateElement);
+			ChildNodeAppender.Invoke(certElement, issuerSerialElement, ChildNodeAppender.AppendChild);
 
-			XmlElement issuerNameElement = ElementCreator.TgUPDjIjV(document, (string)ResolveString(1580), (string)ResolveString(1352), ElementCreator.xWgPL0YR98);
-			PropertySetter.TgUPDjIjV(issuerNameElement, DocumentValues.TgUPDjIjV(certificate, DocumentValues.IgOPQDUUdU), PropertySetter.uhHP1VcId2);
-			ChildNodeAppender.TgUPDjIjV(issuerSerialElement, issuerNameElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement issuerNameElement = NamespacedElementCreator.Invoke(document, (string)ResolveString(1580), (string)ResolveString(1352), NamespacedElementCreator.CreateElement);
+			PropertySetter.Invoke(issuerNameElement, TextGetter.Invoke(certificate, TextGetter.Issuer), PropertySetter.InnerText);
+			ChildNodeAppender.Invoke(issuerSerialElement, issuerNameElement, ChildNodeAppender.AppendChild);
 
-			XmlElement serialNumberElement = ElementCreator.TgUPDjIjV(document, (string)ResolveString(1612), (string)ResolveString(1352), ElementCreator.xWgPL0YR98);
-			PropertySetter.TgUPDjIjV(serialNumberElement, DocumentValues.TgUPDjIjV(certificate, DocumentValues.Y1XP3FnEbb), PropertySetter.uhHP1VcId2);
-			ChildNodeAppender.TgUPDjIjV(issuerSerialElement, serialNumberElement, ChildNodeAppender.E20PPq1Nr6);
+			XmlElement serialNumberElement = NamespacedElementCreator.Invoke(document, (string)ResolveString(1612), (string)ResolveString(1352), NamespacedElementCreator.CreateElement);
+			PropertySetter.Invoke(serialNumberElement, TextGetter.Invoke(certificate, TextGetter.SerialNumber), PropertySetter.InnerText);
+			ChildNodeAppender.Invoke(issuerSerialElement, serialNumberElement, ChildNodeAppender.AppendChild);
 
 			DataObject dataObject = new DataObject();
 			// Only the matching child elements of propertyElement become the DataObject content.
 			// Anything appended to propertyElement outside that selection is not signed.
-			DataObjectWriter.TgUPDjIjV(dataObject, ElementValueGetter.TgUPDjIjV(propertyElement, (string)ResolveString(580), ElementValueGetter.IqhPYlFfsD), DataObjectWriter.kebPub90lN);
-			PropertySetter.TgUPDjIjV(dataObject, (string)ResolveString(1648), PropertySetter.b8sPIux3pj);
-			ObjectAppender.TgUPDjIjV(signedXml, dataObject, ObjectAppender.By8Pei9Ze5);
+			DataObjectWriter.Invoke(dataObject, NodeListGetter.Invoke(propertyElement, (string)ResolveString(580), NodeListGetter.SelectNodes), DataObjectWriter.Data);
+			PropertySetter.Invoke(dataObject, (string)ResolveString(1648), PropertySetter.DataObjectId);
+			ObjectAppender.Invoke(signedXml, dataObject, ObjectAppender.AddObject);
 		}
 
 		/// <summary>
@@ -168,55 +168,55 @@ namespace EinvoiceSignLib
 		/// </summary>
 		private static void PlaceSignature(object document, object signatureElement, object signer)
 		{
-			bool primarySigner = StringEquality.TgUPDjIjV((string)signer, StringEquality.hSTNeEsJh)
-				|| StringMatchChecker.TgUPDjIjV((string)signer, (string)ResolveString(196), StringMatchChecker.TvqnGYZNq);
+			bool primarySigner = EmptyCheck.Invoke((string)signer, EmptyCheck.IsNullOrEmpty)
+				|| StringMatchChecker.Invoke((string)signer, (string)ResolveString(196), StringMatchChecker.AreEqual);
 
-			XmlNode parentNode = ElementLookup.TgUPDjIjV(document, (string)ResolveString(660), ElementLookup.e5fPoPdJhR);
+			XmlNode parentNode = ElementLookup.Invoke(document, (string)ResolveString(660), ElementLookup.SelectSingleNode);
 			if (parentNode == null)
 			{
-				parentNode = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(716), ChildElementGetter.X29OtMoDj);
+				parentNode = ElementCreator.Invoke(document, (string)ResolveString(716), ElementCreator.CreateElement);
 				// A newly created parent is appended to the document element, so any later
 				// containers are added under it. This keeps the section order as parent, then
 				// first container, second container and trailing element when all of them are new.
-				ChildNodeAppender.TgUPDjIjV(ElementFinder.TgUPDjIjV(document, ElementFinder.RgMPMCH0O0), parentNode, ChildNodeAppender.E20PPq1Nr6);
+				ChildNodeAppender.Invoke(ElementGetter.Invoke(document, ElementGetter.DocumentElement), parentNode, ChildNodeAppender.AppendChild);
 			}
 
-			if (ElementLookup.TgUPDjIjV(document, (string)ResolveString(604), ElementLookup.e5fPoPdJhR) == null)
+			if (ElementLookup.Invoke(document, (string)ResolveString(604), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement firstContainer = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(160), ChildElementGetter.X29OtMoDj);
-				ChildNodeAppender.TgUPDjIjV(parentNode, firstContainer, ChildNodeAppender.E20PPq1Nr6);
+				XmlElement firstContainer = ElementCreator.Invoke(document, (string)ResolveString(160), ElementCreator.CreateElement);
+				ChildNodeAppender.Invoke(parentNode, firstContainer, ChildNodeAppender.AppendChild);
 				if (primarySigner)
 				{
-					ChildNodeAppender.TgUPDjIjV(firstContainer, (XmlNode)signatureElement, ChildNodeAppender.E20PPq1Nr6);
+					ChildNodeAppender.Invoke(firstContainer, (XmlNode)signatureElement, ChildNodeAppender.AppendChild);
 				}
 			}
 			else if (primarySigner)
 			{
-				ChildNodeAppender.TgUPDjIjV(ElementLookup.TgUPDjIjV(document, (string)ResolveString(604), ElementLookup.e5fPoPdJhR), (XmlNode)signatureElement, ChildNodeAppender.E20PPq1Nr6);
+				ChildNodeAppender.Invoke(ElementLookup.Invoke(document, (string)ResolveString(604), ElementLookup.SelectSingleNode), (XmlNode)signatureElement, ChildNodeAppender.AppendChild);
 			}
 
 			// The second container is created even for a primary signer. This lets a later
 			// signature from the other signer find its place without reordering siblings.
-			if (ElementLookup.TgUPDjIjV(document, (string)ResolveString(632), ElementLookup.e5fPoPdJhR) == null)
+			if (ElementLookup.Invoke(document, (string)ResolveString(632), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement secondContainer = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(184), ChildElementGetter.X29OtMoDj);
-				ChildNodeAppender.TgUPDjIjV(parentNode, secondContainer, ChildNodeAppender.E20PPq1Nr6);
+				XmlElement secondContainer = ElementCreator.Invoke(document, (string)ResolveString(184), ElementCreator.CreateElement);
+				ChildNodeAppender.Invoke(parentNode, secondContainer, ChildNodeAppender.AppendChild);
 				if (!primarySigner)
 				{
-					ChildNodeAppender.TgUPDjIjV(secondContainer, (XmlNode)signatureElement, ChildNodeAppender.E20PPq1Nr6);
+					ChildNodeAppender.Invoke(secondContainer, (XmlNode)signatureElement, ChildNodeAppender.AppendChild);
 				}
 			}
 			else if (!primarySigner)
 			{
-				ChildNodeAppender.TgUPDjIjV(ElementLookup.TgUPDjIjV(document, (string)ResolveString(632), ElementLookup.e5fPoPdJhR), (XmlNode)signatureElement, ChildNodeAppender.E20PPq1Nr6);
+				ChildNodeAppender.Invoke(ElementLookup.Invoke(document, (string)ResolveString(632), ElementLookup.SelectSingleNode), (XmlNode)signatureElement, ChildNodeAppender.AppendChild);
 			}
 
 			// The trailing element is appended only when it is missing. When it is new, it lands
 			// after both containers.
-			if (ElementLookup.TgUPDjIjV(document, (string)ResolveString(1668), ElementLookup.e5fPoPdJhR) == null)
+			if (ElementLookup.Invoke(document, (string)ResolveString(1668), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement trailingElement = ChildElementGetter.TgUPDjIjV(document, (string)ResolveString(730), ChildElementGetter.X29OtMoDj);
-				ChildNodeAppender.TgUPDjIjV(parentNode, trailingElement, ChildNodeAppender.E20PPq1Nr6);
+				XmlElement trailingElement = ElementCreator.Invoke(document, (string)ResolveString(730), ElementCreator.CreateElement);
+				ChildNodeAppender.Invoke(parentNode, trailingElement, ChildNodeAppender.AppendChild);
 			}
 		}
 
