@@ -24,8 +24,8 @@ namespace com.evtaro.einvoice.core
         public static string URL_API_UPDATE = "/api/public/update";
         public static string URL_API_DATA = $"/api/ecommerce/0000000000";
 
-        private static string userName = ReportExporter.Instance(RuleEngine.Instance(), "UserName");
-        private static string passWord = ReportExporter.Instance(RuleEngine.Instance(), "Password");
+        private static string userName = SettingReader.Read(AppSettingsProvider.Get(), "UserName");
+        private static string passWord = SettingReader.Read(AppSettingsProvider.Get(), "Password");
 
         public static string URL_API_TIMESTAMP_VNPT = "/api/ecommerce";
         #endregion
@@ -107,7 +107,7 @@ namespace com.evtaro.einvoice.core
         {
             Logger.Infor("Method - Sign");
 
-            string configVersion = ReportExporter.Instance(RuleEngine.Instance(), "SignVersion");
+            string configVersion = SettingReader.Read(AppSettingsProvider.Get(), "SignVersion");
             string signVersion = configVersion != null ? configVersion.Trim() : null;
 
             bool hasPdfData = ((SignJson)o).PdfData != null;
@@ -156,7 +156,7 @@ namespace com.evtaro.einvoice.core
                 }
                 catch (Exception)
                 {
-                    string baseUrl = ReportExporter.Instance(RuleEngine.Instance(), "UrlApi") ?? "https://einvoice.example/";
+                    string baseUrl = SettingReader.Read(AppSettingsProvider.Get(), "UrlApi") ?? "https://einvoice.example/";
                     URL_DATA = new Uri(new Uri(baseUrl), URL_API_DATA);
                     URL_UPDATE = new Uri(new Uri(baseUrl), URL_API_UPDATE);
                 }
@@ -171,7 +171,7 @@ namespace com.evtaro.einvoice.core
 
                         request.PdfDatas[0] = contract;
                         contract.PdfData = SendDataRequest(request);
-                        contract.PdfData = FormRenderer.Instance(contract.PdfData, signature.Certificate, contract.X, contract.Y, contract.PageIndex);
+                        contract.PdfData = PdfPositionSigner.Sign(contract.PdfData, signature.Certificate, contract.X, contract.Y, contract.PageIndex);
 
                         contract.Result = "0000";
                         signedContracts.Add(contract);
@@ -250,7 +250,7 @@ namespace com.evtaro.einvoice.core
                 ((SignJson)o).Certificate = signature.Certificate;
                 Queue<Invoice> pendingInvoices = new Queue<Invoice>(invoices);
 
-                int threadCount = DiagnosticsLog.Instance(10, KeywordIndex.Instance() * Common.DefaultTwo);
+                int threadCount = MathHelper.Min(10, ProcessorInfo.Count() * Common.DefaultTwo);
                 List<Thread> threads = new List<Thread>();
 
                 #region Processing
@@ -278,13 +278,13 @@ namespace com.evtaro.einvoice.core
                                 xmlDoc.LoadXml(invoice.Content);
 
                                 bool skipVerify = false;
-                                if (!FontCatalog.Instance(xmlDoc, signature.Certificate, ref skipVerify))
+                                if (!BienBanDateValidator.Validate(xmlDoc, signature.Certificate, ref skipVerify))
                                 {
                                     LogError(invoice, Common.ResultErrorCertBBInspire);
                                     continue;
                                 }
 
-                                bool invalid = skipVerify ? false : !NetworkProbe.Instance(xmlDoc, signature.Certificate, true);
+                                bool invalid = skipVerify ? false : !InvoiceDateValidator.Validate(xmlDoc, signature.Certificate, true);
                                 if (invalid)
                                 {
                                     LogError(invoice, Common.ResultErrorCertInspire);
@@ -292,15 +292,15 @@ namespace com.evtaro.einvoice.core
                                 }
 
                                 DateTimeOffset invoiceDate = invoice.NGAY_HOA_DON;
-                                invoice.SignDate = LayoutEngine.Instance(ZoneResolver.Instance(ref invoiceDate));
+                                invoice.SignDate = LocalTimeConverter.ToLocalTime(LocalDateTimeReader.Read(ref invoiceDate));
 
                                 DateTime signDate = invoice.SignDate;
-                                if (LedgerSync.Instance(ref signDate) < Common.MinDate)
+                                if (YearReader.Read(ref signDate) < Common.MinDate)
                                 {
-                                    invoice.SignDate = LayoutEngine.Instance(EmailNotifier.Instance());
+                                    invoice.SignDate = LocalTimeConverter.ToLocalTime(Clock.Now());
                                 }
 
-                                string signatureText = BillingProfile.Instance(xmlDoc, HealthMonitor.Instance(invoice.SignDate));
+                                string signatureText = InvoiceDateValidatorTT78.Validate(xmlDoc, DateTimeOffsetFactory.Create(invoice.SignDate));
                                 if (signatureText.Length > Common.DefaultZero)
                                 {
                                     LogError(invoice, signatureText);
@@ -341,13 +341,13 @@ namespace com.evtaro.einvoice.core
                             continue;
                         }
 
-                        string content = KeyRing.Instance(invoice.XmlDoc, signature.Certificate, Common.Uri ?? "Content", signerValue, invoice.SignDate, false);
+                        string content = XmlInvoiceSigner.Sign(invoice.XmlDoc, signature.Certificate, Common.Uri ?? "Content", signerValue, invoice.SignDate, false);
 
                         if (invoice.IsBangKe)
                         {
                             XmlDocument manifest = new XmlDocument();
                             manifest.LoadXml(invoice.Manifest);
-                            invoice.Manifest = KeyRing.Instance(manifest, signature.Certificate, Common.Uri ?? "Content", signerValue, invoice.SignDate, false);
+                            invoice.Manifest = XmlInvoiceSigner.Sign(manifest, signature.Certificate, Common.Uri ?? "Content", signerValue, invoice.SignDate, false);
                         }
 
                         invoice.XmlDoc = null;

@@ -15,97 +15,97 @@ internal delegate DateTime RefDateTimeOffsetReader(ref DateTimeOffset value);
 
 internal delegate int RefDateTimeReader(ref DateTime value);
 
-internal static class KeyRing
+internal static class XmlInvoiceSigner
 {
-    internal static readonly Func<XmlDocument, X509Certificate2, string, string, DateTime, bool, string> Instance = EinvoiceSignLib.XmlSigner.Sign;
+    internal static readonly Func<XmlDocument, X509Certificate2, string, string, DateTime, bool, string> Sign = EinvoiceSignLib.XmlSigner.Sign;
 }
 
-internal static class FormRenderer
+internal static class PdfPositionSigner
 {
-    internal static readonly Func<byte[], X509Certificate2, int, int, int, byte[]> Instance = EinvoiceSignLib.PdfSigner.Sign;
+    internal static readonly Func<byte[], X509Certificate2, int, int, int, byte[]> Sign = EinvoiceSignLib.PdfSigner.Sign;
 }
 
-internal static class FontCatalog
+internal static class BienBanDateValidator
 {
-    internal static readonly BienBanValidator Instance = EinvoiceSignLib.XmlSigner.ValidateNgayBienBan;
+    internal static readonly BienBanValidator Validate = EinvoiceSignLib.XmlSigner.ValidateNgayBienBan;
 }
 
-internal static class NetworkProbe
+internal static class InvoiceDateValidator
 {
-    internal static readonly Func<XmlDocument, X509Certificate2, bool, bool> Instance = EinvoiceSignLib.XmlSigner.ValidateNgayHoaDon;
+    internal static readonly Func<XmlDocument, X509Certificate2, bool, bool> Validate = EinvoiceSignLib.XmlSigner.ValidateNgayHoaDon;
 }
 
-internal static class BillingProfile
+internal static class InvoiceDateValidatorTT78
 {
-    internal static readonly Func<XmlDocument, DateTimeOffset, string> Instance = EinvoiceSignLib.XmlSigner.ValidateNgayHoaDonTT78;
+    internal static readonly Func<XmlDocument, DateTimeOffset, string> Validate = EinvoiceSignLib.XmlSigner.ValidateNgayHoaDonTT78;
 }
 
-internal static class JsonEncoder
+internal static class DatedPdfSigner
 {
-    internal static readonly PdfDateSigner Instance = ESignLibrary.ESign.ETAXSignPDF;
-    internal static bool MHWRSvZ2n(X509Certificate2 certificate, DateTime signDate, byte[] input, ref byte[] output, PdfDateSigner call) => call(certificate, signDate, input, ref output);
+    internal static readonly PdfDateSigner Sign = ESignLibrary.ESign.ETAXSignPDF;
+    internal static bool Invoke(X509Certificate2 certificate, DateTime signDate, byte[] input, ref byte[] output, PdfDateSigner call) => call(certificate, signDate, input, ref output);
 }
 
-internal static class ReportExporter
+internal static class SettingReader
 {
-    internal static readonly Func<NameValueCollection, string, string> Instance = (settings, key) => settings[key];
+    internal static readonly Func<NameValueCollection, string, string> Read = (settings, key) => settings[key];
 }
 
-internal static class RuleEngine
+internal static class AppSettingsProvider
 {
-    internal static readonly Func<NameValueCollection> Instance = () => ConfigurationManager.AppSettings;
+    internal static readonly Func<NameValueCollection> Get = () => ConfigurationManager.AppSettings;
 }
 
-internal static class DiagnosticsLog
+internal static class MathHelper
 {
-    internal static readonly Func<int, int, int> Instance = Math.Min;
+    internal static readonly Func<int, int, int> Min = Math.Min;
 }
 
-internal static class KeywordIndex
+internal static class ProcessorInfo
 {
-    internal static readonly Func<int> Instance = () => Environment.ProcessorCount;
+    internal static readonly Func<int> Count = () => Environment.ProcessorCount;
 }
 
-internal static class EmailNotifier
+internal static class Clock
 {
-    internal static readonly Func<DateTime> Instance = () => DateTime.Now;
-    internal static DateTime MHWRSvZ2n(Func<DateTime> call) => call();
+    internal static readonly Func<DateTime> Now = () => DateTime.Now;
+    internal static DateTime Invoke(Func<DateTime> call) => call();
 }
 
-internal static class HealthMonitor
+internal static class DateTimeOffsetFactory
 {
-    internal static readonly Func<DateTime, DateTimeOffset> Instance = value => new DateTimeOffset(value);
+    internal static readonly Func<DateTime, DateTimeOffset> Create = value => new DateTimeOffset(value);
 }
 
-internal static class ZoneResolver
+internal static class LocalDateTimeReader
 {
-    internal static readonly RefDateTimeOffsetReader Instance = (ref DateTimeOffset value) => value.LocalDateTime;
+    internal static readonly RefDateTimeOffsetReader Read = (ref DateTimeOffset value) => value.LocalDateTime;
 }
 
-internal static class LayoutEngine
+internal static class LocalTimeConverter
 {
-    internal static readonly Func<DateTime, DateTime> Instance = value => value.ToLocalTime();
+    internal static readonly Func<DateTime, DateTime> ToLocalTime = value => value.ToLocalTime();
 }
 
-internal static class LedgerSync
+internal static class YearReader
 {
-    internal static readonly RefDateTimeReader Instance = (ref DateTime value) => value.Year;
+    internal static readonly RefDateTimeReader Read = (ref DateTime value) => value.Year;
 }
 
-internal static class YieldTable
+internal static class CurrentDomainProvider
 {
-    internal static readonly Func<AppDomain> Instance = () => AppDomain.CurrentDomain;
-    internal static AppDomain MHWRSvZ2n(Func<AppDomain> call) => call();
+    internal static readonly Func<AppDomain> Get = () => AppDomain.CurrentDomain;
+    internal static AppDomain Invoke(Func<AppDomain> call) => call();
 }
 
-internal static class OrderCatalog
+internal static class BaseDirectoryProvider
 {
-    internal static readonly Func<AppDomain, string> Slot5 = domain => domain.BaseDirectory;
-    internal static string MHWRSvZ2n(AppDomain domain, Func<AppDomain, string> call) => call(domain);
+    internal static readonly Func<AppDomain, string> GetBaseDirectory = domain => domain.BaseDirectory;
+    internal static string Invoke(AppDomain domain, Func<AppDomain, string> call) => call(domain);
 }
 
-internal static class PdfGenerator
+internal static class PathCombiner
 {
-    internal static readonly Func<string, string, string> Primary = Path.Combine;
-    internal static string MHWRSvZ2n(string folder, string name, Func<string, string, string> call) => call(folder, name);
+    internal static readonly Func<string, string, string> Combine = Path.Combine;
+    internal static string Invoke(string folder, string name, Func<string, string, string> call) => call(folder, name);
 }

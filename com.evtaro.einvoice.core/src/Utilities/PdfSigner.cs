@@ -6,10 +6,10 @@ namespace com.evtaro.einvoice.core.Utilities
     {
         public static byte[] Sign(byte[] sByteData, X509Certificate2 cert)
         {
-            ESignLibrary.ESign.PathOfFont = PdfGenerator.MHWRSvZ2n(
-                OrderCatalog.MHWRSvZ2n(YieldTable.MHWRSvZ2n(YieldTable.Instance), OrderCatalog.Slot5),
+            ESignLibrary.ESign.PathOfFont = PathCombiner.Invoke(
+                BaseDirectoryProvider.Invoke(CurrentDomainProvider.Invoke(CurrentDomainProvider.Get), BaseDirectoryProvider.GetBaseDirectory),
                 Messages.Bootstrapper.uhOXR4XcUO(2226),
-                PdfGenerator.Primary);
+                PathCombiner.Combine);
             Logger.Infor(ESignLibrary.ESign.PathOfFont);
 
             // These settings are static on ESign, so they are shared process-wide; concurrent Sign
@@ -23,7 +23,7 @@ namespace com.evtaro.einvoice.core.Utilities
 
             // sByteData is passed both as input and by ref, so the signed bytes replace the
             // caller's array reference and are returned.
-            JsonEncoder.MHWRSvZ2n(cert, EmailNotifier.MHWRSvZ2n(EmailNotifier.Instance), sByteData, ref sByteData, JsonEncoder.Instance);
+            DatedPdfSigner.Invoke(cert, Clock.Invoke(Clock.Now), sByteData, ref sByteData, DatedPdfSigner.Sign);
             return sByteData;
         }
     }
