@@ -25,7 +25,7 @@ internal static class ExceptionReporter
     internal static void Invoke(Exception exception, Action<Exception> call) => call(exception);
 }
 
-internal static class ResourceStreams
+internal static class StandardStreams
 {
     internal static readonly Func<Stream> OpenInput = Console.OpenStandardInput;
     internal static readonly Func<Stream> OpenOutput = Console.OpenStandardOutput;
@@ -69,7 +69,7 @@ internal static class EncodingProvider
     internal static Encoding Invoke(Func<Encoding> call) => call();
 }
 
-internal static class Encryptor
+internal static class TextEncoder
 {
     internal static readonly Func<Encoding, string, byte[]> Encode = (encoding, text) => encoding.GetBytes(text);
     internal static byte[] Invoke(Encoding encoding, string text, Func<Encoding, string, byte[]> call) => call(encoding, text);
@@ -99,28 +99,28 @@ internal static class TokenFactory
     internal static JToken Invoke(string text, Func<string, JToken> call) => call(text);
 }
 
-internal static class SignJsonConverter
+internal static class MessageProcessor
 {
-    internal static readonly Func<JObject, SignJson> ToSignJson = DataProcessing.ProcessMessage;
+    internal static readonly Func<JObject, SignJson> ProcessMessage = DataProcessing.ProcessMessage;
     internal static SignJson Invoke(JObject message, Func<JObject, SignJson> call) => call(message);
 }
 
-internal static class JsonSigner
+internal static class SignJsonSerializer
 {
-    internal static readonly Func<SignJson, string> Sign = value => JsonConvert.SerializeObject(value);
+    internal static readonly Func<SignJson, string> Serialize = value => JsonConvert.SerializeObject(value);
     internal static string Invoke(SignJson value, Func<SignJson, string> call) => call(value);
 }
 
 internal static class TextTransformer
 {
-    internal static readonly Func<string, string> Prepare = CryptoHelper.Base64Encode;
-    internal static readonly Func<string, string> Complete = ZipData.CompressString;
+    internal static readonly Func<string, string> Base64Encode = CryptoHelper.Base64Encode;
+    internal static readonly Func<string, string> Compress = ZipData.CompressString;
     internal static string Invoke(string text, Func<string, string> call) => call(text);
 }
 
 internal static class ValueAccessor
 {
-    internal static readonly Func<object, string> Normalize = text => ((string)text).ToLower();
+    internal static readonly Func<object, string> ToLower = text => ((string)text).ToLower();
     internal static readonly Func<object, string> GetCode = value => ((SignJson)value).Result;
     internal static readonly Func<object, string> GetMessage = value => ((SignJson)value).Note;
     internal static string Invoke(object o, Func<object, string> call) => call(o);
@@ -129,23 +129,11 @@ internal static class ValueAccessor
 internal static class StringMatcher
 {
     internal static readonly Func<string, string, bool> Match = string.Equals;
-    internal static readonly Func<string, string, bool> Check = (text, value) => text.Contains(value);
-    internal static bool Invoke(string text, string value, Func<string, string, bool> call) => call(text, value);
-}
-
-internal static class TextMatcher
-{
-    internal static readonly Func<string, string, bool> Match = string.Equals;
+    internal static readonly Func<string, string, bool> Contains = (text, value) => text.Contains(value);
     internal static bool Invoke(string text, string value, Func<string, string, bool> call) => call(text, value);
 }
 
 internal static class StringFormatter
-{
-    internal static readonly Func<string, object, string> Format = string.Format;
-    internal static string Invoke(string format, object arg, Func<string, object, string> call) => call(format, arg);
-}
-
-internal static class TextFormatter
 {
     internal static readonly Func<string, object, string> Format = string.Format;
     internal static string Invoke(string format, object arg, Func<string, object, string> call) => call(format, arg);
@@ -175,9 +163,9 @@ internal static class EnvironmentInfo
     internal static Version Invoke(Func<Version> call) => call();
 }
 
-internal static class ConsoleWriter
+internal static class ConsoleSettings
 {
-    internal static readonly Action<bool> Configure = value => Console.TreatControlCAsInput = value;
+    internal static readonly Action<bool> TreatControlCAsInput = value => Console.TreatControlCAsInput = value;
     internal static void Invoke(bool value, Action<bool> call) => call(value);
 }
 

@@ -13,9 +13,9 @@ namespace App.Reflection
             DependencyWarmer.Instance.WarmUp();
         }
 
-        internal static void BindTypeMembers(int typemdt)
+        internal static void BindTypeMembers(int typeToken)
         {
-            Type type = TypeResolver.Invoke(TargetHandle, 0x2000000 + typemdt, TypeResolver.ResolveType);
+            Type type = TypeResolver.Invoke(TargetHandle, 0x2000000 + typeToken, TypeResolver.ResolveType);
             foreach (FieldInfo fieldInfo in FieldLister.Invoke(type, FieldLister.GetFields))
             {
                 MethodInfo method = (MethodInfo)MethodResolver.Invoke(TargetHandle, MetadataTokenReader.Invoke(fieldInfo, MetadataTokenReader.GetToken) + 100663296, MethodResolver.ResolveMethod);
