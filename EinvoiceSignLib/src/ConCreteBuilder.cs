@@ -136,7 +136,7 @@ namespace EinvoiceSignLib
 
         private static string LookupString(int index)
         {
-            return ResourceStrings.StringResolver.KsEeQ2Ox4R(index);
+            return ResourceStrings.StringResolver.GetString(index);
         }
     }
 }

@@ -10,9 +10,9 @@ namespace EinvoiceSignLib
 	{
 		static SignatureHelper68()
 		{
-			StringResolver.mUJeE5AqmH();
-			StringResolver.psReaLYqhC();
-			Bootstrap.Bootstrapper.kLjw4iIsCLsZtxc4lksN0j();
+			StringResolver.Initialize();
+			StringResolver.Prepare();
+			Bootstrap.Bootstrapper.Run();
 		}
 
 		public static string Sign68(X509Certificate2 signingCertificate, XmlDocument xmlDocument, string uri, string signer, DateTime signTimeValue)
@@ -168,7 +168,7 @@ namespace EinvoiceSignLib
 
 		internal static string GetResourceString(int id)
 		{
-			return (string)StringResolver.KsEeQ2Ox4R(id);
+			return (string)StringResolver.GetString(id);
 		}
 	}
 }

@@ -537,7 +537,7 @@ namespace EinvoiceSignLib
 
         private static string ResolveString(int id)
         {
-            return ResourceStrings.StringResolver.KsEeQ2Ox4R(id);
+            return ResourceStrings.StringResolver.GetString(id);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace EinvoiceSignLib
 		{
 			InitializeLookup();
 			ReleaseLookup();
-			Bootstrap.Bootstrapper.kLjw4iIsCLsZtxc4lksN0j();
+			Bootstrap.Bootstrapper.Run();
 		}
 
 		/// <summary>
@@ -220,7 +220,7 @@ namespace EinvoiceSignLib
 			}
 		}
 
-		internal static object ResolveString(int id) => ResourceStrings.StringResolver.KsEeQ2Ox4R(id);
+		internal static object ResolveString(int id) => ResourceStrings.StringResolver.GetString(id);
 
 		internal static void AppendSignatureProperties(object document, object signedXml, object certificate, object signatureId, DateTime signTime)
 		{
@@ -244,12 +244,12 @@ namespace EinvoiceSignLib
 
 		internal static void InitializeLookup()
 		{
-			ResourceStrings.StringResolver.mUJeE5AqmH();
+			ResourceStrings.StringResolver.Initialize();
 		}
 
 		internal static void ReleaseLookup()
 		{
-			ResourceStrings.StringResolver.psReaLYqhC();
+			ResourceStrings.StringResolver.Prepare();
 		}
 	}
 }

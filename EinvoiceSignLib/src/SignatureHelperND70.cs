@@ -47,7 +47,7 @@ namespace EinvoiceSignLib
 
         private static string LookupString(int id)
         {
-            return ResourceStrings.StringResolver.KsEeQ2Ox4R(id);
+            return ResourceStrings.StringResolver.GetString(id);
         }
     }
 }

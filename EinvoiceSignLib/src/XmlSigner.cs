@@ -449,7 +449,7 @@ namespace EinvoiceSignLib
 
         private static string DecodeString(int index)
         {
-            return ResourceStrings.StringResolver.KsEeQ2Ox4R(index);
+            return ResourceStrings.StringResolver.GetString(index);
         }
     }
 }

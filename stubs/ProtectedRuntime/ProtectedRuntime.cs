@@ -4,10 +4,9 @@ namespace ResourceStrings
 {
     public static class StringResolver
     {
-        public static string KsEeQ2Ox4R(int id) => null;
         public static string GetString(int id) => null;
-        public static void mUJeE5AqmH() { }
-        public static void psReaLYqhC() { }
+        public static void Initialize() { }
+        public static void Prepare() { }
     }
 }
 
@@ -15,7 +14,7 @@ namespace Bootstrap
 {
     public static class Bootstrapper
     {
-        public static void kLjw4iIsCLsZtxc4lksN0j() { }
+        public static void Run() { }
     }
 }
 
@@ -23,7 +22,7 @@ namespace Messages
 {
     public static class Bootstrapper
     {
-        public static string uhOXR4XcUO(int id) => null;
+        public static string GetString(int id) => null;
     }
 }
 
@@ -31,10 +30,9 @@ namespace Localizer
 {
     public static class Runtime2
     {
-        public static string EqAGSbLr7O(int id) => null;
         public static string GetString(int id) => null;
-        public static void IqgGNvos5V() { }
-        public static void qgHG7phCYk() { }
+        public static void Initialize() { }
+        public static void Prepare() { }
     }
 }
 
@@ -42,7 +40,7 @@ namespace HandlerRegistry
 {
     public static class StartupRunner
     {
-        public static void kLjw4iIsCLsZtxc4lksN0j() { }
+        public static void Run() { }
     }
 }
 
@@ -50,7 +48,7 @@ namespace ConfigurationHost
 {
     public static class Installer
     {
-        public static void CCHfUMozCFYyy() { }
+        public static void Install() { }
     }
 }
 

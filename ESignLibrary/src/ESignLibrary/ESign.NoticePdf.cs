@@ -80,13 +80,13 @@ namespace ESignLibrary
 		{
 			System.DateTime now = System.DateTime.Now;
 			string html = File.ReadAllText(o.htmlFile);
-			string keys = Localizer.Runtime2.EqAGSbLr7O(8246);
-			string separator = Localizer.Runtime2.EqAGSbLr7O(362);
+			string keys = Localizer.Runtime2.GetString(8246);
+			string separator = Localizer.Runtime2.GetString(362);
 			string values = string.Concat(new string[]
 			{
 				o.maGD, separator, o.maLoaiGD, separator, o.noiDungGD, separator, o.ngayTN, separator,
 				o.fullName, separator, o.tIN, separator,
-				string.Format(Localizer.Runtime2.EqAGSbLr7O(8374), now.Day, now.Month, now.Year)
+				string.Format(Localizer.Runtime2.GetString(8374), now.Day, now.Month, now.Year)
 			});
 			string[] keyList = keys.Split(new char[] { '|' }, StringSplitOptions.None);
 			// Values are split on '|'. A field that contains '|' yields extra pieces and shifts
@@ -105,8 +105,8 @@ namespace ESignLibrary
 		private static byte[] BuildPhanHoiHtmlPdf(PhanHoi_To_DN_Pdf o, ref string body)
 		{
 			string html = File.ReadAllText(o.htmlFile);
-			string keys = Localizer.Runtime2.EqAGSbLr7O(8430);
-			string separator = Localizer.Runtime2.EqAGSbLr7O(362);
+			string keys = Localizer.Runtime2.GetString(8430);
+			string separator = Localizer.Runtime2.GetString(362);
 			string values = string.Concat(new string[]
 			{
 				o.soCV, separator, o.diaChi, separator, o.msg, separator, o.msgName, separator, o.loaiTK, separator,
@@ -119,13 +119,13 @@ namespace ESignLibrary
 				html = html.Replace(keyList[i], valueList[i]);
 			}
 			// The single & evaluates both sides, so o.cqt.Trim() runs even when o.cqt is empty.
-			bool replaceCqt = o.cqt != "" & !string.Equals(o.cqt.Trim(), Localizer.Runtime2.EqAGSbLr7O(8606));
+			bool replaceCqt = o.cqt != "" & !string.Equals(o.cqt.Trim(), Localizer.Runtime2.GetString(8606));
 			if (replaceCqt)
 			{
 				// This must run before the next Replace. Reversed, the text written by the second
 				// Replace would then be overwritten with o.cqt.
-				html = html.Replace(Localizer.Runtime2.EqAGSbLr7O(8632), o.cqt.Trim());
-				html = html.Replace(Localizer.Runtime2.EqAGSbLr7O(1802), Localizer.Runtime2.EqAGSbLr7O(8632));
+				html = html.Replace(Localizer.Runtime2.GetString(8632), o.cqt.Trim());
+				html = html.Replace(Localizer.Runtime2.GetString(1802), Localizer.Runtime2.GetString(8632));
 			}
 			body = html;
 			return ConvertHtmlToPdf(html);
@@ -135,14 +135,14 @@ namespace ESignLibrary
 		{
 			System.DateTime now = System.DateTime.Now;
 			string html = File.ReadAllText(o.htmlFile);
-			string keys = Localizer.Runtime2.EqAGSbLr7O(8682);
-			string separator = Localizer.Runtime2.EqAGSbLr7O(362);
+			string keys = Localizer.Runtime2.GetString(8682);
+			string separator = Localizer.Runtime2.GetString(362);
 			string values = string.Concat(new string[]
 			{
 				o.maGD, separator, o.maLoaiGD, separator, o.noiDungGD, separator, o.maketquaGD, separator,
 				o.ketquaGD, separator, o.maloiGD, separator, o.motaloiGD, separator, o.ngayTN, separator,
 				o.fullName, separator, o.tIN, separator,
-				string.Format(Localizer.Runtime2.EqAGSbLr7O(8374), now.Day, now.Month, now.Year)
+				string.Format(Localizer.Runtime2.GetString(8374), now.Day, now.Month, now.Year)
 			});
 			string[] keyList = keys.Split(new char[] { '|' }, StringSplitOptions.None);
 			string[] valueList = values.Split(new char[] { '|' }, StringSplitOptions.None);
@@ -157,14 +157,14 @@ namespace ESignLibrary
 		{
 			System.DateTime now = System.DateTime.Now;
 			string html = File.ReadAllText(o.htmlFile);
-			string keys = Localizer.Runtime2.EqAGSbLr7O(8682);
-			string separator = Localizer.Runtime2.EqAGSbLr7O(362);
+			string keys = Localizer.Runtime2.GetString(8682);
+			string separator = Localizer.Runtime2.GetString(362);
 			string values = string.Concat(new string[]
 			{
 				o.maGD, separator, o.maLoaiGD, separator, o.noiDungGD, separator, o.maketquaGD, separator,
 				o.ketquaGD, separator, o.maloiGD, separator, o.motaloiGD, separator, o.ngayTN, separator,
 				o.fullName, separator, o.tIN, separator,
-				string.Format(Localizer.Runtime2.EqAGSbLr7O(8374), now.Day, now.Month, now.Year)
+				string.Format(Localizer.Runtime2.GetString(8374), now.Day, now.Month, now.Year)
 			});
 			string[] keyList = keys.Split(new char[] { '|' }, StringSplitOptions.None);
 			string[] valueList = values.Split(new char[] { '|' }, StringSplitOptions.None);
@@ -207,7 +207,7 @@ namespace ESignLibrary
 					// line of its own.
 					if (WrapText_L.Length + element.Length < LinewidthInt)
 					{
-						WrapText_L = string.Concat(WrapText_L, string.IsNullOrEmpty(WrapText_L) ? element : string.Concat(Localizer.Runtime2.EqAGSbLr7O(2984), element));
+						WrapText_L = string.Concat(WrapText_L, string.IsNullOrEmpty(WrapText_L) ? element : string.Concat(Localizer.Runtime2.GetString(2984), element));
 					}
 					else
 					{

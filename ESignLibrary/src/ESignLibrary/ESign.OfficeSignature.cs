@@ -155,7 +155,7 @@ namespace ESignLibrary
 				PackagePart packagePart = PartGetter.Invoke(RelationshipPackage.Invoke(param, RelationshipPackage.Package), PartUriResolver.Invoke(UriGetter.Invoke(param, UriGetter.SourceUri), UriGetter.Invoke(param, UriGetter.TargetUri), PartUriResolver.ResolvePartUri), PartGetter.GetPart);
 
 				// When several parts match, the last one visited becomes the start part.
-				if (ObjectEquality.Invoke(UriGetter.Invoke(packagePart, UriGetter.PartUri), Localizer.Runtime2.EqAGSbLr7O(7910), ObjectEquality.AreEqual))
+				if (ObjectEquality.Invoke(UriGetter.Invoke(packagePart, UriGetter.PartUri), Localizer.Runtime2.GetString(7910), ObjectEquality.AreEqual))
 				{
 					StartPart = packagePart;
 				}

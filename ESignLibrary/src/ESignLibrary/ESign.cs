@@ -66,10 +66,10 @@ namespace ESignLibrary
         /// </summary>
         static ESign()
         {
-            Runtime2.IqgGNvos5V();
-            Runtime2.qgHG7phCYk();
-            StartupRunner.kLjw4iIsCLsZtxc4lksN0j();
-            Installer.CCHfUMozCFYyy();
+            Runtime2.Initialize();
+            Runtime2.Prepare();
+            StartupRunner.Run();
+            Installer.Install();
             signWidth = 300;
             signHeight = 20;
             trang = 0;
@@ -83,8 +83,8 @@ namespace ESignLibrary
             fileLog = (string)LookupResource(8924);
             PathOfFont = "";
             IsSimulated = false;
-            signaturePartPath = Runtime2.EqAGSbLr7O(8962);
-            objectId = Runtime2.EqAGSbLr7O(9130);
+            signaturePartPath = Runtime2.GetString(8962);
+            objectId = Runtime2.GetString(9130);
             contentType = (string)LookupResource(9162);
             DataObjectId = (string)LookupResource(9202);
             // A default Rectangle has zero position and size.
@@ -111,7 +111,7 @@ namespace ESignLibrary
         /// Resources are fetched by integer key, and the result comes back as object, so each
         /// caller casts it; a non-string result throws at those casts.
         /// </summary>
-        internal static object LookupResource(int o) { return Runtime2.EqAGSbLr7O(o); }
+        internal static object LookupResource(int o) { return Runtime2.GetString(o); }
 
         /// <summary>
         /// These wrappers take object and cast, so a wrong argument type throws

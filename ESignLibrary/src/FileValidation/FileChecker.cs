@@ -24,7 +24,7 @@ namespace FileValidation
         static FileChecker()
         {
             ReleaseRuntime();
-            Localizer.Runtime2.qgHG7phCYk();
+            Localizer.Runtime2.Prepare();
             InitializeCache();
         }
 
@@ -210,22 +210,22 @@ namespace FileValidation
 
         internal static void InitializeRuntime()
         {
-            Localizer.Runtime2.qgHG7phCYk();
+            Localizer.Runtime2.Prepare();
         }
 
         internal static void InitializeConfiguration()
         {
-            ConfigurationHost.Installer.CCHfUMozCFYyy();
+            ConfigurationHost.Installer.Install();
         }
 
         internal static void ReleaseRuntime()
         {
-            Localizer.Runtime2.IqgGNvos5V();
+            Localizer.Runtime2.Initialize();
         }
 
         internal static void InitializeCache()
         {
-            HandlerRegistry.StartupRunner.kLjw4iIsCLsZtxc4lksN0j();
+            HandlerRegistry.StartupRunner.Run();
         }
 
         public struct OperationResult
@@ -254,9 +254,9 @@ namespace FileValidation
             /// </summary>
             static OperationResult()
             {
-                Localizer.Runtime2.IqgGNvos5V();
+                Localizer.Runtime2.Initialize();
                 InitializeDefaults();
-                HandlerRegistry.StartupRunner.kLjw4iIsCLsZtxc4lksN0j();
+                HandlerRegistry.StartupRunner.Run();
             }
 
             internal static bool IsInstanceUnset()
@@ -271,12 +271,12 @@ namespace FileValidation
 
             internal static void InitializeDefaults()
             {
-                Localizer.Runtime2.qgHG7phCYk();
+                Localizer.Runtime2.Prepare();
             }
 
             internal static void ConfigureDefaults()
             {
-                ConfigurationHost.Installer.CCHfUMozCFYyy();
+                ConfigurationHost.Installer.Install();
             }
         }
     }

@@ -139,7 +139,7 @@ namespace PdfTableRendering
 			// int constructor sets the starting value, and the first page then shows startRowIndex
 			// + 1.
 			rowIndex++;
-			baseFont = FontCreator.Invoke((string)LookupResource(782), Localizer.Runtime2.EqAGSbLr7O(3818), false, FontCreator.CreateFont);
+			baseFont = FontCreator.Invoke((string)LookupResource(782), Localizer.Runtime2.GetString(3818), false, FontCreator.CreateFont);
 
 			// Caption and header text go on the text canvas, shading, watermark and logo on the
 			// background canvas, and borders on the base canvas. Each canvas's drawing is
@@ -377,23 +377,23 @@ namespace PdfTableRendering
 		static PdfTableRenderer()
 		{
 			RunLibraryStartup();
-			Localizer.Runtime2.qgHG7phCYk();
+			Localizer.Runtime2.Prepare();
 			RunStaticSetup();
 		}
 
 		internal static void InitializeRuntime()
 		{
-			Localizer.Runtime2.qgHG7phCYk();
+			Localizer.Runtime2.Prepare();
 		}
 
 		internal static void InitializeSettings()
 		{
-			ConfigurationHost.Installer.CCHfUMozCFYyy();
+			ConfigurationHost.Installer.Install();
 		}
 
 		internal static object LookupResource(int id)
 		{
-			return Localizer.Runtime2.EqAGSbLr7O(id);
+			return Localizer.Runtime2.GetString(id);
 		}
 
 		internal static bool IsEmptyValue(object value)
@@ -408,12 +408,12 @@ namespace PdfTableRendering
 
 		internal static void RunLibraryStartup()
 		{
-			Localizer.Runtime2.IqgGNvos5V();
+			Localizer.Runtime2.Initialize();
 		}
 
 		internal static void RunStaticSetup()
 		{
-			HandlerRegistry.StartupRunner.kLjw4iIsCLsZtxc4lksN0j();
+			HandlerRegistry.StartupRunner.Run();
 		}
 	}
 }

@@ -68,10 +68,10 @@ namespace TableBorders {
         }
         public TableBorderPainter() { InitializeResources(); InitializeSettings(); }
         static TableBorderPainter() { InitializeLayout(); InitializeResources(); InitializeHandlers(); }
-        internal static object LookupString(int id) { return Localizer.Runtime2.EqAGSbLr7O(id); }
-        internal static void InitializeResources() { Localizer.Runtime2.qgHG7phCYk(); }
-        internal static void InitializeSettings() { ConfigurationHost.Installer.CCHfUMozCFYyy(); }
-        internal static void InitializeLayout() { Localizer.Runtime2.IqgGNvos5V(); }
-        internal static void InitializeHandlers() { HandlerRegistry.StartupRunner.kLjw4iIsCLsZtxc4lksN0j(); }
+        internal static object LookupString(int id) { return Localizer.Runtime2.GetString(id); }
+        internal static void InitializeResources() { Localizer.Runtime2.Prepare(); }
+        internal static void InitializeSettings() { ConfigurationHost.Installer.Install(); }
+        internal static void InitializeLayout() { Localizer.Runtime2.Initialize(); }
+        internal static void InitializeHandlers() { HandlerRegistry.StartupRunner.Run(); }
     }
 }

@@ -8,7 +8,7 @@ namespace com.evtaro.einvoice.core.Utilities
         {
             ESignLibrary.ESign.PathOfFont = PathCombiner.Invoke(
                 BaseDirectoryProvider.Invoke(CurrentDomainProvider.Invoke(CurrentDomainProvider.Get), BaseDirectoryProvider.GetBaseDirectory),
-                Messages.Bootstrapper.uhOXR4XcUO(2226),
+                Messages.Bootstrapper.GetString(2226),
                 PathCombiner.Combine);
             Logger.Infor(ESignLibrary.ESign.PathOfFont);
 

@@ -208,7 +208,7 @@ namespace com.evtaro.einvoice.core.Utilities
 
         private static string GetResourceString(int id)
         {
-            return Messages.Bootstrapper.uhOXR4XcUO(id);
+            return Messages.Bootstrapper.GetString(id);
         }
     }
 }
