@@ -10,15 +10,15 @@ namespace ESignLibrary
 	public abstract partial class ESign
 	{
 		/// <summary>
-		/// The format arguments go in as value1, value2, value4, value3, so placeholder {2}
-		/// receives value4 and {3} receives value3.
+		/// The text goes in before the date, so placeholder {2} receives the text and {3} the
+		/// date.
 		/// </summary>
-		private static System.Security.Cryptography.Xml.DataObject BuildOfficeObject(object value1, object value2,
-			object value3, object value4)
+		private static System.Security.Cryptography.Xml.DataObject BuildOfficeObject(object signatureId, object contentType,
+			object date, object text)
 		{
 			System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
 			doc.LoadXml(string.Format(ESignLibrary.Properties.Resources.OfficeObject,
-				new object[] { value1, value2, value4, value3 }));
+				new object[] { signatureId, contentType, text, date }));
 			System.Security.Cryptography.Xml.DataObject dataObject = new System.Security.Cryptography.Xml.DataObject();
 			dataObject.LoadXml(doc.DocumentElement);
 			// The Id is set after LoadXml so that it is the one in effect on the returned object.
@@ -176,12 +176,12 @@ namespace ESignLibrary
 			return ConvertHtmlToPdf(html);
 		}
 
-		private static byte[] ConvertHtmlToPdf(object o)
+		private static byte[] ConvertHtmlToPdf(object html)
 		{
 			iTextSharp.text.Document document = new iTextSharp.text.Document();
 			System.IO.MemoryStream msOutput = new System.IO.MemoryStream();
 			iTextSharp.text.pdf.PdfWriter writer = PdfWriter.GetInstance(document, msOutput);
-			System.IO.StringReader sr = new System.IO.StringReader((string)o);
+			System.IO.StringReader sr = new System.IO.StringReader((string)html);
 			iTextSharp.text.html.simpleparser.HTMLWorker ht = new iTextSharp.text.html.simpleparser.HTMLWorker(document);
 			document.Open();
 			ht.Parse(sr);

@@ -14,7 +14,7 @@ namespace ESignLibrary
 		/// </summary>
 		public static String GetMSTFromSignature(String filePath)
 		{
-			string folder = string.Empty;
+			string mst = string.Empty;
 			try
 			{
 				Package package = PackageOpener.Invoke(filePath, PackageOpener.Open);
@@ -23,10 +23,10 @@ namespace ESignLibrary
 					PackageDigitalSignatureManager manager = new PackageDigitalSignatureManager(package);
 					// Only a package whose signatures pass this check is read; otherwise the
 					// result stays empty.
-					bool flag = BoolGetter.Invoke(manager, BoolGetter.IsSigned);
-					if (!flag)
+					bool isSigned = BoolGetter.Invoke(manager, BoolGetter.IsSigned);
+					if (!isSigned)
 					{
-						folder = "";
+						mst = "";
 					}
 					else
 					{
@@ -39,7 +39,7 @@ namespace ESignLibrary
 						// returns empty.
 						subject = TextSlicer.Invoke(subject, begin, TextIndexFinderFrom.Invoke(subject, (string)LookupResource(7844), begin, TextIndexFinderFrom.IndexOf) - begin, TextSlicer.Substring);
 						subject = TextReplacer.Invoke(subject, (string)LookupResource(4844), "", TextReplacer.Replace);
-						folder = subject;
+						mst = subject;
 					}
 				}
 				finally
@@ -54,9 +54,9 @@ namespace ESignLibrary
 			}
 			catch (Exception)
 			{
-				folder = "";
+				mst = "";
 			}
-			return folder;
+			return mst;
 		}
 
 		/// <summary>
@@ -66,17 +66,17 @@ namespace ESignLibrary
 		/// </summary>
 		private static void BuildSignature(object package, object certificate)
 		{
-			List<Uri> list = new List<Uri>();
-			List<PackageRelationshipSelector> list2 = new List<PackageRelationshipSelector>();
+			List<Uri> partUris = new List<Uri>();
+			List<PackageRelationshipSelector> selectors = new List<PackageRelationshipSelector>();
 			string existingText = "";
-			PackagePart StartPart = null;
+			PackagePart startPart = null;
 			IEnumerator<PackageRelationship> enumerator = RelationshipEnumerator.Invoke(RelationshipsByType.Invoke(package, signaturePartPath, RelationshipsByType.GetRelationshipsByType), RelationshipEnumerator.GetEnumerator);
 			try
 			{
 				while (BoolGetter.Invoke(enumerator, BoolGetter.MoveNext))
 				{
-					PackageRelationship sender = enumerator.Current;
-					AddRelationshipSelectors(sender, list, list2, ref StartPart);
+					PackageRelationship relationship = enumerator.Current;
+					AddRelationshipSelectors(relationship, partUris, selectors, ref startPart);
 				}
 			}
 			finally
@@ -88,12 +88,12 @@ namespace ESignLibrary
 			}
 
 			string subject = NameGetter.Invoke(SubjectNameGetter.Invoke(certificate, SubjectNameGetter.SubjectName), NameGetter.Name);
-			if (StartPart != null)
+			if (startPart != null)
 			{
 				// The previous text is captured before the signer's value is written, so the data
 				// object can carry it.
-				existingText = (string)GetItemAt(StartPart, openXmlSignIndex);
-				SetValue(StartPart, GetSubjectValue(subject), openXmlSignIndex);
+				existingText = (string)ReadSignatureValue(startPart, openXmlSignIndex);
+				WriteSignatureValue(startPart, GetSubjectValue(subject), openXmlSignIndex);
 			}
 
 			PackageDigitalSignatureManager manager = new PackageDigitalSignatureManager((Package)package);
@@ -102,74 +102,74 @@ namespace ESignLibrary
 			string signatureContentType = contentType;
 			DateTime now = Clock.Invoke(Clock.Now);
 			string date = StringFormatter.Invoke((string)LookupResource(7850), DateFormatter.Invoke(ref now, (string)LookupResource(7870), DateFormatter.Format), StringFormatter.Format);
-			DataObject dataObject = (DataObject)InvokeWithArgs(signatureId, signatureContentType, date, existingText);
+			DataObject dataObject = (DataObject)CreateOfficeObject(signatureId, signatureContentType, date, existingText);
 			Reference reference = new Reference(StringFormatter.Invoke((string)LookupResource(7894), DataObjectId, StringFormatter.Format));
-			PackageSigner.Invoke(manager, list, (X509Certificate)certificate, list2, signatureId, new DataObject[] { dataObject }, new Reference[] { reference }, PackageSigner.Sign);
+			PackageSigner.Invoke(manager, partUris, (X509Certificate)certificate, selectors, signatureId, new DataObject[] { dataObject }, new Reference[] { reference }, PackageSigner.Sign);
 		}
 
 		/// <summary>
 		/// Returns the text after a three-character marker up to the next delimiter, or to the end
 		/// when none follows; returns empty when the marker is absent or parsing fails.
 		/// </summary>
-		private static string GetSubjectValue(object element)
+		private static string GetSubjectValue(object subject)
 		{
-			string innerText = string.Empty;
+			string value = string.Empty;
 			try
 			{
-				int child = TextIndexFinder.Invoke(element, (string)LookupResource(7900), TextIndexFinder.IndexOf);
-				if (child >= 0)
+				int markerIndex = TextIndexFinder.Invoke(subject, (string)LookupResource(7900), TextIndexFinder.IndexOf);
+				if (markerIndex >= 0)
 				{
-					bool flag2 = TextIndexFinderFrom.Invoke(element, (string)LookupResource(7844), child, TextIndexFinderFrom.IndexOf) > 0;
-					if (flag2)
+					bool hasDelimiter = TextIndexFinderFrom.Invoke(subject, (string)LookupResource(7844), markerIndex, TextIndexFinderFrom.IndexOf) > 0;
+					if (hasDelimiter)
 					{
-						innerText = TextSlicer.Invoke(element, child + 3, TextIndexFinderFrom.Invoke(element, (string)LookupResource(7844), child, TextIndexFinderFrom.IndexOf) - child - 3, TextSlicer.Substring);
+						value = TextSlicer.Invoke(subject, markerIndex + 3, TextIndexFinderFrom.Invoke(subject, (string)LookupResource(7844), markerIndex, TextIndexFinderFrom.IndexOf) - markerIndex - 3, TextSlicer.Substring);
 					}
 					else
 					{
-						innerText = TextTail.Invoke(element, child + 3, TextTail.Substring);
+						value = TextTail.Invoke(subject, markerIndex + 3, TextTail.Substring);
 					}
 				}
 				else
 				{
-					innerText = "";
+					value = "";
 				}
 			}
 			catch (System.Exception)
 			{
-				innerText = "";
+				value = "";
 			}
-			return innerText;
+			return value;
 		}
 
 		/// <summary>
 		/// Walks the relationship graph depth-first, adding a selector for every relationship but
 		/// visiting each internal part once.
 		/// </summary>
-		private static void AddRelationshipSelectors(object param, List<Uri> list, List<PackageRelationshipSelector> list2, ref PackagePart StartPart)
+		private static void AddRelationshipSelectors(object relationship, List<Uri> partUris, List<PackageRelationshipSelector> selectors, ref PackagePart startPart)
 		{
-			PackageRelationshipSelector selector = new PackageRelationshipSelector(UriGetter.Invoke(param, UriGetter.SourceUri), System.IO.Packaging.PackageRelationshipSelectorType.Id, NameGetter.Invoke(param, NameGetter.Id));
-			list2.Add(selector);
+			PackageRelationshipSelector selector = new PackageRelationshipSelector(UriGetter.Invoke(relationship, UriGetter.SourceUri), System.IO.Packaging.PackageRelationshipSelectorType.Id, NameGetter.Invoke(relationship, NameGetter.Id));
+			selectors.Add(selector);
 			// External targets get a selector but are not resolved into parts or walked.
-			if (TargetModeGetter.Invoke(param, TargetModeGetter.TargetMode) == System.IO.Packaging.TargetMode.Internal)
+			if (TargetModeGetter.Invoke(relationship, TargetModeGetter.TargetMode) == System.IO.Packaging.TargetMode.Internal)
 			{
-				PackagePart packagePart = PartGetter.Invoke(RelationshipPackage.Invoke(param, RelationshipPackage.Package), PartUriResolver.Invoke(UriGetter.Invoke(param, UriGetter.SourceUri), UriGetter.Invoke(param, UriGetter.TargetUri), PartUriResolver.ResolvePartUri), PartGetter.GetPart);
+				PackagePart packagePart = PartGetter.Invoke(RelationshipPackage.Invoke(relationship, RelationshipPackage.Package), PartUriResolver.Invoke(UriGetter.Invoke(relationship, UriGetter.SourceUri), UriGetter.Invoke(relationship, UriGetter.TargetUri), PartUriResolver.ResolvePartUri), PartGetter.GetPart);
 
 				// When several parts match, the last one visited becomes the start part.
 				if (ObjectEquality.Invoke(UriGetter.Invoke(packagePart, UriGetter.PartUri), Localizer.Runtime2.GetString(7910), ObjectEquality.AreEqual))
 				{
-					StartPart = packagePart;
+					startPart = packagePart;
 				}
 				// The visited-URI check stops cycles between parts from recursing forever.
-				if (!list.Contains(UriGetter.Invoke(packagePart, UriGetter.PartUri)))
+				if (!partUris.Contains(UriGetter.Invoke(packagePart, UriGetter.PartUri)))
 				{
-					list.Add(UriGetter.Invoke(packagePart, UriGetter.PartUri));
+					partUris.Add(UriGetter.Invoke(packagePart, UriGetter.PartUri));
 					IEnumerator<PackageRelationship> enumerator = RelationshipEnumerator.Invoke(PartRelationships.Invoke(packagePart, PartRelationships.GetRelationships), RelationshipEnumerator.GetEnumerator);
 					try
 					{
 						while (BoolGetter.Invoke(enumerator, BoolGetter.MoveNext))
 						{
 							PackageRelationship current = enumerator.Current;
-							AddRelationshipSelectors(current, list, list2, ref StartPart);
+							AddRelationshipSelectors(current, partUris, selectors, ref startPart);
 						}
 					}
 					finally

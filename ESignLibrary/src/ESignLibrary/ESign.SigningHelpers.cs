@@ -22,7 +22,7 @@ namespace ESignLibrary
         /// <summary>
         /// The protected build's start-up; here, as in the stand-ins, it does nothing.
         /// </summary>
-        private static void rgHG2ngHWN()
+        private static void RunStartup()
         {
         }
 

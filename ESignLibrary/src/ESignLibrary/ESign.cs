@@ -104,77 +104,77 @@ namespace ESignLibrary
 
         internal static void Initialize()
         {
-            rgHG2ngHWN();
+            RunStartup();
         }
 
         /// <summary>
         /// Resources are fetched by integer key, and the result comes back as object, so each
         /// caller casts it; a non-string result throws at those casts.
         /// </summary>
-        internal static object LookupResource(int o) { return Runtime2.GetString(o); }
+        internal static object LookupResource(int id) { return Runtime2.GetString(id); }
 
         /// <summary>
         /// These wrappers take object and cast, so a wrong argument type throws
         /// InvalidCastException; a null passes a string cast unchanged.
         /// </summary>
-        internal static object LoadCertificateWithHandle(IntPtr parentFormHandler, object o, object z)
+        internal static object LoadCertificateWithHandle(IntPtr parentFormHandler, object title, object message)
         {
-            return GetCertificate(parentFormHandler, (string)o, (string)z);
+            return GetCertificate(parentFormHandler, (string)title, (string)message);
         }
 
         /// <summary>
         /// Expects a BouncyCastle certificate, not the X509Certificate2 that SignBytes takes, so a
         /// .NET certificate must be converted first.
         /// </summary>
-        internal static object GetSubjectFields(object o) { return PdfPKCS7.GetSubjectFields((Org.BouncyCastle.X509.X509Certificate)o); }
+        internal static object GetSubjectFields(object certificate) { return PdfPKCS7.GetSubjectFields((Org.BouncyCastle.X509.X509Certificate)certificate); }
 
-        internal static object SignBytes(object o, object z, bool detached)
+        internal static object SignBytes(object digest, object card, bool detached)
         {
-            return GenerateHashAndSignToken((byte[])o, (X509Certificate2)z, detached);
+            return GenerateHashAndSignToken((byte[])digest, (X509Certificate2)card, detached);
         }
 
-        internal static void LogError(object o, object z, object aa, object ab) => SignLog.ErrorLog.WriteToErrorLog((string)o, (string)z, (string)aa, (string)ab);
+        internal static void LogError(object file, object message, object stackTrace, object title) => SignLog.ErrorLog.WriteToErrorLog((string)file, (string)message, (string)stackTrace, (string)title);
 
         /// <summary>
         /// Null throws NullReferenceException here rather than at the cast.
         /// </summary>
-        internal static void SetSignatureRender(object o, PdfSignatureAppearance.SignatureRender z) => ((PdfSignatureAppearance)o).Render = z;
+        internal static void SetSignatureRender(object appearance, PdfSignatureAppearance.SignatureRender render) => ((PdfSignatureAppearance)appearance).Render = render;
 
-        internal static int CountItems(object o) { return ((List<string>)o).Count; }
+        internal static int CountItems(object list) { return ((List<string>)list).Count; }
 
         internal static object GetBackgroundImage()
         {
 	        return Resources.background_sign;
         }
 
-        internal static PointF GetSignLocation(object o, int pageNumber, object z)
+        internal static PointF GetSignLocation(object document, int pageNumber, object text)
         {
-            return GetLocation((Spire.Pdf.PdfDocument)o, pageNumber, (string)z);
+            return GetLocation((Spire.Pdf.PdfDocument)document, pageNumber, (string)text);
         }
 
-        internal static bool SignOfficeFileWithCert(object o, object z)
+        internal static bool SignOfficeFileWithCert(object path, object certificate)
         {
-            return SignOfficeDocument((string)o, (X509Certificate2)z);
+            return SignOfficeDocument((string)path, (X509Certificate2)certificate);
         }
 
         /// <summary>
         /// Expects the read-only signature list of an Open Packaging package.
         /// </summary>
-        internal static int CountSignatures(object o) { return ((ObjectModel.ReadOnlyCollection<PackageDigitalSignature>)o).Count; }
+        internal static int CountSignatures(object signatures) { return ((ObjectModel.ReadOnlyCollection<PackageDigitalSignature>)signatures).Count; }
 
-        internal static object GetItemAt(object o, int z) { return ReadOpenXmlSignatureValue(o, z); }
+        internal static object ReadSignatureValue(object part, int index) { return ReadOpenXmlSignatureValue(part, index); }
 
-        internal static void SetValue(object o, object z, int aa) => WriteOpenXmlSignatureValue(o, z, aa);
+        internal static void WriteSignatureValue(object part, object signValue, int index) => WriteOpenXmlSignatureValue(part, signValue, index);
 
-        internal static object InvokeWithArgs(object o, object z, object aa, object ab)
+        internal static object CreateOfficeObject(object signatureId, object contentType, object date, object text)
         {
-            return BuildOfficeObject(o, z, aa, ab);
+            return BuildOfficeObject(signatureId, contentType, date, text);
         }
 
-        internal static object ExtractDistinguishedName(Thue_To_DN_Pdf o) { return BuildThueHtmlPdf(o); }
+        internal static object BuildThuePdf(Thue_To_DN_Pdf pdfStruct) { return BuildThueHtmlPdf(pdfStruct); }
 
-        internal static object LoadCertificate(object o, object z) { return GetCertificate((string)o, (string)z); }
+        internal static object LoadCertificate(object pfxPath, object password) { return GetCertificate((string)pfxPath, (string)password); }
 
-        internal static object GetDocumentInfo(object o) { return ConvertHtmlToPdf(o); }
+        internal static object HtmlToPdf(object html) { return ConvertHtmlToPdf(html); }
     }
 }
