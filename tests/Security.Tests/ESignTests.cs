@@ -188,10 +188,10 @@ namespace Security.Tests
             File.SetAttributes(path, FileAttributes.Normal);
 
             var result = new FileChecker.OperationResult(false, "x");
-            Assert.True(FileChecker.ValidateFileWithResult(path, ref result));
+            Assert.True(FileChecker.DeleteFileWithResult(path, ref result));
             Assert.True(result.IsSuccess);
             Assert.False(File.Exists(path));
-            Assert.False(FileChecker.ValidateFileWithResult(42, ref result));
+            Assert.False(FileChecker.DeleteFileWithResult(42, ref result));
             Assert.False(result.IsSuccess);
             Assert.NotEmpty(result.ErrorMessage);
         }

@@ -542,7 +542,7 @@ namespace Config
 							}
 						}
 						copy.Save(path);
-						FileChecker.ValidateFile(tempPath);
+						FileChecker.DeleteFile(tempPath);
 					}
 					else
 					{

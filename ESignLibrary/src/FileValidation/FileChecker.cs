@@ -13,8 +13,8 @@ namespace FileValidation
         /// </summary>
         public FileChecker()
         {
-            InitializeRuntime();
-            InitializeConfiguration();
+            PrepareLocalizer();
+            InstallConfiguration();
         }
 
         /// <summary>
@@ -23,9 +23,9 @@ namespace FileValidation
         /// </summary>
         static FileChecker()
         {
-            ReleaseRuntime();
+            InitializeLocalizer();
             Localizer.Runtime2.Prepare();
-            InitializeCache();
+            RunStartup();
         }
 
         public static bool CheckFileExists(object filePath)
@@ -72,16 +72,16 @@ namespace FileValidation
 
         /// <summary>
         /// This wrapper keeps only the boolean; callers that need the error message should call
-        /// ValidateFileWithResult.
+        /// DeleteFileWithResult.
         /// </summary>
-        public static bool ValidateFile(object filePath)
+        public static bool DeleteFile(object filePath)
         {
             OperationResult result = new OperationResult(true, "");
-            bool valid = ValidateFileWithResult(filePath, ref result);
+            bool valid = DeleteFileWithResult(filePath, ref result);
             return valid;
         }
 
-        public static bool ValidateFileWithResult(object filePath, ref OperationResult result)
+        public static bool DeleteFileWithResult(object filePath, ref OperationResult result)
         {
             // The result is replaced before any work, so whatever the caller passed in is
             // overwritten, and a run with no exception always reports success.
@@ -116,8 +116,8 @@ namespace FileValidation
         }
 
         /// <summary>
-        /// Same flow as ValidateFileWithResult, but the step that follows the existence check is
-        /// run with a different argument.
+        /// Same flow as DeleteFileWithResult, but an existing file is refreshed instead of
+        /// deleted.
         /// </summary>
         public static bool TryValidateFile(object filePath, ref OperationResult result)
         {
@@ -147,8 +147,8 @@ namespace FileValidation
         }
 
         /// <summary>
-        /// Same flow as ValidateFileWithResult, but the step that follows the existence check is
-        /// run with a different argument.
+        /// Same flow as DeleteFileWithResult, but an existing file is refreshed instead of
+        /// deleted.
         /// </summary>
         public static bool TryValidateFileStrict(object filePath, ref OperationResult result)
         {
@@ -208,22 +208,22 @@ namespace FileValidation
             return (FileChecker)sharedState;
         }
 
-        internal static void InitializeRuntime()
+        internal static void PrepareLocalizer()
         {
             Localizer.Runtime2.Prepare();
         }
 
-        internal static void InitializeConfiguration()
+        internal static void InstallConfiguration()
         {
             ConfigurationHost.Installer.Install();
         }
 
-        internal static void ReleaseRuntime()
+        internal static void InitializeLocalizer()
         {
             Localizer.Runtime2.Initialize();
         }
 
-        internal static void InitializeCache()
+        internal static void RunStartup()
         {
             HandlerRegistry.StartupRunner.Run();
         }
@@ -242,8 +242,8 @@ namespace FileValidation
             /// </summary>
             public OperationResult(bool isSuccess, string message)
             {
-                InitializeDefaults();
-                ConfigureDefaults();
+                PrepareLocalizer();
+                InstallConfiguration();
                 IsSuccess = isSuccess;
                 ErrorMessage = "";
             }
@@ -255,7 +255,7 @@ namespace FileValidation
             static OperationResult()
             {
                 Localizer.Runtime2.Initialize();
-                InitializeDefaults();
+                PrepareLocalizer();
                 HandlerRegistry.StartupRunner.Run();
             }
 
@@ -269,12 +269,12 @@ namespace FileValidation
                 return sharedInstance;
             }
 
-            internal static void InitializeDefaults()
+            internal static void PrepareLocalizer()
             {
                 Localizer.Runtime2.Prepare();
             }
 
-            internal static void ConfigureDefaults()
+            internal static void InstallConfiguration()
             {
                 ConfigurationHost.Installer.Install();
             }

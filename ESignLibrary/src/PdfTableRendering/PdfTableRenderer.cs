@@ -96,8 +96,8 @@ namespace PdfTableRendering
 		/// </summary>
 		public PdfTableRenderer()
 		{
-			InitializeRuntime();
-			InitializeSettings();
+			PrepareLocalizer();
+			InstallConfiguration();
 			logText = "";
 			logSeparator = NewLineProvider.Invoke(NewLineProvider.NewLine);
 			captionText = "";
@@ -210,7 +210,7 @@ namespace PdfTableRendering
 					FontSetter.Invoke(_cb, (BaseFont)baseFont, fontSize, FontSetter.SetFontAndSize);
 					float x = pageWidth / 2f;
 					float y = pageHeight - (FloatGetter.Invoke(CanvasDocument.Invoke(_cb, CanvasDocument.PdfDocument), FloatGetter.TopMargin) - 8f);
-					AlignedTextWriter.Invoke(_cb, 1, caption, x, y, 0f, AlignedTextWriter.ShowTextAligned);
+					AlignedTextWriter.Invoke(_cb, Element.ALIGN_CENTER, caption, x, y, 0f, AlignedTextWriter.ShowTextAligned);
 					ObjectAction.Invoke(_cb, ObjectAction.EndText);
 				}
 				catch (DocumentException ex)
@@ -236,11 +236,11 @@ namespace PdfTableRendering
 					string text;
 					if (TextIndexFinder.Invoke(headerText, (string)LookupResource(4264), TextIndexFinder.IndexOf) > 0)
 					{
-						text = TwoArgFormatter.Invoke((string)headerText, (object)rowIndex, (object)totalRows, TwoArgFormatter.Format);
+						text = TwoArgFormatter.Invoke((string)headerText, rowIndex, totalRows, TwoArgFormatter.Format);
 					}
 					else
 					{
-						text = StringFormatter.Invoke((string)headerText, (object)rowIndex, StringFormatter.Format);
+						text = StringFormatter.Invoke((string)headerText, rowIndex, StringFormatter.Format);
 					}
 
 					// A pageIndex of 0 means no page suffix is added.
@@ -254,7 +254,7 @@ namespace PdfTableRendering
 					float x = pageWidth / 2f;
 					// The header sits 20 points above the page bottom, horizontally centred.
 					float y = 20f;
-					AlignedTextWriter.Invoke(_cb, 1, text, x, y, rotation, AlignedTextWriter.ShowTextAligned);
+					AlignedTextWriter.Invoke(_cb, Element.ALIGN_CENTER, text, x, y, rotation, AlignedTextWriter.ShowTextAligned);
 					ObjectAction.Invoke(_cb, ObjectAction.EndText);
 				}
 			}
@@ -277,7 +277,7 @@ namespace PdfTableRendering
 				float rotation = 45f;
 				float x = pageWidth / 2f;
 				float y = pageHeight / 2f;
-				AlignedTextWriter.Invoke(_cb, 1, (string)watermarkText, x, y, rotation, AlignedTextWriter.ShowTextAligned);
+				AlignedTextWriter.Invoke(_cb, Element.ALIGN_CENTER, (string)watermarkText, x, y, rotation, AlignedTextWriter.ShowTextAligned);
 				ObjectAction.Invoke(_cb, ObjectAction.EndText);
 			}
 			catch (DocumentException ex)
@@ -332,13 +332,13 @@ namespace PdfTableRendering
 			{
 				if (TextLength.Invoke(logoPath, TextLength.Length) > 0)
 				{
-					if (!IsEmptyValue(logoPath))
+					if (!FileExists(logoPath))
 					{
 						logoPath = PickFileToOpen(Ui.FileDialog.FileType.Image);
 					}
 
 					Image imgLogo = null;
-					if (IsEmptyValue(logoPath))
+					if (FileExists(logoPath))
 					{
 						imgLogo = ImageLoader.Invoke((string)logoPath, ImageLoader.GetInstance);
 						if (imgLogo != null)
@@ -376,17 +376,17 @@ namespace PdfTableRendering
 		/// </summary>
 		static PdfTableRenderer()
 		{
-			RunLibraryStartup();
+			InitializeLocalizer();
 			Localizer.Runtime2.Prepare();
-			RunStaticSetup();
+			RunStartup();
 		}
 
-		internal static void InitializeRuntime()
+		internal static void PrepareLocalizer()
 		{
 			Localizer.Runtime2.Prepare();
 		}
 
-		internal static void InitializeSettings()
+		internal static void InstallConfiguration()
 		{
 			ConfigurationHost.Installer.Install();
 		}
@@ -396,7 +396,7 @@ namespace PdfTableRendering
 			return Localizer.Runtime2.GetString(id);
 		}
 
-		internal static bool IsEmptyValue(object value)
+		internal static bool FileExists(object value)
 		{
 			return FileValidation.FileChecker.CheckFileExists(value);
 		}
@@ -406,12 +406,12 @@ namespace PdfTableRendering
 			return Ui.FileDialog.GetFilenameToOpen(enFileType);
 		}
 
-		internal static void RunLibraryStartup()
+		internal static void InitializeLocalizer()
 		{
 			Localizer.Runtime2.Initialize();
 		}
 
-		internal static void RunStaticSetup()
+		internal static void RunStartup()
 		{
 			HandlerRegistry.StartupRunner.Run();
 		}

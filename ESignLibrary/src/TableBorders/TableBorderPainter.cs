@@ -10,9 +10,9 @@ namespace TableBorders {
             float[] rowWidths = widths[0];
             int lastColumn = rowWidths.Length - 1;
             int lastRow = heights.Length - 1;
-            // Index 3 is the line canvas, drawn above cell text; index 0 below is the base canvas,
-            // drawn beneath the cell backgrounds.
-            var canvas = canvases[3];
+            // The line canvas is drawn above cell text; the base canvas below is drawn beneath the
+            // cell backgrounds.
+            var canvas = canvases[PdfPTable.LINECANVAS];
             ObjectAction.Invoke(canvas, ObjectAction.SaveState);
             FloatSetter.Invoke(canvas, 2f, FloatSetter.SetLineWidth);
             ColorSetter.Invoke(canvas, 255, 0, 0, ColorSetter.SetRgbColorStroke);
@@ -39,7 +39,7 @@ namespace TableBorders {
                 ObjectAction.Invoke(canvas, ObjectAction.Stroke);
             }
             ObjectAction.Invoke(canvas, ObjectAction.RestoreState);
-            canvas = canvases[0];
+            canvas = canvases[PdfPTable.BASECANVAS];
             ObjectAction.Invoke(canvas, ObjectAction.SaveState);
             FloatSetter.Invoke(canvas, 0.5f, FloatSetter.SetLineWidth);
             // Only the top and left edge of each cell is drawn, so the last row and last column
@@ -66,12 +66,12 @@ namespace TableBorders {
             }
             ObjectAction.Invoke(canvas, ObjectAction.RestoreState);
         }
-        public TableBorderPainter() { InitializeResources(); InitializeSettings(); }
-        static TableBorderPainter() { InitializeLayout(); InitializeResources(); InitializeHandlers(); }
+        public TableBorderPainter() { PrepareLocalizer(); InstallConfiguration(); }
+        static TableBorderPainter() { InitializeLocalizer(); PrepareLocalizer(); RunStartup(); }
         internal static object LookupString(int id) { return Localizer.Runtime2.GetString(id); }
-        internal static void InitializeResources() { Localizer.Runtime2.Prepare(); }
-        internal static void InitializeSettings() { ConfigurationHost.Installer.Install(); }
-        internal static void InitializeLayout() { Localizer.Runtime2.Initialize(); }
-        internal static void InitializeHandlers() { HandlerRegistry.StartupRunner.Run(); }
+        internal static void PrepareLocalizer() { Localizer.Runtime2.Prepare(); }
+        internal static void InstallConfiguration() { ConfigurationHost.Installer.Install(); }
+        internal static void InitializeLocalizer() { Localizer.Runtime2.Initialize(); }
+        internal static void RunStartup() { HandlerRegistry.StartupRunner.Run(); }
     }
 }
