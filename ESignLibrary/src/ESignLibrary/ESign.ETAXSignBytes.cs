@@ -30,16 +30,16 @@ namespace ESignLibrary
                 PdfSignatureAppearance appearance = null;
                 try
                 {
-                    string strong = PathOfFont;
+                    string fontPath = PathOfFont;
                     if (PathOfFont.TrimStart().TrimEnd().Length == 0)
                     {
-                        strong = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.CurrentDirectory, @"Resources/THSARABUN.TTF"));
+                        fontPath = System.IO.Path.GetFullPath(System.IO.Path.Combine(Environment.CurrentDirectory, @"Resources/THSARABUN.TTF"));
                     }
                     else
                     {
-                        strong = @PathOfFont;
+                        fontPath = @PathOfFont;
                     }
-                    SignLog.ErrorLog.WriteToErrorLog(fileLog, strong, "", "");
+                    SignLog.ErrorLog.WriteToErrorLog(fileLog, fontPath, "", "");
                     Success = false;
 
                     X509CertificateParser cp = new X509CertificateParser();
@@ -49,7 +49,7 @@ namespace ESignLibrary
                     stamper = PdfStamper.CreateSignature(reader, signedStream, '\0', null, true);
                     appearance = stamper.SignatureAppearance;
                     appearance.SignDate = currentDateTime;
-                    BaseFont bf = BaseFont.CreateFont(strong, BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED);
+                    BaseFont bf = BaseFont.CreateFont(fontPath, BaseFont.IDENTITY_H, BaseFont.NOT_EMBEDDED);
                     iTextSharp.text.Font font = new iTextSharp.text.Font(bf);
                     font.SetColor(255, 0, 0);
                     appearance.Layer2Font = font;

@@ -100,9 +100,9 @@ namespace ESignLibrary
                     if (signImage != null)
                     {
                         Image signatureImage = MakeBackgroundTransparent(signImage, BaseColor.WHITE);
-                        signatureImage.Alignment = 4;
+                        signatureImage.Alignment = Image.TEXTWRAP;
                         appearance.SignatureGraphic = signatureImage;
-                        appearance.SignatureGraphic.Alignment = 4;
+                        appearance.SignatureGraphic.Alignment = Image.TEXTWRAP;
                     }
                     #endregion
                 }

@@ -45,11 +45,11 @@ namespace ESignLibrary
 
                 if (IsSimulated == false)
                 {
-                    appearance.Layer2Text = "Ký bởi: " + ((X509Certificate2)card).GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
+                    appearance.Layer2Text = "Ký bởi: " + card.GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
                 }
                 else
                 {
-                    appearance.Layer2Text = "Ký bởi: " + ((X509Certificate2)card).GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
+                    appearance.Layer2Text = "Ký bởi: " + card.GetNameInfo(X509NameType.SimpleName, false) + "\n" + "Ký ngày:" + currentDateTime.ToString("dd/MM/yyyy");
                 }
 
                 appearance.SetCrypto(null, chain, null, PdfSignatureAppearance.WINCER_SIGNED);

@@ -21,16 +21,16 @@ namespace ESignLibrary
             Dictionary<PdfName, int> exc = new Dictionary<PdfName, int>();
             int maxLength;
 
-            bool adv = false;
+            bool isSigned = false;
 
             if (card == null)
             {
-                adv = false;
-                return adv;
+                isSigned = false;
+                return isSigned;
             }
             try
             {
-                string tempFile = PathOfFont;
+                string fontPath = PathOfFont;
 
                 X509CertificateParser parser;
                 byte[] buff;
@@ -40,17 +40,17 @@ namespace ESignLibrary
                 float width, height;
 
                 float x, y;
-                int font;
+                int page;
 
                 PdfSignature sig;
 
                 HashAlgorithm sha;
-                int rd;
+                int read;
 
-                if (tempFile.Length == 0)
-                    tempFile = Application.StartupPath + "\\font.ttf";
+                if (fontPath.Length == 0)
+                    fontPath = Application.StartupPath + "\\font.ttf";
 
-                SignLog.ErrorLog.WriteToErrorLog(fileLog, tempFile, "", "");
+                SignLog.ErrorLog.WriteToErrorLog(fileLog, fontPath, "", "");
                 parser = new X509CertificateParser();
 
                 chain = new Org.BouncyCastle.X509.X509Certificate[] { parser.ReadCertificate(card.RawData) };
@@ -63,7 +63,7 @@ namespace ESignLibrary
                 appearance.Reason = "Xác nhận lập hoá đơn của Người bán hoặc hóa đơn chuyển đổi dữ liệu điện tử";
                 appearance.SignDate = dateSign;
 
-                f = new iTextSharp.text.Font(BaseFont.CreateFont(tempFile, "Identity-H", false));
+                f = new iTextSharp.text.Font(BaseFont.CreateFont(fontPath, "Identity-H", false));
                 f.SetColor(255, 0, 0);
                 appearance.Layer2Font = f;
 
@@ -86,12 +86,12 @@ namespace ESignLibrary
                     case 1:
                         width = reader.GetPageSize(reader.NumberOfPages).Width;
                         height = reader.GetPageSize(reader.NumberOfPages).Height;
-                        font = reader.NumberOfPages;
+                        page = reader.NumberOfPages;
                         break;
                     default:
                         width = reader.GetPageSize(1).Width;
                         height = reader.GetPageSize(1).Height;
-                        font = 1;
+                        page = 1;
                         break;
                 }
 
@@ -108,7 +108,7 @@ namespace ESignLibrary
                     default: y = signHeight; break;
                 }
 
-                appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(x, y, x + signWidth, y - signHeight), font, null);
+                appearance.SetVisibleSignature(new iTextSharp.text.Rectangle(x, y, x + signWidth, y - signHeight), page, null);
 
                 appearance.Layer2Text = "Kí bởi: " + PdfPKCS7.GetSubjectFields(chain[0]).GetField("CN") + "\nNgày: " + string.Format("{0}\n", dateSign);
                 appearance.Acro6Layers = false;
@@ -116,9 +116,9 @@ namespace ESignLibrary
                 if (signImage != null)
                 {
                     Image graphic = Image.GetInstance(signImage, BaseColor.WHITE);
-                    graphic.Alignment = 4;
+                    graphic.Alignment = Image.TEXTWRAP;
                     appearance.SignatureGraphic = graphic;
-                    appearance.SignatureGraphic.Alignment = 4;
+                    appearance.SignatureGraphic.Alignment = Image.TEXTWRAP;
                 }
 
                 appearance.SetCrypto(null, chain, null, PdfSignatureAppearance.WINCER_SIGNED);
@@ -140,8 +140,8 @@ namespace ESignLibrary
                 Stream s = appearance.RangeStream;
                 sha = new SHA256CryptoServiceProvider();
                 buff = new byte[8192];
-                while ((rd = s.Read(buff, 0, 8192)) > 0)
-                    sha.TransformBlock(buff, 0, rd, buff, 0);
+                while ((read = s.Read(buff, 0, 8192)) > 0)
+                    sha.TransformBlock(buff, 0, read, buff, 0);
                 s.Close();
                 sha.TransformFinalBlock(buff, 0, 0);
                 SignByte = GenerateHashAndSignToken(sha.Hash, card, false);
@@ -150,8 +150,8 @@ namespace ESignLibrary
                 {
                     stamper = null;
                     appearance = null;
-                    adv = false;
-                    return adv;
+                    isSigned = false;
+                    return isSigned;
                 }
 
                 byte[] outC = new byte[maxLength];
@@ -167,8 +167,8 @@ namespace ESignLibrary
                 //write document
                 Output = signedStream.ToArray();
 
-                adv = true;
-                return adv;
+                isSigned = true;
+                return isSigned;
             }
             catch (Exception ex)
             {
@@ -178,10 +178,10 @@ namespace ESignLibrary
 
                 appearance = null;
 
-                adv = false;
+                isSigned = false;
             }
 
-            return adv;
+            return isSigned;
         }
 
         public static bool ETAXSignPDF(X509Certificate2 card, DateTime dateSign, byte[] InputFile, ref byte[] Output)
