@@ -88,7 +88,7 @@ namespace ESignLibrary
                     sha2.TransformFinalBlock(buff, 0, 0);
 
                     //PKI
-                    byte[] sign = (byte[])GenerateHashAndSignToken(sha2.Hash, card, false);
+                    byte[] sign = GenerateHashAndSignToken(sha2.Hash, card, false);
 
                     bool PKI_Success = false;
                     if (sign != null) PKI_Success = true;

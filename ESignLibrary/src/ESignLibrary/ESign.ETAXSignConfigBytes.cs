@@ -104,9 +104,9 @@ namespace ESignLibrary
                     if (signImage != null)
                     {
                         Image img = Image.GetInstance(signImage, BaseColor.WHITE);
-                        img.Border = 4;
+                        img.Border = Rectangle.LEFT_BORDER;
                         sap.Image = img;
-                        sap.Rect.Border = 4;
+                        sap.Rect.Border = Rectangle.LEFT_BORDER;
                     }
 
                     sap.SetCrypto(null, cert, null, PdfSignatureAppearance.WINCER_SIGNED);
@@ -144,7 +144,7 @@ namespace ESignLibrary
                         inp.Close();
                         messageDigest.TransformFinalBlock(buffer, 0, 0);
 
-                        hashBuildSign = (byte[])GenerateHashAndSignToken(messageDigest.Hash, card, false);
+                        hashBuildSign = GenerateHashAndSignToken(messageDigest.Hash, card, false);
                     }
 
                     if (hashBuildSign != null)

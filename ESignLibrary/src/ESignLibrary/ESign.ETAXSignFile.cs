@@ -80,7 +80,7 @@ namespace ESignLibrary
                 sha256.TransformFinalBlock(buff, 0, 0);
                 buff = null;
                 byte[] sh = sha256.Hash;
-                byte[] encodedSig = (byte[])GenerateHashAndSignToken(sh, card, false);
+                byte[] encodedSig = GenerateHashAndSignToken(sh, card, false);
                 if (encodedSig != null)
                 {
                     byte[] paddedSig = new byte[contentEstimated];

@@ -21,32 +21,30 @@ namespace ESignLibrary
     {
         public static bool ETAXSignPDFTSD(X509Certificate2 card, DateTime dateSign, byte[] InputFile, ref byte[] Output)
         {
-            bool flag = false;
+            bool isSigned = false;
             if (card == null)
             {
-                return flag;
+                return isSigned;
             }
             PdfSignatureAppearance pdfSignatureAppearance = null;
-            PdfDictionary exc = null;
-            Dictionary<PdfName, int> dictionary = new Dictionary<PdfName, int>();
-            bool flag2 = true;
-            string text = "temp/aio_taxonline_pdf.temp";
+            PdfDictionary signatureContents = null;
+            Dictionary<PdfName, int> exclusions = new Dictionary<PdfName, int>();
+            bool useSha1 = true;
+            string tempPath = "temp/aio_taxonline_pdf.temp";
             try
             {
-                bool flag3 = card.SignatureAlgorithm.FriendlyName.ToUpper().Contains(Localizer.Runtime2.GetString(6616));
-                if (flag3)
+                if (card.SignatureAlgorithm.FriendlyName.ToUpper().Contains(Localizer.Runtime2.GetString(6616)))
                 {
-                    flag2 = false;
+                    useSha1 = false;
                 }
-                string value = PathOfFont;
-                bool flag4 = value.Length == 0;
-                if (flag4)
+                string fontPath = PathOfFont;
+                if (fontPath.Length == 0)
                 {
-                    value = string.Concat(Directory.GetCurrentDirectory(), Localizer.Runtime2.GetString(5128));
+                    fontPath = string.Concat(Directory.GetCurrentDirectory(), Localizer.Runtime2.GetString(5128));
                 }
-                LogError(fileLog, value, "", "");
-                FileInfo fileInfo = new FileInfo(value);
-                text = string.Concat(fileInfo.DirectoryName, Localizer.Runtime2.GetString(5318));
+                LogError(fileLog, fontPath, "", "");
+                FileInfo fontFile = new FileInfo(fontPath);
+                tempPath = string.Concat(fontFile.DirectoryName, Localizer.Runtime2.GetString(5318));
                 X509CertificateParser x509CertificateParser = new X509CertificateParser();
                 Org.BouncyCastle.X509.X509Certificate[] chain = new Org.BouncyCastle.X509.X509Certificate[]
                 {
@@ -119,10 +117,10 @@ namespace ESignLibrary
                         }
                     }
                 }
-                FileStream signedStream = new FileStream(text, FileMode.Create);
+                FileStream signedStream = new FileStream(tempPath, FileMode.Create);
                 pdfSignatureAppearance = PdfStamper.CreateSignature(pdfReader, signedStream, '\0', null, true).SignatureAppearance;
                 pdfSignatureAppearance.SignDate = dateSign;
-                iTextSharp.text.Font font = new iTextSharp.text.Font(BaseFont.CreateFont(value, Localizer.Runtime2.GetString(1310), false));
+                iTextSharp.text.Font font = new iTextSharp.text.Font(BaseFont.CreateFont(fontPath, Localizer.Runtime2.GetString(1310), false));
                 font.SetColor(255, 0, 0);
                 pdfSignatureAppearance.Layer2Font = font;
                 switch (signRender)
@@ -143,49 +141,48 @@ namespace ESignLibrary
                         pdfSignatureAppearance.Render = PdfSignatureAppearance.SignatureRender.NameAndDescription;
                         break;
                 }
-                float width = pdfReader.GetPageSize(1).Width;
-                float num = pdfReader.GetPageSize(1).Height;
+                float pageWidth = pdfReader.GetPageSize(1).Width;
+                float pageHeight = pdfReader.GetPageSize(1).Height;
                 int page = 1;
-                bool flag5 = trang == 1;
-                if (flag5)
+                if (trang == 1)
                 {
-                    width = pdfReader.GetPageSize(pdfReader.NumberOfPages).Width;
-                    num = pdfReader.GetPageSize(pdfReader.NumberOfPages).Height;
+                    pageWidth = pdfReader.GetPageSize(pdfReader.NumberOfPages).Width;
+                    pageHeight = pdfReader.GetPageSize(pdfReader.NumberOfPages).Height;
                     page = pdfReader.NumberOfPages;
                 }
-                float num2 = 0f;
-                float num3 = signHeight;
+                float x = 0f;
+                float y = signHeight;
                 if (LeNgang == 1)
                 {
-                    num2 = width / 2f;
+                    x = pageWidth / 2f;
                 }
                 else if (LeNgang == 2)
                 {
-                    num2 = (width - 300f) / 2f;
+                    x = (pageWidth - 300f) / 2f;
                 }
                 if (LeDoc == 0)
                 {
-                    num3 = num;
+                    y = pageHeight;
                 }
                 if (location.X > 0f)
                 {
                     // The texts are searched on the last page, so the signature goes there.
                     page = pdfReader.NumberOfPages;
-                    num = pdfReader.GetPageSize(page).Height;
-                    num2 = location.X;
-                    num3 = num - location.Y - 30f;
-                    if (num3 < 0f)
+                    pageHeight = pdfReader.GetPageSize(page).Height;
+                    x = location.X;
+                    y = pageHeight - location.Y - 30f;
+                    if (y < 0f)
                     {
-                        num3 = 0f;
+                        y = 0f;
                     }
                 }
-                pdfSignatureAppearance.SetVisibleSignature(new iTextSharp.text.Rectangle(num2, num3, num2 + signWidth, num3 - signHeight), page, null);
+                pdfSignatureAppearance.SetVisibleSignature(new iTextSharp.text.Rectangle(x, y, x + signWidth, y - signHeight), page, null);
                 pdfSignatureAppearance.Layer2Text = string.Concat(Localizer.Runtime2.GetString(5252), PdfPKCS7.GetSubjectFields(chain[0]).GetField(Localizer.Runtime2.GetString(4794)), Localizer.Runtime2.GetString(5182), string.Format(Localizer.Runtime2.GetString(5206), dateSign));
                 pdfSignatureAppearance.Acro6Layers = true;
                 iTextSharp.text.Image image = iTextSharp.text.Image.GetInstance(ESignLibrary.Properties.Resources.background_sign, ImageFormat.Png);
-                image.Border = 4;
+                image.Border = iTextSharp.text.Rectangle.LEFT_BORDER;
                 pdfSignatureAppearance.SignatureGraphic = image;
-                pdfSignatureAppearance.Rect.Border = 4;
+                pdfSignatureAppearance.Rect.Border = iTextSharp.text.Rectangle.LEFT_BORDER;
                 pdfSignatureAppearance.Image = image;
                 pdfSignatureAppearance.ImageScale = 1f;
                 pdfSignatureAppearance.SetCrypto(null, chain, null, PdfSignatureAppearance.WINCER_SIGNED);
@@ -201,49 +198,49 @@ namespace ESignLibrary
                     pdfSignature.Location = pdfSignatureAppearance.Location;
                 }
                 pdfSignatureAppearance.CryptoDictionary = pdfSignature;
-                int kEY_CONTENTS_VALUE = 4000;
-                dictionary[PdfName.CONTENTS] = kEY_CONTENTS_VALUE * 2 + 2;
-                pdfSignatureAppearance.PreClose(dictionary);
+                int contentsSize = 4000;
+                exclusions[PdfName.CONTENTS] = contentsSize * 2 + 2;
+                pdfSignatureAppearance.PreClose(exclusions);
                 HashAlgorithm hashAlgorithm = new SHA1CryptoServiceProvider();
-                if (!flag2)
+                if (!useSha1)
                 {
                     hashAlgorithm = new SHA256CryptoServiceProvider();
                 }
                 Stream rangeStream = pdfSignatureAppearance.GetRangeStream();
-                int num4 = 0;
-                byte[] array = new byte[8192];
-                while ((num4 = rangeStream.Read(array, 0, 8192)) > 0)
+                int read = 0;
+                byte[] buffer = new byte[8192];
+                while ((read = rangeStream.Read(buffer, 0, 8192)) > 0)
                 {
-                    hashAlgorithm.TransformBlock(array, 0, num4, array, 0);
+                    hashAlgorithm.TransformBlock(buffer, 0, read, buffer, 0);
                 }
                 rangeStream.Close();
-                hashAlgorithm.TransformFinalBlock(array, 0, 0);
-                array = null;
-                byte[] array2 = (byte[])GenerateHashAndSignToken(hashAlgorithm.Hash, card, false);
-                if (array2 != null)
+                hashAlgorithm.TransformFinalBlock(buffer, 0, 0);
+                buffer = null;
+                byte[] signature = GenerateHashAndSignToken(hashAlgorithm.Hash, card, false);
+                if (signature != null)
                 {
-                    byte[] array3 = new byte[kEY_CONTENTS_VALUE];
-                    exc = new PdfDictionary();
-                    Array.Copy(array2, 0, array3, 0, array2.Length);
-                    exc.Put(PdfName.CONTENTS, new PdfString(array3).SetHexWriting(true));
-                    pdfSignatureAppearance.Close(exc);
+                    byte[] contents = new byte[contentsSize];
+                    signatureContents = new PdfDictionary();
+                    Array.Copy(signature, 0, contents, 0, signature.Length);
+                    signatureContents.Put(PdfName.CONTENTS, new PdfString(contents).SetHexWriting(true));
+                    pdfSignatureAppearance.Close(signatureContents);
                     // The port's Close leaves the output stream open; it is closed here, before the file is read back.
                     signedStream.Close();
-                    FileStream fileStream = new FileStream(text, FileMode.OpenOrCreate, FileAccess.Read);
-                    byte[] array4 = new byte[fileStream.Length];
-                    fileStream.Read(array4, 0, (int)fileStream.Length);
+                    FileStream fileStream = new FileStream(tempPath, FileMode.OpenOrCreate, FileAccess.Read);
+                    byte[] signedBytes = new byte[fileStream.Length];
+                    fileStream.Read(signedBytes, 0, (int)fileStream.Length);
                     fileStream.Close();
-                    Output = array4;
-                    flag = true;
+                    Output = signedBytes;
+                    isSigned = true;
                 }
             }
             catch (Exception ex)
             {
                 LogError(fileLog, ex.Message, ex.StackTrace, "end");
                 pdfSignatureAppearance = null;
-                flag = false;
+                isSigned = false;
             }
-            return flag;
+            return isSigned;
         }
     }
 }
