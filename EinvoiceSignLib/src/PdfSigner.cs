@@ -15,7 +15,6 @@ namespace EinvoiceSignLib
             byte[] buffer;
             try
             {
-                bool flag;
                 // The font path is relative and resolves against the process working directory.
                 ESignLibrary.ESign.PathOfFont = @"Resource\times.ttf";
 
@@ -31,7 +30,7 @@ namespace EinvoiceSignLib
 
                 // ExportDataToPDF reads sByteData and, on success, replaces it through the ref
                 // parameter with the signed PDF returned below.
-                if (!(flag = FileHelper.ExportDataToPDF(X, Y, cert, "Chữ ký số doanh nghiệp", sByteData, ref sByteData, VisibleSignatureAppearance.SignatureAndDescription)))
+                if (!FileHelper.ExportDataToPDF(X, Y, cert, "Chữ ký số doanh nghiệp", sByteData, ref sByteData, VisibleSignatureAppearance.SignatureAndDescription))
                 {
                     throw new Exception("Chữ ký ko thực hiện đc");
                 }

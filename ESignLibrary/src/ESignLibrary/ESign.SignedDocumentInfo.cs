@@ -30,8 +30,7 @@ namespace ESignLibrary
               return result;
             }
           }
-          bool flag4 = manager.Signatures.Count < 2;
-          if (flag4)
+          if (manager.Signatures.Count < 2)
           {
             result = "Thiếu chữ ký nhà cung cấp hoặc khách hàng!";
             return result;
@@ -42,8 +41,7 @@ namespace ESignLibrary
             return result;
           }
           string subject = manager.Signatures[0].Signer.Subject;
-          bool flag5 = subject.Replace(",", "").Contains(mst.Replace(",", ""));
-          if (!flag5)
+          if (!subject.Replace(",", "").Contains(mst.Replace(",", "")))
           {
             result = string.Format("Certificate Số hóa đơn không khớp", mst);
             return result;
@@ -53,9 +51,7 @@ namespace ESignLibrary
         }
         finally
         {
-          bool flag6 = package != null;
-          bool flag7 = flag6;
-          if (flag7)
+          if (package != null)
           {
             package.Close();
           }
@@ -78,16 +74,14 @@ namespace ESignLibrary
           {
             PackageDigitalSignatureManager manager = new PackageDigitalSignatureManager(package);
                 bool hasValidSignature = manager.Signatures.Count > 0;
-                bool flag = hasValidSignature;
-                if (flag)
+                if (hasValidSignature)
                 {
                     result = manager.Signatures[manager.Signatures.Count - 1].SigningTime;
                 }
           }
           finally
           {
-            bool z2 = package != null;
-            if (z2)
+            if (package != null)
             {
               package.Close();
             }
@@ -118,8 +112,7 @@ namespace ESignLibrary
         }
         finally
         {
-          bool flag2 = package != null;
-          if (flag2)
+          if (package != null)
           {
             package.Close();
           }
@@ -154,8 +147,7 @@ namespace ESignLibrary
         }
         finally
         {
-          bool flag2 = package != null;
-          if (flag2)
+          if (package != null)
           {
             package.Close();
           }
@@ -204,8 +196,7 @@ namespace ESignLibrary
       }
       finally
       {
-        bool flag = pdfReader != null;
-        if(flag)
+        if(pdfReader != null)
         {
           pdfReader.Close();
         }
