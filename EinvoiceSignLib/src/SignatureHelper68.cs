@@ -168,7 +168,7 @@ namespace EinvoiceSignLib
 
 		internal static string GetResourceString(int id)
 		{
-			return (string)StringResolver.GetString(id);
+			return StringResolver.GetString(id);
 		}
 	}
 }

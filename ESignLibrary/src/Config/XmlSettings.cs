@@ -105,7 +105,7 @@ namespace Config
 
 		internal static string GetString(int id)
 		{
-			return (string)Localizer.Runtime2.GetString(id);
+			return Localizer.Runtime2.GetString(id);
 		}
 
 		/// <summary>

@@ -39,8 +39,7 @@ namespace ESignLibrary
 			byte[] byteBody = BuildThueHtmlPdf(pdfStruct);
 			// When isSign is false, the unsigned PDF is returned and the certificate arguments are
 			// never read.
-			bool isPH = !isSign;
-			if (isPH)
+			if (!isSign)
 			{
 				return byteBody;
 			}
@@ -52,8 +51,7 @@ namespace ESignLibrary
 		public static byte[] CreateTVAN_TO_DN_PDF(Thue_To_DN_Pdf pdfStruct, string pfxPath, string pass, bool isSign, ref string body)
 		{
 			byte[] byteBody = BuildThueHtmlPdfWithBody(pdfStruct, ref body);
-			bool isPH = !isSign;
-			if (isPH)
+			if (!isSign)
 			{
 				return byteBody;
 			}
@@ -66,8 +64,7 @@ namespace ESignLibrary
 			ref string body)
 		{
 			byte[] byteBody = BuildPhanHoiHtmlPdf(pdfStruct, ref body);
-			bool isPH = !isSign;
-			if (isPH)
+			if (!isSign)
 			{
 				return byteBody;
 			}
@@ -76,16 +73,16 @@ namespace ESignLibrary
 			return byteSign;
 		}
 
-		private static byte[] BuildTvanHtmlPdf(TVAN_To_DN_Pdf o)
+		private static byte[] BuildTvanHtmlPdf(TVAN_To_DN_Pdf pdfStruct)
 		{
 			System.DateTime now = System.DateTime.Now;
-			string html = File.ReadAllText(o.htmlFile);
+			string html = File.ReadAllText(pdfStruct.htmlFile);
 			string keys = Localizer.Runtime2.GetString(8246);
 			string separator = Localizer.Runtime2.GetString(362);
 			string values = string.Concat(new string[]
 			{
-				o.maGD, separator, o.maLoaiGD, separator, o.noiDungGD, separator, o.ngayTN, separator,
-				o.fullName, separator, o.tIN, separator,
+				pdfStruct.maGD, separator, pdfStruct.maLoaiGD, separator, pdfStruct.noiDungGD, separator, pdfStruct.ngayTN, separator,
+				pdfStruct.fullName, separator, pdfStruct.tIN, separator,
 				string.Format(Localizer.Runtime2.GetString(8374), now.Day, now.Month, now.Year)
 			});
 			string[] keyList = keys.Split(new char[] { '|' }, StringSplitOptions.None);
@@ -102,15 +99,15 @@ namespace ESignLibrary
 			return ConvertHtmlToPdf(html);
 		}
 
-		private static byte[] BuildPhanHoiHtmlPdf(PhanHoi_To_DN_Pdf o, ref string body)
+		private static byte[] BuildPhanHoiHtmlPdf(PhanHoi_To_DN_Pdf pdfStruct, ref string body)
 		{
-			string html = File.ReadAllText(o.htmlFile);
+			string html = File.ReadAllText(pdfStruct.htmlFile);
 			string keys = Localizer.Runtime2.GetString(8430);
 			string separator = Localizer.Runtime2.GetString(362);
 			string values = string.Concat(new string[]
 			{
-				o.soCV, separator, o.diaChi, separator, o.msg, separator, o.msgName, separator, o.loaiTK, separator,
-				o.ngayTN, separator, o.cqtNop, separator, o.cqt, separator, o.diaChiCqt, separator, o.ngayGui
+				pdfStruct.soCV, separator, pdfStruct.diaChi, separator, pdfStruct.msg, separator, pdfStruct.msgName, separator, pdfStruct.loaiTK, separator,
+				pdfStruct.ngayTN, separator, pdfStruct.cqtNop, separator, pdfStruct.cqt, separator, pdfStruct.diaChiCqt, separator, pdfStruct.ngayGui
 			});
 			string[] keyList = keys.Split(new char[] { '|' }, StringSplitOptions.None);
 			string[] valueList = values.Split(new char[] { '|' }, StringSplitOptions.None);
@@ -118,30 +115,30 @@ namespace ESignLibrary
 			{
 				html = html.Replace(keyList[i], valueList[i]);
 			}
-			// The single & evaluates both sides, so o.cqt.Trim() runs even when o.cqt is empty.
-			bool replaceCqt = o.cqt != "" & !string.Equals(o.cqt.Trim(), Localizer.Runtime2.GetString(8606));
+			// The single & evaluates both sides, so pdfStruct.cqt.Trim() runs even when pdfStruct.cqt is empty.
+			bool replaceCqt = pdfStruct.cqt != "" & !string.Equals(pdfStruct.cqt.Trim(), Localizer.Runtime2.GetString(8606));
 			if (replaceCqt)
 			{
 				// This must run before the next Replace. Reversed, the text written by the second
-				// Replace would then be overwritten with o.cqt.
-				html = html.Replace(Localizer.Runtime2.GetString(8632), o.cqt.Trim());
+				// Replace would then be overwritten with pdfStruct.cqt.
+				html = html.Replace(Localizer.Runtime2.GetString(8632), pdfStruct.cqt.Trim());
 				html = html.Replace(Localizer.Runtime2.GetString(1802), Localizer.Runtime2.GetString(8632));
 			}
 			body = html;
 			return ConvertHtmlToPdf(html);
 		}
 
-		private static byte[] BuildThueHtmlPdf(Thue_To_DN_Pdf o)
+		private static byte[] BuildThueHtmlPdf(Thue_To_DN_Pdf pdfStruct)
 		{
 			System.DateTime now = System.DateTime.Now;
-			string html = File.ReadAllText(o.htmlFile);
+			string html = File.ReadAllText(pdfStruct.htmlFile);
 			string keys = Localizer.Runtime2.GetString(8682);
 			string separator = Localizer.Runtime2.GetString(362);
 			string values = string.Concat(new string[]
 			{
-				o.maGD, separator, o.maLoaiGD, separator, o.noiDungGD, separator, o.maketquaGD, separator,
-				o.ketquaGD, separator, o.maloiGD, separator, o.motaloiGD, separator, o.ngayTN, separator,
-				o.fullName, separator, o.tIN, separator,
+				pdfStruct.maGD, separator, pdfStruct.maLoaiGD, separator, pdfStruct.noiDungGD, separator, pdfStruct.maketquaGD, separator,
+				pdfStruct.ketquaGD, separator, pdfStruct.maloiGD, separator, pdfStruct.motaloiGD, separator, pdfStruct.ngayTN, separator,
+				pdfStruct.fullName, separator, pdfStruct.tIN, separator,
 				string.Format(Localizer.Runtime2.GetString(8374), now.Day, now.Month, now.Year)
 			});
 			string[] keyList = keys.Split(new char[] { '|' }, StringSplitOptions.None);
@@ -153,17 +150,17 @@ namespace ESignLibrary
 			return ConvertHtmlToPdf(html);
 		}
 
-		private static byte[] BuildThueHtmlPdfWithBody(Thue_To_DN_Pdf o, ref string body)
+		private static byte[] BuildThueHtmlPdfWithBody(Thue_To_DN_Pdf pdfStruct, ref string body)
 		{
 			System.DateTime now = System.DateTime.Now;
-			string html = File.ReadAllText(o.htmlFile);
+			string html = File.ReadAllText(pdfStruct.htmlFile);
 			string keys = Localizer.Runtime2.GetString(8682);
 			string separator = Localizer.Runtime2.GetString(362);
 			string values = string.Concat(new string[]
 			{
-				o.maGD, separator, o.maLoaiGD, separator, o.noiDungGD, separator, o.maketquaGD, separator,
-				o.ketquaGD, separator, o.maloiGD, separator, o.motaloiGD, separator, o.ngayTN, separator,
-				o.fullName, separator, o.tIN, separator,
+				pdfStruct.maGD, separator, pdfStruct.maLoaiGD, separator, pdfStruct.noiDungGD, separator, pdfStruct.maketquaGD, separator,
+				pdfStruct.ketquaGD, separator, pdfStruct.maloiGD, separator, pdfStruct.motaloiGD, separator, pdfStruct.ngayTN, separator,
+				pdfStruct.fullName, separator, pdfStruct.tIN, separator,
 				string.Format(Localizer.Runtime2.GetString(8374), now.Day, now.Month, now.Year)
 			});
 			string[] keyList = keys.Split(new char[] { '|' }, StringSplitOptions.None);
@@ -222,10 +219,10 @@ namespace ESignLibrary
 				ListWord.Add(wordcount, WrapText_L);
 				// Keys are added in order 0, 1, 2…, and the lines are read back in that insertion
 				// order.
-				foreach (var words3 in ListWord)
+				foreach (var line in ListWord)
 				{
-					if (words3.Value != null && words3.Value != "")
-						ListGetWordWrap.Add(words3.Value);
+					if (line.Value != null && line.Value != "")
+						ListGetWordWrap.Add(line.Value);
 				}
 				return ListGetWordWrap;
 			}

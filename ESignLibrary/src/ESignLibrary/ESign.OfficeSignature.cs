@@ -33,12 +33,12 @@ namespace ESignLibrary
 						// Only the first signature in the collection is read, even if the package
 						// carries several.
 						string subject = TextGetter.Invoke(SignatureSigner.Invoke(SignatureCollectionAccessor.Invoke(manager, SignatureCollectionAccessor.Signatures)[0], SignatureSigner.Signer), TextGetter.Subject);
-						int begin = TextIndexFinder.Invoke(subject, (string)LookupResource(7834), TextIndexFinder.IndexOf);
+						int begin = TextIndexFinder.Invoke(subject, LookupResource(7834), TextIndexFinder.IndexOf);
 						// Cuts the subject from the found start up to the next delimiter after it;
 						// if no delimiter follows, the negative length throws and the catch
 						// returns empty.
-						subject = TextSlicer.Invoke(subject, begin, TextIndexFinderFrom.Invoke(subject, (string)LookupResource(7844), begin, TextIndexFinderFrom.IndexOf) - begin, TextSlicer.Substring);
-						subject = TextReplacer.Invoke(subject, (string)LookupResource(4844), "", TextReplacer.Replace);
+						subject = TextSlicer.Invoke(subject, begin, TextIndexFinderFrom.Invoke(subject, LookupResource(7844), begin, TextIndexFinderFrom.IndexOf) - begin, TextSlicer.Substring);
+						subject = TextReplacer.Invoke(subject, LookupResource(4844), "", TextReplacer.Replace);
 						mst = subject;
 					}
 				}
@@ -101,9 +101,9 @@ namespace ESignLibrary
 			string signatureId = objectId;
 			string signatureContentType = contentType;
 			DateTime now = Clock.Invoke(Clock.Now);
-			string date = StringFormatter.Invoke((string)LookupResource(7850), DateFormatter.Invoke(ref now, (string)LookupResource(7870), DateFormatter.Format), StringFormatter.Format);
+			string date = StringFormatter.Invoke(LookupResource(7850), DateFormatter.Invoke(ref now, LookupResource(7870), DateFormatter.Format), StringFormatter.Format);
 			DataObject dataObject = (DataObject)CreateOfficeObject(signatureId, signatureContentType, date, existingText);
-			Reference reference = new Reference(StringFormatter.Invoke((string)LookupResource(7894), DataObjectId, StringFormatter.Format));
+			Reference reference = new Reference(StringFormatter.Invoke(LookupResource(7894), DataObjectId, StringFormatter.Format));
 			PackageSigner.Invoke(manager, partUris, (X509Certificate)certificate, selectors, signatureId, new DataObject[] { dataObject }, new Reference[] { reference }, PackageSigner.Sign);
 		}
 
@@ -116,13 +116,13 @@ namespace ESignLibrary
 			string value = string.Empty;
 			try
 			{
-				int markerIndex = TextIndexFinder.Invoke(subject, (string)LookupResource(7900), TextIndexFinder.IndexOf);
+				int markerIndex = TextIndexFinder.Invoke(subject, LookupResource(7900), TextIndexFinder.IndexOf);
 				if (markerIndex >= 0)
 				{
-					bool hasDelimiter = TextIndexFinderFrom.Invoke(subject, (string)LookupResource(7844), markerIndex, TextIndexFinderFrom.IndexOf) > 0;
+					bool hasDelimiter = TextIndexFinderFrom.Invoke(subject, LookupResource(7844), markerIndex, TextIndexFinderFrom.IndexOf) > 0;
 					if (hasDelimiter)
 					{
-						value = TextSlicer.Invoke(subject, markerIndex + 3, TextIndexFinderFrom.Invoke(subject, (string)LookupResource(7844), markerIndex, TextIndexFinderFrom.IndexOf) - markerIndex - 3, TextSlicer.Substring);
+						value = TextSlicer.Invoke(subject, markerIndex + 3, TextIndexFinderFrom.Invoke(subject, LookupResource(7844), markerIndex, TextIndexFinderFrom.IndexOf) - markerIndex - 3, TextSlicer.Substring);
 					}
 					else
 					{

@@ -77,19 +77,19 @@ namespace ESignLibrary
             LeNgang = 0;
             LeDoc = 1;
             signImage = null;
-            imgName = (string)LookupResource(8902);
+            imgName = LookupResource(8902);
             signRender = 0;
             openXmlSignIndex = 1;
-            fileLog = (string)LookupResource(8924);
+            fileLog = LookupResource(8924);
             PathOfFont = "";
             IsSimulated = false;
             signaturePartPath = Runtime2.GetString(8962);
             objectId = Runtime2.GetString(9130);
-            contentType = (string)LookupResource(9162);
-            DataObjectId = (string)LookupResource(9202);
+            contentType = LookupResource(9162);
+            DataObjectId = LookupResource(9202);
             // A default Rectangle has zero position and size.
             signRectangle = new Rectangle();
-            Tittle = (string)LookupResource(4856);
+            Tittle = LookupResource(4856);
         }
 
         internal static bool HasNoInstance()
@@ -108,10 +108,9 @@ namespace ESignLibrary
         }
 
         /// <summary>
-        /// Resources are fetched by integer key, and the result comes back as object, so each
-        /// caller casts it; a non-string result throws at those casts.
+        /// Resources are fetched by integer key.
         /// </summary>
-        internal static object LookupResource(int id) { return Runtime2.GetString(id); }
+        internal static string LookupResource(int id) { return Runtime2.GetString(id); }
 
         /// <summary>
         /// These wrappers take object and cast, so a wrong argument type throws

@@ -139,7 +139,7 @@ namespace PdfTableRendering
 			// int constructor sets the starting value, and the first page then shows startRowIndex
 			// + 1.
 			rowIndex++;
-			baseFont = FontCreator.Invoke((string)LookupResource(782), Localizer.Runtime2.GetString(3818), false, FontCreator.CreateFont);
+			baseFont = FontCreator.Invoke(LookupResource(782), Localizer.Runtime2.GetString(3818), false, FontCreator.CreateFont);
 
 			// Caption and header text go on the text canvas, shading, watermark and logo on the
 			// background canvas, and borders on the base canvas. Each canvas's drawing is
@@ -172,7 +172,7 @@ namespace PdfTableRendering
 
 				for (int column = firstColumn; column < lastColumn; column++)
 				{
-					string link = (string)LookupResource(4184);
+					string link = LookupResource(4184);
 					// Only the first cell of the first row gets the link. Its rectangle runs from
 					// the cell's left to right edge and from the row's lower to upper height.
 					if (row == firstRow && column == firstColumn)
@@ -234,7 +234,7 @@ namespace PdfTableRendering
 				{
 					ObjectAction.Invoke(_cb, ObjectAction.BeginText);
 					string text;
-					if (TextIndexFinder.Invoke(headerText, (string)LookupResource(4264), TextIndexFinder.IndexOf) > 0)
+					if (TextIndexFinder.Invoke(headerText, LookupResource(4264), TextIndexFinder.IndexOf) > 0)
 					{
 						text = TwoArgFormatter.Invoke((string)headerText, rowIndex, totalRows, TwoArgFormatter.Format);
 					}
@@ -246,7 +246,7 @@ namespace PdfTableRendering
 					// A pageIndex of 0 means no page suffix is added.
 					if (pageIndex != 0)
 					{
-						text = ThreeStringConcat.Invoke(text, (string)LookupResource(4274), IntFormatter.Invoke(ref pageIndex, IntFormatter.Format), ThreeStringConcat.Concat);
+						text = ThreeStringConcat.Invoke(text, LookupResource(4274), IntFormatter.Invoke(ref pageIndex, IntFormatter.Format), ThreeStringConcat.Concat);
 					}
 
 					FontSetter.Invoke(_cb, (BaseFont)baseFont, 8f, FontSetter.SetFontAndSize);
@@ -391,7 +391,7 @@ namespace PdfTableRendering
 			ConfigurationHost.Installer.Install();
 		}
 
-		internal static object LookupResource(int id)
+		internal static string LookupResource(int id)
 		{
 			return Localizer.Runtime2.GetString(id);
 		}

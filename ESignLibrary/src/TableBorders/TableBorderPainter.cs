@@ -49,7 +49,7 @@ namespace TableBorders {
                 rowWidths = widths[row];
                 float red = 0.8f, green = 0.8f, blue = 0.8f;
                 for (int column = 0; column < rowWidths.Length - 1; ++column) {
-                    string link = (string)LookupString(4184);
+                    string link = LookupString(4184);
                     // The link is placed only on the first cell, spanning its full rectangle.
                     if (row == 0 && column == 0) {
                         ActionSetter.Invoke(canvas, new PdfAction(link), rowWidths[column], heights[row + 1], rowWidths[column + 1], heights[row], ActionSetter.SetAction);
@@ -68,7 +68,7 @@ namespace TableBorders {
         }
         public TableBorderPainter() { PrepareLocalizer(); InstallConfiguration(); }
         static TableBorderPainter() { InitializeLocalizer(); PrepareLocalizer(); RunStartup(); }
-        internal static object LookupString(int id) { return Localizer.Runtime2.GetString(id); }
+        internal static string LookupString(int id) { return Localizer.Runtime2.GetString(id); }
         internal static void PrepareLocalizer() { Localizer.Runtime2.Prepare(); }
         internal static void InstallConfiguration() { ConfigurationHost.Installer.Install(); }
         internal static void InitializeLocalizer() { Localizer.Runtime2.Initialize(); }
