@@ -88,13 +88,13 @@ namespace com.evtaro.einvoice.core
 
             return result;
         }
-        private static SignJson ObjectJson(this object o)
+        private static SignJson ObjectJson(this string json)
         {
             SignJson result = null;
 
             try
             {
-                result = JsonConvert.DeserializeObject<SignJson>((string)o);
+                result = JsonConvert.DeserializeObject<SignJson>(json);
             }
             catch
             {
@@ -103,14 +103,14 @@ namespace com.evtaro.einvoice.core
 
             return result;
         }
-        private static SignJson SignDocument(object o)
+        private static SignJson SignDocument(SignJson signJson)
         {
             Logger.Infor("Method - Sign");
 
             string configVersion = SettingReader.Read(AppSettingsProvider.Get(), "SignVersion");
             string signVersion = configVersion != null ? configVersion.Trim() : null;
 
-            bool hasPdfData = ((SignJson)o).PdfData != null;
+            bool hasPdfData = signJson.PdfData != null;
 
             if (hasPdfData)
             {
@@ -118,13 +118,13 @@ namespace com.evtaro.einvoice.core
 
                 try
                 {
-                    byte[] fileBytes = (byte[])((SignJson)o).PdfData;
+                    byte[] fileBytes = signJson.PdfData;
 
-                    var signature = Token.GetCertificate(((SignJson)o).TaxCode, ((SignJson)o).CCCD);
+                    var signature = Token.GetCertificate(signJson.TaxCode, signJson.CCCD);
                     byte[] dataSigned = PdfSigner.Sign(fileBytes, signature.Certificate);
 
-                    ((SignJson)o).PdfData = dataSigned;
-                    ((SignJson)o).Result = "0000";
+                    signJson.PdfData = dataSigned;
+                    signJson.Result = "0000";
                 }
                 catch (Exception ex)
                 {
@@ -134,25 +134,25 @@ namespace com.evtaro.einvoice.core
 
                 #endregion
             }
-            else if (((SignJson)o).PdfDatas != null && ((SignJson)o).PdfDatas.Count > 0)
+            else if (signJson.PdfDatas != null && signJson.PdfDatas.Count > 0)
             {
-                List<EContract> contracts = ((SignJson)o).PdfDatas;
+                List<EContract> contracts = signJson.PdfDatas;
 
                 if (contracts.Count == 0)
                 {
-                    ((SignJson)o).Note = "Tham số của PdfData hoặc PdfDatas bắt buộc phải có 1 thông tin";
+                    signJson.Note = "Tham số của PdfData hoặc PdfDatas bắt buộc phải có 1 thông tin";
                     throw new Exception("Tham số không đúng định dạng json");
                 }
 
                 List<EContract> signedContracts = new List<EContract>();
-                Signature signature = Token.GetCertificate(((SignJson)o).TaxCode, ((SignJson)o).CCCD);
+                Signature signature = Token.GetCertificate(signJson.TaxCode, signJson.CCCD);
 
                 SignJson request = new SignJson() { PdfDatas = new List<EContract>() { new EContract() } };
 
                 try
                 {
-                    URL_DATA = new Uri(((SignJson)o).UrlApi, URL_API_DATA);
-                    URL_UPDATE = new Uri(((SignJson)o).UrlApi, URL_API_UPDATE);
+                    URL_DATA = new Uri(signJson.UrlApi, URL_API_DATA);
+                    URL_UPDATE = new Uri(signJson.UrlApi, URL_API_UPDATE);
                 }
                 catch (Exception)
                 {
@@ -204,14 +204,14 @@ namespace com.evtaro.einvoice.core
 
                 #endregion
 
-                ((SignJson)o).PdfDatas = signedContracts;
+                signJson.PdfDatas = signedContracts;
 
                 try
                 {
                     try
                     {
-                        ((SignJson)o).Notify = SendUpdateRequest(o);
-                        ((SignJson)o).PdfDatas.ForEach(c => c.PdfData = null);
+                        signJson.Notify = SendUpdateRequest(signJson);
+                        signJson.PdfDatas.ForEach(c => c.PdfData = null);
                     }
                     catch (Exception ex)
                     {
@@ -225,29 +225,29 @@ namespace com.evtaro.einvoice.core
                 }
                 finally
                 {
-                    ((SignJson)o).Password = string.Empty;
+                    signJson.Password = string.Empty;
                 }
             }
             else
             {
                 if (string.IsNullOrWhiteSpace(signVersion))
                 {
-                    ((SignJson)o).Note = Common.ResultErrorPrefix;
+                    signJson.Note = Common.ResultErrorPrefix;
                 }
-                ((SignJson)o).SignVersion = signVersion;
+                signJson.SignVersion = signVersion;
 
-                List<Invoice> invoices = ((SignJson)o).Eivs;
-                string signerValue = ((SignJson)o).Signer != 0 ? "Signer" : "Seller";
+                List<Invoice> invoices = signJson.Eivs;
+                string signerValue = signJson.Signer != 0 ? "Signer" : "Seller";
 
                 if (invoices == null || invoices.Count == 0)
                 {
-                    ((SignJson)o).Note = "Tham số của PdfData hoặc PdfDatas bắt buộc phải có 1 thông tin";
+                    signJson.Note = "Tham số của PdfData hoặc PdfDatas bắt buộc phải có 1 thông tin";
                     throw new Exception("Tham số không đúng định dạng json");
                 }
 
                 List<Invoice> processedInvoices = new List<Invoice>();
-                Signature signature = Token.GetCertificate(((SignJson)o).TaxCode, ((SignJson)o).CCCD);
-                ((SignJson)o).Certificate = signature.Certificate;
+                Signature signature = Token.GetCertificate(signJson.TaxCode, signJson.CCCD);
+                signJson.Certificate = signature.Certificate;
                 Queue<Invoice> pendingInvoices = new Queue<Invoice>(invoices);
 
                 int threadCount = MathHelper.Min(10, ProcessorInfo.Count() * Common.DefaultTwo);
@@ -362,7 +362,7 @@ namespace com.evtaro.einvoice.core
 
                 #endregion
 
-                bool hasError = ((SignJson)o).Eivs.Count == Common.DefaultOne
+                bool hasError = signJson.Eivs.Count == Common.DefaultOne
                     ? processedInvoices.Any(x => x.Result.StartsWith(Common.ResultErrorPrefix))
                     : false;
 
@@ -371,27 +371,27 @@ namespace com.evtaro.einvoice.core
                     throw new Exception(processedInvoices.Select(x => x.Error).FirstOrDefault());
                 }
 
-                ((SignJson)o).Eivs = processedInvoices;
+                signJson.Eivs = processedInvoices;
             }
 
             Logger.Infor(Common.LogDone);
 
-            return (SignJson)o;
+            return signJson;
         }
-        private static void LogError(object p1, string p2, Exception p3 = null)
+        private static void LogError(Invoice invoice, string message, Exception exception = null)
         {
-            if (p3 != null)
+            if (exception != null)
             {
-                Logger.Error(p3);
+                Logger.Error(exception);
             }
-            else if (!string.IsNullOrWhiteSpace(p2))
+            else if (!string.IsNullOrWhiteSpace(message))
             {
-                Logger.Error(new Exception(p2));
+                Logger.Error(new Exception(message));
             }
 
-            ((Invoice)p1).Result = Common.ResultErrorPrefix;
+            invoice.Result = Common.ResultErrorPrefix;
 
-            var sErr = (p3 != null ? p3.Message : null) ?? p2;
+            var sErr = (exception != null ? exception.Message : null) ?? message;
 
             bool isCert = false;
 
@@ -406,11 +406,11 @@ namespace com.evtaro.einvoice.core
 
             if (isCert)
             {
-                ((Invoice)p1).Error = sErr;
+                invoice.Error = sErr;
             }
             else
             {
-                ((Invoice)p1).Error = Common.ResultErrorCertCancel;
+                invoice.Error = Common.ResultErrorCertCancel;
             }
         }
         private static string MaskSecret(string text)
@@ -422,7 +422,7 @@ namespace com.evtaro.einvoice.core
 
             return text.Replace(passWord, "***");
         }
-        private static byte[] SendDataRequest(object o)
+        private static byte[] SendDataRequest(SignJson signJson)
         {
             byte[] result = null;
             string data = null;
@@ -431,9 +431,9 @@ namespace com.evtaro.einvoice.core
 
             try
             {
-                ((SignJson)o).UserName = userName;
-                ((SignJson)o).Password = passWord;
-                data = JsonConvert.SerializeObject(o);
+                signJson.UserName = userName;
+                signJson.Password = passWord;
+                data = JsonConvert.SerializeObject(signJson);
 
                 var REQUEST = (HttpWebRequest)WebRequest.Create(URL_DATA);
                 REQUEST.ContentType = "application/json; charset=utf-8";
@@ -451,13 +451,13 @@ namespace com.evtaro.einvoice.core
                     finally
                     {
                         if (STREAM_WRITE != null)
-                            ((IDisposable)STREAM_WRITE).Dispose();
+                            STREAM_WRITE.Dispose();
                     }
                 }
                 finally
                 {
                     if (REQUEST_STREAM != null)
-                        ((IDisposable)REQUEST_STREAM).Dispose();
+                        REQUEST_STREAM.Dispose();
                 }
 
                 var response = REQUEST.GetResponse();
@@ -469,12 +469,10 @@ namespace com.evtaro.einvoice.core
                     {
                         string strResponse = reader.ReadToEnd();
 
-                        bool valid = !string.IsNullOrWhiteSpace(strResponse);
-                        if (valid == true)
+                        if (!string.IsNullOrWhiteSpace(strResponse))
                         {
                             var tempData = JsonConvert.DeserializeObject<ResultData>(strResponse);
-                            bool resultChek = tempData.Result.Contains(Common.ResultErrorPrefix);
-                            if (resultChek == true)
+                            if (tempData.Result.Contains(Common.ResultErrorPrefix))
                             {
                                 Logger.Infor("strResponse: " + strResponse + "; data: " + MaskSecret(data));
                                 throw new Exception(Common.ResultErrorPrefix);
@@ -486,24 +484,23 @@ namespace com.evtaro.einvoice.core
                     finally
                     {
                         if (reader != null)
-                            ((IDisposable)reader).Dispose();
+                            reader.Dispose();
                     }
                 }
                 finally
                 {
                     if (stream != null)
-                        ((IDisposable)stream).Dispose();
+                        stream.Dispose();
                 }
             }
             catch (Exception ex)
             {
-                bool result1 = ex.Message.Contains(Common.ResultErrorPrefix);
-                if (result1 == true)
+                if (ex.Message.Contains(Common.ResultErrorPrefix))
                 {
                     throw new Exception(Common.ResultErrorPrefix);
                 }
 
-                Logger.Infor(Common.ResultErrorPrefix + "data: " + MaskSecret(JsonConvert.SerializeObject(o)) + "; strResponse: " + ex.Message);
+                Logger.Infor(Common.ResultErrorPrefix + "data: " + MaskSecret(JsonConvert.SerializeObject(signJson)) + "; strResponse: " + ex.Message);
                 Logger.Error(ex);
             }
 
@@ -511,7 +508,7 @@ namespace com.evtaro.einvoice.core
 
             return result;
         }
-        private static Notify SendUpdateRequest(object o)
+        private static Notify SendUpdateRequest(SignJson signJson)
         {
             Notify result = null;
             Notify notify = new Notify("error", Common.Notikey0000 + " (2)", Common.Notify0000);
@@ -520,10 +517,10 @@ namespace com.evtaro.einvoice.core
 
             try
             {
-                ((SignJson)o).UserName = userName;
-                ((SignJson)o).Password = passWord;
+                signJson.UserName = userName;
+                signJson.Password = passWord;
 
-                string data = JsonConvert.SerializeObject(o);
+                string data = JsonConvert.SerializeObject(signJson);
                 string encoded = CryptoHelper.Base64Encode(data);
                 string compressed = ZipData.CompressString(encoded);
                 string body = "{\"Content\":\"" + compressed + "\"}";
@@ -545,13 +542,13 @@ namespace com.evtaro.einvoice.core
                     finally
                     {
                         if (STREAM_WRITE != null)
-                            ((IDisposable)STREAM_WRITE).Dispose();
+                            STREAM_WRITE.Dispose();
                     }
                 }
                 finally
                 {
                     if (REQUEST_STREAM != null)
-                        ((IDisposable)REQUEST_STREAM).Dispose();
+                        REQUEST_STREAM.Dispose();
                 }
 
                 var response = REQUEST.GetResponse();
@@ -563,8 +560,7 @@ namespace com.evtaro.einvoice.core
                     {
                         string strResponse = reader.ReadToEnd();
 
-                        bool valid = !string.IsNullOrWhiteSpace(strResponse);
-                        if (valid == true)
+                        if (!string.IsNullOrWhiteSpace(strResponse))
                         {
                             ResultGetData resultTemp = JsonConvert.DeserializeObject<ResultGetData>(strResponse);
 
@@ -574,13 +570,13 @@ namespace com.evtaro.einvoice.core
                     finally
                     {
                         if (reader != null)
-                            ((IDisposable)reader).Dispose();
+                            reader.Dispose();
                     }
                 }
                 finally
                 {
                     if (stream != null)
-                        ((IDisposable)stream).Dispose();
+                        stream.Dispose();
                 }
 
                 result = notify;

@@ -35,7 +35,7 @@ namespace com.evtaro.einvoice.core.Utilities
             Log("[Error]", ex);
         }
 
-        private static void Log(Object o, Object x, string y = null)
+        private static void Log(string level, Exception exception, string message = null)
         {
             try
             {
@@ -48,7 +48,7 @@ namespace com.evtaro.einvoice.core.Utilities
                 }
                 // The level tag is the file name, so information and error entries go to separate
                 // files named "[Infor]" and "[Error]" with no extension.
-                string filePath = String.Concat(logDirectory, (string)o);
+                string filePath = String.Concat(logDirectory, level);
 
                 StringBuilder messageBuilder = new StringBuilder(512);
                 messageBuilder.Append("Time: ");
@@ -63,14 +63,14 @@ namespace com.evtaro.einvoice.core.Utilities
                 messageBuilder.AppendLine();
                 // Message text takes precedence. An exception is written only when no text was
                 // passed.
-                if (!String.IsNullOrEmpty(y))
+                if (!String.IsNullOrEmpty(message))
                 {
-                    messageBuilder.Append(y);
+                    messageBuilder.Append(message);
                 }
-                else if (x != null)
+                else if (exception != null)
                 {
-                    messageBuilder.Append(((Exception)x).Message);
-                    messageBuilder.Append(((Exception)x).StackTrace);
+                    messageBuilder.Append(exception.Message);
+                    messageBuilder.Append(exception.StackTrace);
                 }
                 messageBuilder.AppendLine();
                 string logMessage = messageBuilder.ToString();
@@ -105,10 +105,10 @@ namespace com.evtaro.einvoice.core.Utilities
                 }
 
             }
-            catch (Exception exception)
+            catch (Exception logException)
             {
-                String message = "Exception=" + exception.Message;
-                Console.WriteLine(message);
+                String failure = "Exception=" + logException.Message;
+                Console.WriteLine(failure);
             }
         }
 

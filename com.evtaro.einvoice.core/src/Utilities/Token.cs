@@ -187,10 +187,10 @@ namespace com.evtaro.einvoice.core.Utilities
 
             // Hyphens are stripped on both sides, so "0101-001" matches a subject holding
             // "0101001".
-            string withRegex = value.Replace("-", "");
+            string withoutHyphens = value.Replace("-", "");
             foreach (string item in values)
             {
-                if (item.Replace("-", "") == withRegex)
+                if (item.Replace("-", "") == withoutHyphens)
                     return true;
             }
 

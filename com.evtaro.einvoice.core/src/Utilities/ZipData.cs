@@ -12,10 +12,10 @@ namespace com.evtaro.einvoice.core.Utilities
 {
 	public static String CompressString(this String plainText)
 	{
-	String startIndexRequest = "";
+	String compressed = "";
 	Logger.Infor("*CompressString* GzipInput" + ":\n");
-	// Code page 65001 is UTF-8, so the length prefix counts bytes, not characters.
-	byte[] bytes = Encoding.GetEncoding(65001).GetBytes(plainText);
+	// The length prefix counts UTF-8 bytes, not characters.
+	byte[] bytes = Encoding.UTF8.GetBytes(plainText);
 	using (var output = new MemoryStream())
 	{
 		// leaveOpen is true so output stays usable after gzip is disposed, and disposing first
@@ -30,13 +30,13 @@ namespace com.evtaro.einvoice.core.Utilities
 		output.Read(buffer, 0, buffer.Length);
 		// Output layout is a 4-byte uncompressed length followed by the gzip bytes; for "abc" that
 		// is 3 (little-endian on x86) then the gzip stream.
-		var buffer2 = new byte[buffer.Length + 4];
-		Buffer.BlockCopy(buffer, 0, buffer2, 4, buffer.Length);
-		Buffer.BlockCopy(BitConverter.GetBytes(bytes.Length), 0, buffer2, 0, 4);
-		startIndexRequest = Convert.ToBase64String(buffer2);
+		var framed = new byte[buffer.Length + 4];
+		Buffer.BlockCopy(buffer, 0, framed, 4, buffer.Length);
+		Buffer.BlockCopy(BitConverter.GetBytes(bytes.Length), 0, framed, 0, 4);
+		compressed = Convert.ToBase64String(framed);
 	}
 	Logger.Infor("*CompressString* Sau khi nén GzipInput" + ":\n");
-	return startIndexRequest;
+	return compressed;
 	}
 
 	public static String DecompressString(this String compressedText)
@@ -48,11 +48,11 @@ namespace com.evtaro.einvoice.core.Utilities
 	using (var input = new MemoryStream())
 	{
 		byte[] inputByte = Convert.FromBase64String(compressedText);
-			int inputByteDataLenth = BitConverter.ToInt32(inputByte, 0);	
+			int uncompressedLength = BitConverter.ToInt32(inputByte, 0);	
 		// A negative prefix means the first four bytes are not a length written by CompressString.
-		if (inputByteDataLenth < 0)
+		if (uncompressedLength < 0)
 		{
-			throw new InvalidDataException("Invalid uncompressed length: " + inputByteDataLenth);
+			throw new InvalidDataException("Invalid uncompressed length: " + uncompressedLength);
 		}
 		input.Write(inputByte, 4, inputByte.Length - 4);
 		input.Seek(0, SeekOrigin.Begin);
@@ -62,7 +62,7 @@ namespace com.evtaro.einvoice.core.Utilities
 			using (var output = new MemoryStream())
 			{
 				var chunk = new byte[81920];
-				int remaining = inputByteDataLenth;
+				int remaining = uncompressedLength;
 				int read;
 				// Reading stops at the prefixed length even if gzip holds more, so output never
 				// exceeds that many bytes.
@@ -72,7 +72,7 @@ namespace com.evtaro.einvoice.core.Utilities
 					remaining -= read;
 				}
 				// GetBuffer may be larger than the data, so only output.Length bytes are decoded.
-				returnValue = Encoding.GetEncoding(65001).GetString(output.GetBuffer(), 0, (int)output.Length);
+				returnValue = Encoding.UTF8.GetString(output.GetBuffer(), 0, (int)output.Length);
 			}
 
 			Logger.Infor("*DecompressString* TYPE 1 Result DecompressString" + ":\n");
