@@ -23,14 +23,14 @@ namespace EinvoiceSignLib
             TDiepName = LookupString(792);
             // Nodes are selected once here, so later edits to the document are not seen by
             // SetData.
-            DesFile(xmldoc);
+            CaptureNodes(xmldoc);
         }
 
         /// <summary>
         /// Any node may be absent and left null; SetData treats a null node as "this kind is not
         /// present".
         /// </summary>
-        void DesFile(XmlDocument doc)
+        void CaptureNodes(XmlDocument doc)
         {
             SignatureEiv.nodeTT68 = SelectNode(doc, LookupString(804));
             SignatureEiv.Declaration = SelectNode(doc, LookupString(824));

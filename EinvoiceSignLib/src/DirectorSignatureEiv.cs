@@ -5,23 +5,21 @@ namespace EinvoiceSignLib
     /// </summary>
     public class DirectorSignatureEiv
     {
-        private IBuilder SignatureEivId;
+        private IBuilder builder;
 
         public IBuilder SignatureEiv
         {
-            set { SignatureEivId = value; }
+            set { builder = value; }
         }
         public void SetData()
         {
-            SignatureEivId.SetData();
+            builder.SetData();
 
         }
 
         public SignatureEiv GetSetDataSignatureEiv()
         {
-            SignatureEiv SignatureEivs = null;
-            SignatureEivs = (SignatureEiv)SignatureEivId.GetSetDataSignatureEiv();
-            return SignatureEivs;
+            return builder.GetSetDataSignatureEiv();
         }
     }
 }

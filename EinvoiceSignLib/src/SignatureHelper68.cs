@@ -87,8 +87,6 @@ namespace EinvoiceSignLib
 			XmlElement digestMethodElement = NamespacedElementCreator.Invoke(document, GetResourceString(1324), GetResourceString(1352), NamespacedElementCreator.CreateElement);
 			XmlAttribute algorithmAttribute = AttributeGetter.Invoke(document, GetResourceString(1424), AttributeGetter.CreateAttribute);
 			PropertySetter.Invoke(algorithmAttribute, GetResourceString(1446), PropertySetter.InnerText);
-			// The algorithm attribute is attached to a node selected from the digest method
-			// element rather than to that element directly.
 			AttributeAppender.Invoke(AttributesGetter.Invoke(digestMethodElement, AttributesGetter.Attributes), algorithmAttribute, AttributeAppender.Append);
 			ChildNodeAppender.Invoke(certDigestElement, digestMethodElement, ChildNodeAppender.AppendChild);
 			XmlElement digestValueElement = NamespacedElementCreator.Invoke(document, GetResourceString(1526), GetResourceString(1352), NamespacedElementCreator.CreateElement);

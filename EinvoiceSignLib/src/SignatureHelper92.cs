@@ -8,13 +8,13 @@ namespace EinvoiceSignLib
 	public abstract class SignatureHelper92
 	{
 		/// <summary>
-		/// The string resolver is initialized and released before any signing method runs. Every
+		/// The string resolver is initialized and prepared before any signing method runs. Every
 		/// ResolveString call depends on the static constructor having finished.
 		/// </summary>
 		static SignatureHelper92()
 		{
 			InitializeLookup();
-			ReleaseLookup();
+			PrepareLookup();
 			Bootstrap.Bootstrapper.Run();
 		}
 
@@ -25,7 +25,7 @@ namespace EinvoiceSignLib
 		/// </summary>
 		public static string Sign92(X509Certificate2 signingCertificate, XmlDocument xmlDocument, string uri, string signer, DateTime signTimeValue) 
 		{
-			uri = StringConcat.Invoke(uri, (string)ResolveString(2122), StringConcat.Concat);
+			uri = StringConcat.Invoke(uri, ResolveString(2122), StringConcat.Concat);
 
 			// Create a SignedXml object.
 			SignedXml signedXml = new SignedXml(xmlDocument);
@@ -34,9 +34,9 @@ namespace EinvoiceSignLib
 			// container, so the two conditions must stay identical or the Id and the placement
 			// will disagree.
 			string signatureId = EmptyCheck.Invoke(signer, EmptyCheck.IsNullOrEmpty)
-				|| StringMatchChecker.Invoke(signer, (string)ResolveString(196), StringMatchChecker.AreEqual)
-				? (string)ResolveString(160)
-				: (string)ResolveString(184);
+				|| StringMatchChecker.Invoke(signer, ResolveString(196), StringMatchChecker.AreEqual)
+				? ResolveString(160)
+				: ResolveString(184);
 			PropertySetter.Invoke(signature, signatureId, PropertySetter.SignatureId);
 			SigningKeySetter.Invoke(signedXml, CertificateKeyProvider.Invoke(signingCertificate, CertificateKeyProvider.PrivateKey), SigningKeySetter.SigningKey);
 
@@ -48,7 +48,7 @@ namespace EinvoiceSignLib
 			// Canonicalization runs after the enveloped transform. The signature is removed first
 			// and the rest is then normalized before digesting.
 			TransformAdder.Invoke(reference, new XmlDsigC14NTransform(), TransformAdder.AddTransform);
-			PropertySetter.Invoke(reference, (string)ResolveString(212), PropertySetter.DigestMethod);
+			PropertySetter.Invoke(reference, ResolveString(212), PropertySetter.DigestMethod);
 			// Add the reference to the SignedXml object.
 			ReferenceAdder.Invoke(signedXml, reference, ReferenceAdder.AddReference);
 
@@ -89,74 +89,74 @@ namespace EinvoiceSignLib
 			// Three element names are tried in turn to find the node whose value is passed on to
 			// FormatSignTime. If none of the three is present, timeSourceNode stays null and is
 			// still passed along.
-			XmlNode timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, (string)ResolveString(2130), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
+			XmlNode timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, ResolveString(2130), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
 			if (timeSourceNode == null)
 			{
-				timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, (string)ResolveString(1234), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
+				timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, ResolveString(1234), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
 			}
 			if (timeSourceNode == null)
 			{
-				timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, (string)ResolveString(2142), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
+				timeSourceNode = NodeListItemGetter.Invoke(NodeListGetter.Invoke(document, ResolveString(2142), NodeListGetter.GetElementsByTagName), 0, NodeListItemGetter.Item);
 			}
 
-			XmlElement objectElement = ElementCreator.Invoke(document, (string)ResolveString(324), ElementCreator.CreateElement);
-			XmlElement propertiesElement = ElementCreator.Invoke(document, (string)ResolveString(374), ElementCreator.CreateElement);
+			XmlElement objectElement = ElementCreator.Invoke(document, ResolveString(324), ElementCreator.CreateElement);
+			XmlElement propertiesElement = ElementCreator.Invoke(document, ResolveString(374), ElementCreator.CreateElement);
 			// Both attributes are derived from signatureId with the same prefix. This keeps them
 			// tied to the Id set on the Signature, so renaming the Id changes them too.
-			AttributeSetter.Invoke(propertiesElement, (string)ResolveString(418), StringConcat.Invoke((string)ResolveString(178), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			AttributeSetter.Invoke(propertiesElement, ResolveString(418), StringConcat.Invoke(ResolveString(178), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
 			ChildNodeAppender.Invoke(objectElement, propertiesElement, ChildNodeAppender.AppendChild);
 
-			XmlElement propertyElement = ElementCreator.Invoke(document, (string)ResolveString(434), ElementCreator.CreateElement);
+			XmlElement propertyElement = ElementCreator.Invoke(document, ResolveString(434), ElementCreator.CreateElement);
 			ChildNodeAppender.Invoke(propertiesElement, propertyElement, ChildNodeAppender.AppendChild);
 
-			XmlElement qualifyingElement = ElementCreator.Invoke(document, (string)ResolveString(476), ElementCreator.CreateElement);
-			AttributeSetter.Invoke(qualifyingElement, (string)ResolveString(340), StringConcat.Invoke((string)ResolveString(514), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
-			AttributeSetter.Invoke(qualifyingElement, (string)ResolveString(418), StringConcat.Invoke((string)ResolveString(178), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			XmlElement qualifyingElement = ElementCreator.Invoke(document, ResolveString(476), ElementCreator.CreateElement);
+			AttributeSetter.Invoke(qualifyingElement, ResolveString(340), StringConcat.Invoke(ResolveString(514), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
+			AttributeSetter.Invoke(qualifyingElement, ResolveString(418), StringConcat.Invoke(ResolveString(178), (string)signatureId, StringConcat.Concat), AttributeSetter.SetAttribute);
 			ChildNodeAppender.Invoke(propertyElement, qualifyingElement, ChildNodeAppender.AppendChild);
 
-			XmlElement signingTimeElement = ElementCreator.Invoke(document, (string)ResolveString(554), ElementCreator.CreateElement);
-			PropertySetter.Invoke(signingTimeElement, (string)FormatSignTime(signTime, TextGetter.Invoke(timeSourceNode, TextGetter.InnerText)), PropertySetter.InnerText);
+			XmlElement signingTimeElement = ElementCreator.Invoke(document, ResolveString(554), ElementCreator.CreateElement);
+			PropertySetter.Invoke(signingTimeElement, FormatSignTime(signTime, TextGetter.Invoke(timeSourceNode, TextGetter.InnerText)), PropertySetter.InnerText);
 			ChildNodeAppender.Invoke(qualifyingElement, signingTimeElement, ChildNodeAppender.AppendChild);
 
-			XmlElement signingCertificateElement = ElementCreator.Invoke(document, (string)ResolveString(1248), ElementCreator.CreateElement);
+			XmlElement signingCertificateElement = ElementCreator.Invoke(document, ResolveString(1248), ElementCreator.CreateElement);
 			ChildNodeAppender.Invoke(qualifyingElement, signingCertificateElement, ChildNodeAppender.AppendChild);
 
-			XmlElement certElement = ElementCreator.Invoke(document, (string)ResolveString(1288), ElementCreator.CreateElement);
+			XmlElement certElement = ElementCreator.Invoke(document, ResolveString(1288), ElementCreator.CreateElement);
 			ChildNodeAppender.Invoke(signingCertificateElement, certElement, ChildNodeAppender.AppendChild);
 
-			XmlElement certDigestElement = ElementCreator.Invoke(document, (string)ResolveString(1300), ElementCreator.CreateElement);
+			XmlElement certDigestElement = ElementCreator.Invoke(document, ResolveString(1300), ElementCreator.CreateElement);
 			ChildNodeAppender.Invoke(certElement, certDigestElement, ChildNodeAppender.AppendChild);
 
-			XmlElement digestMethodElement = NamespacedElementCreator.Invoke(document, (string)ResolveString(1324), (string)ResolveString(1352), NamespacedElementCreator.CreateElement);
-			XmlAttribute algorithmAttribute = AttributeGetter.Invoke(document, (string)ResolveString(1424), AttributeGetter.CreateAttribute);
-			PropertySetter.Invoke(algorithmAttribute, (string)ResolveString(1446), PropertySetter.InnerText);
+			XmlElement digestMethodElement = NamespacedElementCreator.Invoke(document, ResolveString(1324), ResolveString(1352), NamespacedElementCreator.CreateElement);
+			XmlAttribute algorithmAttribute = AttributeGetter.Invoke(document, ResolveString(1424), AttributeGetter.CreateAttribute);
+			PropertySetter.Invoke(algorithmAttribute, ResolveString(1446), PropertySetter.InnerText);
 			// The algorithm attribute is created on its own and then written through the element's
 			// attribute collection. Only the resulting attribute value is what reaches the output.
 			AttributeAppender.Invoke(AttributesGetter.Invoke(digestMethodElement, AttributesGetter.Attributes), algorithmAttribute, AttributeAppender.Append);
 			ChildNodeAppender.Invoke(certDigestElement, digestMethodElement, ChildNodeAppender.AppendChild);
 
-			XmlElement digestValueElement = NamespacedElementCreator.Invoke(document, (string)ResolveString(1526), (string)ResolveString(1352), NamespacedElementCreator.CreateElement);
+			XmlElement digestValueElement = NamespacedElementCreator.Invoke(document, ResolveString(1526), ResolveString(1352), NamespacedElementCreator.CreateElement);
 			// The digest value comes from the certificate, not from the document. It has to be the
 			// digest of the same certificate that supplies the signing key and the KeyInfo.
 			PropertySetter.Invoke(digestValueElement, Base64Encoder.Invoke(CertificateHashGetter.Invoke(certificate, CertificateHashGetter.GetCertHash), Base64Encoder.ToBase64String), PropertySetter.InnerText);
 			ChildNodeAppender.Invoke(certDigestElement, digestValueElement, ChildNodeAppender.AppendChild);
 
-			XmlElement issuerSerialElement = ElementCreator.Invoke(document, (string)ResolveString(1552), ElementCreator.CreateElement);
+			XmlElement issuerSerialElement = ElementCreator.Invoke(document, ResolveString(1552), ElementCreator.CreateElement);
 			ChildNodeAppender.Invoke(certElement, issuerSerialElement, ChildNodeAppender.AppendChild);
 
-			XmlElement issuerNameElement = NamespacedElementCreator.Invoke(document, (string)ResolveString(1580), (string)ResolveString(1352), NamespacedElementCreator.CreateElement);
+			XmlElement issuerNameElement = NamespacedElementCreator.Invoke(document, ResolveString(1580), ResolveString(1352), NamespacedElementCreator.CreateElement);
 			PropertySetter.Invoke(issuerNameElement, TextGetter.Invoke(certificate, TextGetter.Issuer), PropertySetter.InnerText);
 			ChildNodeAppender.Invoke(issuerSerialElement, issuerNameElement, ChildNodeAppender.AppendChild);
 
-			XmlElement serialNumberElement = NamespacedElementCreator.Invoke(document, (string)ResolveString(1612), (string)ResolveString(1352), NamespacedElementCreator.CreateElement);
+			XmlElement serialNumberElement = NamespacedElementCreator.Invoke(document, ResolveString(1612), ResolveString(1352), NamespacedElementCreator.CreateElement);
 			PropertySetter.Invoke(serialNumberElement, TextGetter.Invoke(certificate, TextGetter.SerialNumber), PropertySetter.InnerText);
 			ChildNodeAppender.Invoke(issuerSerialElement, serialNumberElement, ChildNodeAppender.AppendChild);
 
 			DataObject dataObject = new DataObject();
 			// Only the matching child elements of propertyElement become the DataObject content.
 			// Anything appended to propertyElement outside that selection is not signed.
-			DataObjectWriter.Invoke(dataObject, NodeListGetter.Invoke(propertyElement, (string)ResolveString(580), NodeListGetter.SelectNodes), DataObjectWriter.Data);
-			PropertySetter.Invoke(dataObject, (string)ResolveString(1648), PropertySetter.DataObjectId);
+			DataObjectWriter.Invoke(dataObject, NodeListGetter.Invoke(propertyElement, ResolveString(580), NodeListGetter.SelectNodes), DataObjectWriter.Data);
+			PropertySetter.Invoke(dataObject, ResolveString(1648), PropertySetter.DataObjectId);
 			ObjectAppender.Invoke(signedXml, dataObject, ObjectAppender.AddObject);
 		}
 
@@ -169,21 +169,21 @@ namespace EinvoiceSignLib
 		private static void PlaceSignature(object document, object signatureElement, object signer)
 		{
 			bool primarySigner = EmptyCheck.Invoke((string)signer, EmptyCheck.IsNullOrEmpty)
-				|| StringMatchChecker.Invoke((string)signer, (string)ResolveString(196), StringMatchChecker.AreEqual);
+				|| StringMatchChecker.Invoke((string)signer, ResolveString(196), StringMatchChecker.AreEqual);
 
-			XmlNode parentNode = ElementLookup.Invoke(document, (string)ResolveString(660), ElementLookup.SelectSingleNode);
+			XmlNode parentNode = ElementLookup.Invoke(document, ResolveString(660), ElementLookup.SelectSingleNode);
 			if (parentNode == null)
 			{
-				parentNode = ElementCreator.Invoke(document, (string)ResolveString(716), ElementCreator.CreateElement);
+				parentNode = ElementCreator.Invoke(document, ResolveString(716), ElementCreator.CreateElement);
 				// A newly created parent is appended to the document element, so any later
 				// containers are added under it. This keeps the section order as parent, then
 				// first container, second container and trailing element when all of them are new.
 				ChildNodeAppender.Invoke(ElementGetter.Invoke(document, ElementGetter.DocumentElement), parentNode, ChildNodeAppender.AppendChild);
 			}
 
-			if (ElementLookup.Invoke(document, (string)ResolveString(604), ElementLookup.SelectSingleNode) == null)
+			if (ElementLookup.Invoke(document, ResolveString(604), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement firstContainer = ElementCreator.Invoke(document, (string)ResolveString(160), ElementCreator.CreateElement);
+				XmlElement firstContainer = ElementCreator.Invoke(document, ResolveString(160), ElementCreator.CreateElement);
 				ChildNodeAppender.Invoke(parentNode, firstContainer, ChildNodeAppender.AppendChild);
 				if (primarySigner)
 				{
@@ -192,14 +192,14 @@ namespace EinvoiceSignLib
 			}
 			else if (primarySigner)
 			{
-				ChildNodeAppender.Invoke(ElementLookup.Invoke(document, (string)ResolveString(604), ElementLookup.SelectSingleNode), (XmlNode)signatureElement, ChildNodeAppender.AppendChild);
+				ChildNodeAppender.Invoke(ElementLookup.Invoke(document, ResolveString(604), ElementLookup.SelectSingleNode), (XmlNode)signatureElement, ChildNodeAppender.AppendChild);
 			}
 
 			// The second container is created even for a primary signer. This lets a later
 			// signature from the other signer find its place without reordering siblings.
-			if (ElementLookup.Invoke(document, (string)ResolveString(632), ElementLookup.SelectSingleNode) == null)
+			if (ElementLookup.Invoke(document, ResolveString(632), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement secondContainer = ElementCreator.Invoke(document, (string)ResolveString(184), ElementCreator.CreateElement);
+				XmlElement secondContainer = ElementCreator.Invoke(document, ResolveString(184), ElementCreator.CreateElement);
 				ChildNodeAppender.Invoke(parentNode, secondContainer, ChildNodeAppender.AppendChild);
 				if (!primarySigner)
 				{
@@ -208,19 +208,19 @@ namespace EinvoiceSignLib
 			}
 			else if (!primarySigner)
 			{
-				ChildNodeAppender.Invoke(ElementLookup.Invoke(document, (string)ResolveString(632), ElementLookup.SelectSingleNode), (XmlNode)signatureElement, ChildNodeAppender.AppendChild);
+				ChildNodeAppender.Invoke(ElementLookup.Invoke(document, ResolveString(632), ElementLookup.SelectSingleNode), (XmlNode)signatureElement, ChildNodeAppender.AppendChild);
 			}
 
 			// The trailing element is appended only when it is missing. When it is new, it lands
 			// after both containers.
-			if (ElementLookup.Invoke(document, (string)ResolveString(1668), ElementLookup.SelectSingleNode) == null)
+			if (ElementLookup.Invoke(document, ResolveString(1668), ElementLookup.SelectSingleNode) == null)
 			{
-				XmlElement trailingElement = ElementCreator.Invoke(document, (string)ResolveString(730), ElementCreator.CreateElement);
+				XmlElement trailingElement = ElementCreator.Invoke(document, ResolveString(730), ElementCreator.CreateElement);
 				ChildNodeAppender.Invoke(parentNode, trailingElement, ChildNodeAppender.AppendChild);
 			}
 		}
 
-		internal static object ResolveString(int id) => ResourceStrings.StringResolver.GetString(id);
+		internal static string ResolveString(int id) => ResourceStrings.StringResolver.GetString(id);
 
 		internal static void AppendSignatureProperties(object document, object signedXml, object certificate, object signatureId, DateTime signTime)
 		{
@@ -237,7 +237,7 @@ namespace EinvoiceSignLib
 			PlaceSignature(document, signatureElement, signer);
 		}
 
-		internal static object FormatSignTime(DateTime dateTime, object value)
+		internal static string FormatSignTime(DateTime dateTime, object value)
 		{
 			return CommonSign.ToSignTimeXML(dateTime, (string)value);
 		}
@@ -247,7 +247,7 @@ namespace EinvoiceSignLib
 			ResourceStrings.StringResolver.Initialize();
 		}
 
-		internal static void ReleaseLookup()
+		internal static void PrepareLookup()
 		{
 			ResourceStrings.StringResolver.Prepare();
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -26,18 +27,18 @@ namespace EinvoiceSignLib
 
             if (string.IsNullOrEmpty(uri))
             {
-                throw new Exception(DecodeString(2216));
+                throw new Exception(LookupString(2216));
             }
 
             if (!cert.HasPrivateKey)
             {
-                throw new Exception(DecodeString(2304));
+                throw new Exception(LookupString(2304));
             }
 
             // Tham chiếu thuộc tính URI
-            if (!uri.StartsWith(DecodeString(178)))
+            if (!uri.StartsWith(LookupString(178)))
             {
-                uri = DecodeString(178) + uri;
+                uri = LookupString(178) + uri;
             }
 
             // Tạo đối tượng SignatureEiv 
@@ -45,7 +46,7 @@ namespace EinvoiceSignLib
 
             if (sigInvoice.isMTTSingle)
             {
-                uri = DecodeString(2368);
+                uri = LookupString(2368);
             }
 
             if (sigInvoice.isSignTT32)
@@ -66,7 +67,7 @@ namespace EinvoiceSignLib
                 if (sigInvoice.isMTTMulti)
                 {
                     sigInvoice.isMTTSingle = true;
-                    uri = DecodeString(2368);
+                    uri = LookupString(2368);
                     xml = SignatureHelper78.Sign(cert, xmldoc, uri, signer, sigInvoice, signTimeValue, signTimeEqualsNLap);
                 }
             }
@@ -89,24 +90,24 @@ namespace EinvoiceSignLib
         {
             if (string.IsNullOrEmpty(uri))
             {
-                throw new Exception(DecodeString(2216));
+                throw new Exception(LookupString(2216));
             }
 
             if (!cert.HasPrivateKey)
             {
-                throw new Exception(DecodeString(2304));
+                throw new Exception(LookupString(2304));
             }
 
-            if (!uri.StartsWith(DecodeString(178)))
+            if (!uri.StartsWith(LookupString(178)))
             {
-                uri = DecodeString(178) + uri;
+                uri = LookupString(178) + uri;
             }
 
             // Đối tượng SignedXML
             SignedXml info = new SignedXml(xmldoc);
             info.Signature.Id = signer;
             info.SigningKey = cert.PrivateKey;
-            info.SignedInfo.SignatureMethod = DecodeString(2388);
+            info.SignedInfo.SignatureMethod = LookupString(2388);
 
             // Đối tượng tham chiếu
             Reference reference = new Reference
@@ -115,15 +116,15 @@ namespace EinvoiceSignLib
             };
             reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
             reference.AddTransform(new XmlDsigC14NTransform());
-            reference.DigestMethod = DecodeString(212);
+            reference.DigestMethod = LookupString(212);
             info.AddReference(reference);
 
             Reference reference1 = new Reference
             {
-                Uri = DecodeString(294) + signer
+                Uri = LookupString(294) + signer
             };
             reference1.AddTransform(new XmlDsigC14NTransform());
-            reference1.DigestMethod = DecodeString(212);
+            reference1.DigestMethod = LookupString(212);
             info.AddReference(reference1);
 
             KeyInfo keyInfo = new KeyInfo();
@@ -147,81 +148,81 @@ namespace EinvoiceSignLib
         private static void ExtendedSigning(XmlDocument xmldoc, SignedXml signedXml, X509Certificate2 cert, string signer, DateTime signTimeValue, bool isBienLaiCangvu = false)
         {
             // Element Object
-            XmlElement objectElement = xmldoc.CreateElement(DecodeString(324));
-            objectElement.SetAttribute(DecodeString(340), DecodeString(348));
+            XmlElement objectElement = xmldoc.CreateElement(LookupString(324));
+            objectElement.SetAttribute(LookupString(340), LookupString(348));
 
             // Element QualifyingProperties
-            XmlElement qualifyingProperties = xmldoc.CreateElement(DecodeString(374));
-            qualifyingProperties.SetAttribute(DecodeString(418), DecodeString(178) + signer);
+            XmlElement qualifyingProperties = xmldoc.CreateElement(LookupString(374));
+            qualifyingProperties.SetAttribute(LookupString(418), LookupString(178) + signer);
             objectElement.AppendChild(qualifyingProperties);
 
-            XmlElement signedProperties = xmldoc.CreateElement(DecodeString(434));
+            XmlElement signedProperties = xmldoc.CreateElement(LookupString(434));
             qualifyingProperties.AppendChild(signedProperties);
 
-            XmlElement signedSignatureProperties = xmldoc.CreateElement(DecodeString(476));
-            signedSignatureProperties.SetAttribute(DecodeString(340), DecodeString(514) + signer);
-            signedSignatureProperties.SetAttribute(DecodeString(418), DecodeString(178) + signer);
+            XmlElement signedSignatureProperties = xmldoc.CreateElement(LookupString(476));
+            signedSignatureProperties.SetAttribute(LookupString(340), LookupString(514) + signer);
+            signedSignatureProperties.SetAttribute(LookupString(418), LookupString(178) + signer);
             signedProperties.AppendChild(signedSignatureProperties);
 
             string signDateText = isBienLaiCangvu
-                ? xmldoc.GetElementsByTagName(DecodeString(2518))[0].InnerText
-                : xmldoc.GetElementsByTagName(DecodeString(2486))[0].InnerText;
+                ? xmldoc.GetElementsByTagName(LookupString(2518))[0].InnerText
+                : xmldoc.GetElementsByTagName(LookupString(2486))[0].InnerText;
 
-            XmlNode flagNode = xmldoc.GetElementsByTagName(DecodeString(2542))[0];
+            XmlNode flagNode = xmldoc.GetElementsByTagName(LookupString(2542))[0];
             bool hasFlag = flagNode?.InnerText != null && flagNode.InnerText.Trim().Length == 1;
             if (hasFlag)
             {
-                XmlNode kindNode = xmldoc.GetElementsByTagName(DecodeString(2578))[0];
+                XmlNode kindNode = xmldoc.GetElementsByTagName(LookupString(2578))[0];
                 string kind = kindNode?.InnerText;
                 if (!string.IsNullOrEmpty(kind))
                 {
                     string firstChar = kind.Trim().Substring(0, 1).ToUpper();
-                    if (firstChar == DecodeString(2616) || firstChar == DecodeString(2622))
+                    if (firstChar == LookupString(2616) || firstChar == LookupString(2622))
                     {
-                        signDateText = signTimeValue.ToString(DecodeString(1840));
+                        signDateText = signTimeValue.ToString(LookupString(1840));
                     }
                 }
             }
 
             // Element SigningTime
-            XmlElement signingTime = xmldoc.CreateElement(DecodeString(554));
+            XmlElement signingTime = xmldoc.CreateElement(LookupString(554));
             signingTime.InnerText = CommonSign.ToSignTimeXML(signTimeValue, signDateText);
             signedSignatureProperties.AppendChild(signingTime);
 
             // Element SigningCertificate
-            XmlElement signingCertificate = xmldoc.CreateElement(DecodeString(1248));
+            XmlElement signingCertificate = xmldoc.CreateElement(LookupString(1248));
             signedSignatureProperties.AppendChild(signingCertificate);
 
-            XmlElement certElement = xmldoc.CreateElement(DecodeString(1288));
+            XmlElement certElement = xmldoc.CreateElement(LookupString(1288));
             signingCertificate.AppendChild(certElement);
 
-            XmlElement certDigest = xmldoc.CreateElement(DecodeString(1300));
+            XmlElement certDigest = xmldoc.CreateElement(LookupString(1300));
             certElement.AppendChild(certDigest);
 
-            XmlElement digestMethod = xmldoc.CreateElement(DecodeString(1324), DecodeString(1352));
-            XmlAttribute algorithm = xmldoc.CreateAttribute(DecodeString(1424));
-            algorithm.InnerText = DecodeString(1446);
+            XmlElement digestMethod = xmldoc.CreateElement(LookupString(1324), LookupString(1352));
+            XmlAttribute algorithm = xmldoc.CreateAttribute(LookupString(1424));
+            algorithm.InnerText = LookupString(1446);
             digestMethod.Attributes.Append(algorithm);
             certDigest.AppendChild(digestMethod);
 
-            XmlElement digestValue = xmldoc.CreateElement(DecodeString(1526), DecodeString(1352));
+            XmlElement digestValue = xmldoc.CreateElement(LookupString(1526), LookupString(1352));
             digestValue.InnerText = Convert.ToBase64String(cert.GetCertHash());
             certDigest.AppendChild(digestValue);
 
-            XmlElement issuerSerial = xmldoc.CreateElement(DecodeString(1552));
+            XmlElement issuerSerial = xmldoc.CreateElement(LookupString(1552));
             certElement.AppendChild(issuerSerial);
 
-            XmlElement issuerName = xmldoc.CreateElement(DecodeString(1580), DecodeString(1352));
+            XmlElement issuerName = xmldoc.CreateElement(LookupString(1580), LookupString(1352));
             issuerName.InnerText = cert.Issuer;
             issuerSerial.AppendChild(issuerName);
 
-            XmlElement serialNumber = xmldoc.CreateElement(DecodeString(1612), DecodeString(1352));
+            XmlElement serialNumber = xmldoc.CreateElement(LookupString(1612), LookupString(1352));
             serialNumber.InnerText = cert.SerialNumber;
             issuerSerial.AppendChild(serialNumber);
 
             DataObject dataObject = new DataObject();
-            dataObject.Data = signedProperties.SelectNodes(DecodeString(580));
-            dataObject.Id = DecodeString(586) + signer;
+            dataObject.Data = signedProperties.SelectNodes(LookupString(580));
+            dataObject.Id = LookupString(586) + signer;
             signedXml.AddObject(dataObject);
         }
 
@@ -232,7 +233,7 @@ namespace EinvoiceSignLib
         {
             bool result;
             SignedXml signature = new SignedXml(xmlDoc);
-            XmlNode firstOrDefault = xmlDoc.SelectSingleNode(DecodeString(2628));
+            XmlNode firstOrDefault = xmlDoc.SelectSingleNode(LookupString(2628));
 
             XmlElement firstOrDefaultElement = (XmlElement)firstOrDefault;
 
@@ -260,26 +261,26 @@ namespace EinvoiceSignLib
                 DateTime checkTime = DateTime.Now.Date;
                 string sSigningTime = string.Empty;
 
-                XmlNode invoiceNode = xmldoc.SelectSingleNode(DecodeString(804));
+                XmlNode invoiceNode = xmldoc.SelectSingleNode(LookupString(804));
                 if (invoiceNode != null)
                 {
-                    string invoiceType = invoiceNode.Attributes[DecodeString(340)]?.Value;
+                    string invoiceType = invoiceNode.Attributes[LookupString(340)]?.Value;
                     if (string.IsNullOrEmpty(invoiceType))
                     {
-                        invoiceType = invoiceNode.Attributes[DecodeString(1138)]?.Value;
+                        invoiceType = invoiceNode.Attributes[LookupString(1138)]?.Value;
                     }
 
-                    bool isInvoiceType = invoiceType == DecodeString(1146)
-                        || invoiceType == DecodeString(1178)
-                        || invoiceType == DecodeString(1162);
+                    bool isInvoiceType = invoiceType == LookupString(1146)
+                        || invoiceType == LookupString(1178)
+                        || invoiceType == LookupString(1162);
 
                     sSigningTime = isInvoiceType
-                        ? xmldoc.GetElementsByTagName(DecodeString(2130))[0].InnerText
-                        : xmldoc.GetElementsByTagName(DecodeString(1234))[0].InnerText;
+                        ? xmldoc.GetElementsByTagName(LookupString(2130))[0].InnerText
+                        : xmldoc.GetElementsByTagName(LookupString(1234))[0].InnerText;
                 }
                 else
                 {
-                    XmlNodeList signNodes = xmldoc.GetElementsByTagName(DecodeString(2688));
+                    XmlNodeList signNodes = xmldoc.GetElementsByTagName(LookupString(2688));
                     if (signNodes.Count > 0)
                     {
                         sSigningTime = signNodes[0].InnerText;
@@ -318,31 +319,31 @@ namespace EinvoiceSignLib
 
                 if (currentTime < signTime)
                 {
-                    return DecodeString(2734);
+                    return LookupString(2734);
                 }
 
-                XmlNode invoiceNode = xmldoc.SelectSingleNode(DecodeString(804));
+                XmlNode invoiceNode = xmldoc.SelectSingleNode(LookupString(804));
                 if (invoiceNode != null)
                 {
-                    string invoiceType = invoiceNode.Attributes[DecodeString(340)]?.Value;
+                    string invoiceType = invoiceNode.Attributes[LookupString(340)]?.Value;
                     if (string.IsNullOrEmpty(invoiceType))
                     {
-                        invoiceType = invoiceNode.Attributes[DecodeString(1138)]?.Value;
+                        invoiceType = invoiceNode.Attributes[LookupString(1138)]?.Value;
                     }
 
-                    bool isInvoiceType = invoiceType == DecodeString(1146)
-                        || invoiceType == DecodeString(1178)
-                        || invoiceType == DecodeString(1162);
+                    bool isInvoiceType = invoiceType == LookupString(1146)
+                        || invoiceType == LookupString(1178)
+                        || invoiceType == LookupString(1162);
 
                     if (isInvoiceType)
                     {
-                        string sSigningTime = xmldoc.GetElementsByTagName(DecodeString(2130))[0].InnerText;
-                        DateTime certTime = DateTime.ParseExact(sSigningTime, DecodeString(1840), CultureInfo.InvariantCulture);
+                        string sSigningTime = xmldoc.GetElementsByTagName(LookupString(2130))[0].InnerText;
+                        DateTime certTime = DateTime.ParseExact(sSigningTime, LookupString(1840), CultureInfo.InvariantCulture);
 
                         bool isHoaDonMTT = currentTime > certTime;
                         if (isHoaDonMTT)
                         {
-                            return DecodeString(2764);
+                            return LookupString(2764);
                         }
                     }
                 }
@@ -362,8 +363,8 @@ namespace EinvoiceSignLib
             {
                 isBienBan = false;
 
-                XmlNode bienBanNode = xmldoc.GetElementsByTagName(DecodeString(2794))[0];
-                XmlNode hoaDonNode = xmldoc.GetElementsByTagName(DecodeString(2832))[0];
+                XmlNode bienBanNode = xmldoc.GetElementsByTagName(LookupString(2794))[0];
+                XmlNode hoaDonNode = xmldoc.GetElementsByTagName(LookupString(2832))[0];
 
                 bool hasNgay = (bienBanNode != null && !string.IsNullOrEmpty(bienBanNode.InnerText))
                     || (hoaDonNode != null && !string.IsNullOrEmpty(hoaDonNode.InnerText));
@@ -372,7 +373,7 @@ namespace EinvoiceSignLib
                 {
                     isBienBan = true;
 
-                    if (GetCertByXML(xmldoc, DecodeString(196)) != null)
+                    if (GetCertByXML(xmldoc, LookupString(196)) != null)
                     {
                         return true;
                     }
@@ -400,12 +401,12 @@ namespace EinvoiceSignLib
             try
             {
                 SignedXml signature = new SignedXml(xmlDoc);
-                XmlNodeList signatureNode = xmlDoc.GetElementsByTagName(DecodeString(2666));
+                XmlNodeList signatureNode = xmlDoc.GetElementsByTagName(LookupString(2666));
 
                 foreach (XmlNode item in signatureNode)
                 {
                     bool isDiff = !string.IsNullOrEmpty(signatureId)
-                        && !string.Equals(item.Attributes[DecodeString(340)].Value.Trim(), signatureId);
+                        && !string.Equals(item.Attributes[LookupString(340)].Value.Trim(), signatureId);
 
                     if (isDiff)
                     {
@@ -435,19 +436,18 @@ namespace EinvoiceSignLib
         {
             try
             {
-                bool d = System.Linq.Enumerable.Contains<int>((System.Collections.Generic.IEnumerable<int>)CommonSign.VALID_SIGNATURE_BYTE_LENGTHS, signature.SignatureValue.Length);
-                if (!d)
+                if (!CommonSign.VALID_SIGNATURE_BYTE_LENGTHS.Contains(signature.SignatureValue.Length))
                 {
-                    throw new Exception(DecodeString(3014));
+                    throw new Exception(LookupString(3014));
                 }
             }
             catch
             {
-                throw new Exception(DecodeString(3014));
+                throw new Exception(LookupString(3014));
             }
         }
 
-        private static string DecodeString(int index)
+        private static string LookupString(int index)
         {
             return ResourceStrings.StringResolver.GetString(index);
         }
