@@ -19,15 +19,15 @@ namespace EinvoiceSignLib
         {
             // Unspecified is treated like Local, so both are converted from local time to UTC; a
             // Utc value passes through unchanged.
-            DateTime kind = dateTime;
-            DateTimeKind utc = dateTime.Kind;
-            if ((utc == DateTimeKind.Unspecified) || (utc == DateTimeKind.Local))
+            DateTime result = dateTime;
+            DateTimeKind kind = dateTime.Kind;
+            if ((kind == DateTimeKind.Unspecified) || (kind == DateTimeKind.Local))
             {
                 // The result is marked Unspecified rather than Utc, so "zzz" formatting and later
                 // ToUniversalTime calls treat it as local time.
-                kind = DateTime.SpecifyKind(dateTime.ToUniversalTime(), DateTimeKind.Unspecified);
+                result = DateTime.SpecifyKind(dateTime.ToUniversalTime(), DateTimeKind.Unspecified);
             }
-            return kind;
+            return result;
         }
 
         public static string ToSignTimeXml(this DateTime dateTime)
