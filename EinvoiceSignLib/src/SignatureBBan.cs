@@ -60,7 +60,7 @@ namespace EinvoiceSignLib
 
             #region KeyInfo
             var keyInfo = new KeyInfo();
-            var info = new KeyInfoX509Data((X509Certificate)signingCertificate);
+            var info = new KeyInfoX509Data(signingCertificate);
             info.AddSubjectName(signingCertificate.SubjectName.Name);
             keyInfo.AddClause(info);
             signature.KeyInfo = keyInfo;

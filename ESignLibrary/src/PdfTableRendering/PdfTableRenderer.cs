@@ -9,13 +9,13 @@ namespace PdfTableRendering
 	class PdfTableRenderer : IPdfPTableEvent
 	{
 		#region --- variable declarations ---
-		private object logText;
+		private string logText;
 
-		private object logSeparator;
+		private string logSeparator;
 
-		private object captionText;
+		private string captionText;
 
-		private object fontName;
+		private string fontName;
 
 		private int pageIndex;
 
@@ -23,17 +23,17 @@ namespace PdfTableRendering
 
 		private int totalRows;
 
-		private object headerText;
+		private string headerText;
 
-		private object watermarkText;
+		private string watermarkText;
 
-		private object logoPath;
+		private string logoPath;
 
 		private float pageWidth;
 
 		private float pageHeight;
 
-		private object baseFont;
+		private BaseFont baseFont;
 		#endregion
 
 		public int RowIndex
@@ -50,7 +50,7 @@ namespace PdfTableRendering
 
 		public string HeaderText
 		{
-			get { return (string)headerText; }
+			get { return headerText; }
 			set { headerText = value; }
 		}
 
@@ -62,31 +62,31 @@ namespace PdfTableRendering
 
 		public string CaptionText
 		{
-			get { return (string)captionText; }
+			get { return captionText; }
 			set { captionText = value; }
 		}
 
 		public string FontName
 		{
-			get { return (string)fontName; }
+			get { return fontName; }
 			set { fontName = value; }
 		}
 
 		public string WatermarkText
 		{
-			get { return (string)watermarkText; }
+			get { return watermarkText; }
 			set { watermarkText = value; }
 		}
 
 		public string LogoPath
 		{
-			get { return (string)logoPath; }
+			get { return logoPath; }
 			set { logoPath = value; }
 		}
 
 		public string LogText
 		{
-			get { return (string)logText; }
+			get { return logText; }
 			set { logText = value; }
 		}
 
@@ -205,9 +205,9 @@ namespace PdfTableRendering
 				try
 				{
 					ObjectAction.Invoke(_cb, ObjectAction.BeginText);
-					string caption = StringFormatter.Invoke((string)fontName, captionText, StringFormatter.Format);
+					string caption = StringFormatter.Invoke(fontName, captionText, StringFormatter.Format);
 					float fontSize = 10f;
-					FontSetter.Invoke(_cb, (BaseFont)baseFont, fontSize, FontSetter.SetFontAndSize);
+					FontSetter.Invoke(_cb, baseFont, fontSize, FontSetter.SetFontAndSize);
 					float x = pageWidth / 2f;
 					float y = pageHeight - (FloatGetter.Invoke(CanvasDocument.Invoke(_cb, CanvasDocument.PdfDocument), FloatGetter.TopMargin) - 8f);
 					AlignedTextWriter.Invoke(_cb, Element.ALIGN_CENTER, caption, x, y, 0f, AlignedTextWriter.ShowTextAligned);
@@ -217,7 +217,7 @@ namespace PdfTableRendering
 				{
 					// A failure is appended to LogText after a separator, so earlier messages are
 					// kept.
-					LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), (string)logSeparator, ThreeStringConcat.Concat);
+					LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), logSeparator, ThreeStringConcat.Concat);
 				}
 			}
 
@@ -236,11 +236,11 @@ namespace PdfTableRendering
 					string text;
 					if (TextIndexFinder.Invoke(headerText, LookupResource(4264), TextIndexFinder.IndexOf) > 0)
 					{
-						text = TwoArgFormatter.Invoke((string)headerText, rowIndex, totalRows, TwoArgFormatter.Format);
+						text = TwoArgFormatter.Invoke(headerText, rowIndex, totalRows, TwoArgFormatter.Format);
 					}
 					else
 					{
-						text = StringFormatter.Invoke((string)headerText, rowIndex, StringFormatter.Format);
+						text = StringFormatter.Invoke(headerText, rowIndex, StringFormatter.Format);
 					}
 
 					// A pageIndex of 0 means no page suffix is added.
@@ -249,7 +249,7 @@ namespace PdfTableRendering
 						text = ThreeStringConcat.Invoke(text, LookupResource(4274), IntFormatter.Invoke(ref pageIndex, IntFormatter.Format), ThreeStringConcat.Concat);
 					}
 
-					FontSetter.Invoke(_cb, (BaseFont)baseFont, 8f, FontSetter.SetFontAndSize);
+					FontSetter.Invoke(_cb, baseFont, 8f, FontSetter.SetFontAndSize);
 					float rotation = 0f;
 					float x = pageWidth / 2f;
 					// The header sits 20 points above the page bottom, horizontally centred.
@@ -260,7 +260,7 @@ namespace PdfTableRendering
 			}
 			catch (DocumentException ex)
 			{
-				LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), (string)logSeparator, ThreeStringConcat.Concat);
+				LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), logSeparator, ThreeStringConcat.Concat);
 			}
 
 			return false;
@@ -273,16 +273,16 @@ namespace PdfTableRendering
 				ObjectAction.Invoke(_cb, ObjectAction.BeginText);
 				// The watermark is 72 point text rotated 45 degrees around the page centre. It is
 				// drawn even when watermarkText is empty.
-				FontSetter.Invoke(_cb, (BaseFont)baseFont, 72f, FontSetter.SetFontAndSize);
+				FontSetter.Invoke(_cb, baseFont, 72f, FontSetter.SetFontAndSize);
 				float rotation = 45f;
 				float x = pageWidth / 2f;
 				float y = pageHeight / 2f;
-				AlignedTextWriter.Invoke(_cb, Element.ALIGN_CENTER, (string)watermarkText, x, y, rotation, AlignedTextWriter.ShowTextAligned);
+				AlignedTextWriter.Invoke(_cb, Element.ALIGN_CENTER, watermarkText, x, y, rotation, AlignedTextWriter.ShowTextAligned);
 				ObjectAction.Invoke(_cb, ObjectAction.EndText);
 			}
 			catch (DocumentException ex)
 			{
-				LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), (string)logSeparator, ThreeStringConcat.Concat);
+				LogText = ThreeStringConcat.Invoke(LogText, TextGetter.Invoke(ex, TextGetter.Message), logSeparator, ThreeStringConcat.Concat);
 			}
 
 			return false;
@@ -340,7 +340,7 @@ namespace PdfTableRendering
 					Image imgLogo = null;
 					if (FileExists(logoPath))
 					{
-						imgLogo = ImageLoader.Invoke((string)logoPath, ImageLoader.GetInstance);
+						imgLogo = ImageLoader.Invoke(logoPath, ImageLoader.GetInstance);
 						if (imgLogo != null)
 						{
 							// Centres the image. For example, a 600 by 800 page and a 100 by 50
@@ -401,7 +401,7 @@ namespace PdfTableRendering
 			return FileValidation.FileChecker.CheckFileExists(value);
 		}
 
-		internal static object PickFileToOpen(Ui.FileDialog.FileType enFileType)
+		internal static string PickFileToOpen(Ui.FileDialog.FileType enFileType)
 		{
 			return Ui.FileDialog.GetFilenameToOpen(enFileType);
 		}
