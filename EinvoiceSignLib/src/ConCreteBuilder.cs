@@ -81,8 +81,8 @@ namespace EinvoiceSignLib
             // isSignTT92 tests the raw id, while isSignTT78 tests DataId, which may come from the
             // fallback attribute.
             SignatureEiv.isSignTT92 = StringMatchChecker.Invoke(id, LookupString(1146), StringMatchChecker.AreEqual);
-            // This must follow the DataId assignment and the isTBaoToKhai, isBienLai,
-            // isChungTuTNCN, isBkeChungTuTNCN and isMTTSingle flags it reads.
+            // This must follow the DataId assignment and the IsNoticeForDeclaration, isBienLai,
+            // isChungTuTNCN, IsPersonalIncomeDocumentList and isMTTSingle flags it reads.
             SignatureEiv.isSignTT78 = StringMatchChecker.Invoke(SignatureEiv.DataId, LookupString(1162), StringMatchChecker.AreEqual)
                 || StringMatchChecker.Invoke(SignatureEiv.DataId, LookupString(1178), StringMatchChecker.AreEqual)
                 || SignatureEiv.IsNoticeForDeclaration
